@@ -1,0 +1,30 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// Holds the mat prefab and the list of recycled MatData entries.
+/// </summary>
+public class RecycledMatManager : MonoBehaviour
+{
+
+    public MatBase MatPrefab;
+    public List<MatData> MatRecycled = new List<MatData>();
+   
+	// Use this for initialization
+	void Start () {
+	
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	
+	}
+}
+/// <summary>
+/// Serializable so MatRecycled lists show in the Inspector.
+/// </summary>
+[System.Serializable]
+public class MatData
+{
+    public MatBase MatObj;
+}
