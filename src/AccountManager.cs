@@ -98,7 +98,7 @@ public class AccountManager : MonoBehaviour
             PanelManager.Instance.ShowPanel(PanelManager.Instance.AnnouceInfoPanel.gameObject);
             PanelManager.Instance.AnnouceInfoPanel.GetAnnouncement();
             PanelManager.Instance.TopPanel.gameObject.SetActive(true);
-            PanelManager.Instance.FirstPageLoadingPanel.HideAndDisactive();
+            PanelManager.Instance.FirstPageLoadingPanel.HideAndDisactive(0.5f);
             ComicBrowser.Instance.CanReLogin = true;
             SidePanelManager.Instance.SwitchMode(SidePanelManager.SidePanelMode.Top);
             // Key and IV from the sign-in reply are stored before any later server call in this

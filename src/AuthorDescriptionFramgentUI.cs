@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using DG.Tweening;
 using LitJson;
-using R_upd8r_SRC;
 using FileIO = System.IO;
 using UnityEngine.UI;
 using Newtonsoft.Json;

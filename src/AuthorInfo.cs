@@ -5,8 +5,6 @@ using System.IO;
 using System;
 using LitJson;
 using X;
-using ComicServer_Args;
-using Client_Async_Args;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

@@ -4,7 +4,6 @@ using System.Collections;
 using DG.Tweening;
 using System;
 using System.Collections.Generic;
-using R_upd8r_SRC;
 using Newtonsoft.Json;
 using LitJson;
 

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MiniJSON;
 using EnhancedUI;
 using EnhancedUI.EnhancedScroller;
 using FileIO = System.IO;
-using R_upd8r_SRC;
 
 public class BGM_Editor : MonoBehaviour, IEnhancedScrollerDelegate
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using DG.Tweening;
 using FileIO = System.IO;
-using R_upd8r_SRC;
 using UnityEngine.UI;
 
 

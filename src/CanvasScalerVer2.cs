@@ -1,4 +1,3 @@
-using Live2D.Cubism.Core;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -56,6 +55,7 @@ public class CanvasScalerVer2 : MonoBehaviour
 		// Sets the static Instance that other panels read, such as ObjOnRightOffset in
 		// CategoryPanel.
 		Instance = GetComponent<CanvasScalerVer2>();
+		CountOffset();
 		Camera.forceResolution = new Vector2(Screen.width, Screen.height);
     }
     float CountOffset()

@@ -3,13 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.Analytics;
 
-[System.Serializable]
-public class CategoryInfo
-{
-    public int ID;
-    public string Text;
-    public int Count;
-}
 public class CategoryBtn : ButtonBase
 {
     // Use this for initialization

@@ -123,7 +123,7 @@ public class ClientMessageManager : MonoBehaviour
 
         // Exact text match. For a dual login, only OK is shown, and its callback reloads the first
         // scene.
-        if (Message.text == "Error : Dual Login") {
+        if (Message.text == "Dual Login") {
             Btn1.gameObject.SetActive(false);
             Btn2.gameObject.SetActive(false);
             BtnOK.gameObject.SetActive(true);

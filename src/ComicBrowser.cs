@@ -352,11 +352,11 @@ public class ComicBrowser : MonoBehaviour
             XMLParserd parser = new XMLParserd();
             for (int i = 0; i < FrameXmls.Count; i++)
             {
-                // Each Frame node is cloned and stored. Later pages are read only from
-                // FrameXmlNodes. The local FrameXmls here shadows the string list field, which
-                // stays empty.
+                // Each Frame node is cloned and stored, and its XML text goes into the field
+                // FrameXmls (hidden here by the local of the same name) for Viewer and MatDataHandler.
                 XmlNode node = FrameXmls[i].Clone();
                 this.FrameXmlNodes.Add(node);
+                this.FrameXmls.Add(node.OuterXml);
             }
 
             // curPage is 0 after CleanViewerData, so this shows the first frame. The data must

@@ -5,11 +5,6 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using Mobile.EP.Bubble;
-using Q;
-using Q.QScene;
-using Window;
-using Q.Data;
 using System.Linq;
 
 public partial class ComicServer : UnityEngine.MonoBehaviour {
@@ -25,7 +20,7 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 
 		// The request is serialized to JSON and then encrypted, so the server sees only the "e"
 		// field as its payload.
-		qp<string, string, string> account = new qp<string, string, string> ("RetRegistryData", ComicServer.s_UID, "Platform/Android/" + SystemInfo.deviceUniqueIdentifier);
+		qp<string, string, string> account = new qp<string, string, string> ("GetRegistryData", ComicServer.s_UID, "Platform/Android/" + SystemInfo.deviceUniqueIdentifier);
 
 		WWWForm w = new WWWForm ();
 		//***** Comment below if testing offline ********************************
@@ -171,7 +166,7 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 	/// Stores how many comments the episode currently has. For UID 42, SID 3 and EID 7 the key is
 	/// "UserData/42/3/7/CommentCount". nED must have StoryBelongs and curCommentData set.
 	/// </summary>
-	IEnumerator SetRegistryData_EID_CommentCount(EpisodeData nED, System.Action<JsonData> result)
+	public IEnumerator SetRegistryData_EID_CommentCount(EpisodeData nED, System.Action<JsonData> result)
 	{
 		// The count is taken when the request is built; comments added while it is in flight are
 		// not included.
@@ -295,7 +290,7 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 	/// Writes the city under the fixed key "UserData/Location/City". The value is sent as given,
 	/// with no check for empty input.
 	/// </summary>
-	IEnumerator SetRegistryData_User_City(string city, System.Action<JsonData> result)
+	public IEnumerator SetRegistryData_User_City(string city, System.Action<JsonData> result)
 	{
 		qo<string, string, string, string> account = new qo<string, string, string, string> ("SetRegistryData", ComicServer.s_UID, "UserData/Location/City", city);
 
@@ -416,7 +411,7 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 	/// Reports an error text under "UserData/Err". Here result is optional and is never invoked on
 	/// any path, so callers get no outcome.
 	/// </summary>
-	IEnumerator SetRegistryData_User_RegistryError(string error, System.Action<JsonData> result = null)
+	public IEnumerator SetRegistryData_User_RegistryError(string error, System.Action<JsonData> result = null)
 	{
 		qo<string, string, string, string> account = new qo<string, string, string, string> ("SetRegistryData", ComicServer.s_UID, "UserData/Err", error);
 
@@ -528,7 +523,7 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 	/// <summary>
 	/// Writes the email under "UserData/Email" as given; no format check is made here.
 	/// </summary>
-	IEnumerator SetRegistryData_User_Email(string Email, System.Action<JsonData> result)
+	public IEnumerator SetRegistryData_User_Email(string Email, System.Action<JsonData> result)
 	{
 		qo<string, string, string, string> account = new qo<string, string, string, string> ("SetRegistryData", ComicServer.s_UID, "UserData/Email", Email);
 

@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using LitJson;
 using System;
 using Newtonsoft.Json;
-using PGP;
 
 public partial class ComicServer : MonoBehaviour
 {
@@ -14,7 +13,7 @@ public partial class ComicServer : MonoBehaviour
     /// This requests the comment count stored for one episode under the user's data. The path is
     /// built from s_UID, the story's SID and the EID. ED and its StoryBelongs must not be null.
     /// </summary>
-    IEnumerator GetRegistryData_EID_CommentCount(EpisodeData ED, System.Action<JsonData> result)
+    public IEnumerator GetRegistryData_EID_CommentCount(EpisodeData ED, System.Action<JsonData> result)
     {
         #region Packaging data
         qp<string, string, string> param = new qp<string, string, string>("GetRegistryData", s_UID, "UserData/" + s_UID + "/" + ED.StoryBelongs.SID + "/" + ED.EID + "/CommentCount");
@@ -143,7 +142,7 @@ public partial class ComicServer : MonoBehaviour
     /// This requests the user's stored city. Decryption, sign-in retry and error reporting follow
     /// the same rules as the comment count request.
     /// </summary>
-    IEnumerator GetRegistryData_City(System.Action<JsonData> result)
+    public IEnumerator GetRegistryData_City(System.Action<JsonData> result)
     {
         #region Packaging data
         qp<string, string, string> param = new qp<string, string, string>("GetRegistryData", s_UID, "UserData/Location/City");
@@ -249,7 +248,7 @@ public partial class ComicServer : MonoBehaviour
     /// This requests the user's stored e-mail. It follows the same reply handling as the other
     /// registry requests.
     /// </summary>
-    IEnumerator GetRegistryData_Email(System.Action<JsonData> result)
+    public IEnumerator GetRegistryData_Email(System.Action<JsonData> result)
     {
         #region Packaging data
         qp<string, string, string> param = new qp<string, string, string>("GetRegistryData", s_UID, "UserData/Email");
@@ -357,7 +356,7 @@ public partial class ComicServer : MonoBehaviour
     /// This asks for update information for the editor build named by version. version must not be
     /// null, because Replace is called on it.
     /// </summary>
-    IEnumerator GetUpdateInfo_Editor(string version, System.Action<JsonData> result)
+    public IEnumerator GetUpdateInfo_Editor(string version, System.Action<JsonData> result)
     {
         #region Packaging data
         // Dots become zeros so the version fits the identifier format sent to the server. For
@@ -467,122 +466,10 @@ public partial class ComicServer : MonoBehaviour
     #endregion
     #region Mail
     /// <summary>
-    /// This fetches the mails whose IDs are given. The list is serialized as a JSON array inside
-    /// the encrypted payload.
-    /// </summary>
-    IEnumerator RetrieveMail(List<int> MailIDs, System.Action<JsonData> result)
-    {
-        #region Packaging data
-        qr<string, string, List<int>> param = new qr<string, string, List<int>>("RetrieveMail", s_UID, MailIDs);
-
-        WWWForm form = new WWWForm();
-        // The plain JSON is kept in a local so it can be logged before encryption.
-        string json = JsonConvert.SerializeObject(param);
-        int P = CC.GetNextP();
-        form.AddField("e", CC.EncryptP(json, P));
-        form.AddField("p", P);
-
-        if (isClient)
-        {
-            form.AddField("u", s_UID);
-        }
-        else
-        {
-            form.AddField("a", s_UID);
-        }
-        if (PrintLogs)
-        {
-            form.AddField("DebugFlags", ServerDebugFlag);
-        }
-        Debug.Log(json);
-        WWW www = new WWW(CurSocketURL, form);
-        #endregion
-
-        yield return www;
-
-        #region Analyze and return
-        if (string.IsNullOrEmpty(www.error))
-        {
-            CryptographicException cx = null;
-            try
-            {
-                Debug.Log(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
-            }
-            catch (CryptographicException ex)
-            {
-                cx = ex;
-                Debug.Log(cx);
-
-                CurErrorData.Status = "Failed";
-                CurErrorData.Message = www.error;
-                ErrorJson = new JsonData();
-                ErrorJson["Status"] = "Failed";
-                ErrorJson["Message"] = "Dual Login";
-                result(ErrorJson);
-
-                if (isClient)
-                {
-                    ClientMessageManager.Instance.SetTitleAndMessage(ErrorJson);
-                }
-                else
-                {
-                    SingletonMonoBehaviour<MessageSystem>.Instance.SetMessage("Dual Login");
-                    SingletonMonoBehaviour<MessageSystem>.Instance.ShowConfirmMessage(new MessageSystem.BoolDelegate(SingletonMonoBehaviour<LoginSystem>.Instance.RestartEditorConfimation));
-                }
-            }
-
-            // Note: Dual Login If in CryptographicException Here
-            if (cx != null)
-            {
-            }
-            else
-            {
-                JsonData Data = JsonMapper.ToObject(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
-                if (Data["Status"].ToString() == "Success")
-                {
-                    result(Data);
-                }
-                else if (Data["Status"].ToString() != "Success")
-                {
-                    Debug.Log(Data["Status"].ToString());
-                    if (Data["Message"].ToString().Contains("not login"))
-                    {
-                        bool isSuccess = false;
-                        yield return StartCoroutine(SignIn_Reconnect(value => isSuccess = value));
-                        if (isSuccess)
-                        {
-                            // The retry sends the same MailIDs list, so the caller should not
-                            // change it while the request is pending.
-                            yield return StartCoroutine_Auto(RetrieveMail(MailIDs, result));
-                        }
-                    }
-                    else
-                    {
-                        Debug.Log(Data["Status"].ToString());
-                        result(Data);
-                    }
-                }
-            }
-        }
-        else
-        {
-            CurErrorData.Status = "Failed";
-            CurErrorData.Message = www.error;
-            ErrorJson = new JsonData();
-            ErrorJson["Status"] = "Failed";
-            ErrorJson["Message"] = www.error;
-            result(ErrorJson);
-        }
-        #endregion
-
-        www.Dispose();
-    }
-
-    /// <summary>
     /// This deletes the mails whose IDs are given. The request carries the ID list and the integer
     /// 1 after s_UID.
     /// </summary>
-    IEnumerator DeleteMail(List<int> MailIDs, System.Action<JsonData> result)
+    public IEnumerator DeleteMail(List<int> MailIDs, System.Action<JsonData> result)
     {
         #region Packaging data
         qs<string, string, List<int>, int> param = new qs<string, string, List<int>, int>("DeleteMail", s_UID, MailIDs, 1);
@@ -666,10 +553,8 @@ public partial class ComicServer : MonoBehaviour
                         yield return StartCoroutine(SignIn_Reconnect(value => isSuccess = value));
                         if (isSuccess)
                         {
-                            // After signing in again, this path starts ListMail with the same
-                            // callback. So result then receives a mail list reply, not a delete
-                            // reply.
-                            yield return StartCoroutine_Auto(ListMail(result));
+                            // After signing in again, the delete is retried with the same callback.
+                            yield return StartCoroutine_Auto(DeleteMail(MailIDs, result));
                         }
                     }
                     else

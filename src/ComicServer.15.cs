@@ -5,7 +5,6 @@ using LitJson;
 using System;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
-using P31RestKit;
 
 public partial class ComicServer : MonoBehaviour
 {

@@ -1,11 +1,9 @@
-using RenlabexTools.Live2D;
 using LitJson;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;
 using System.Security.Cryptography;
 using System.Text;
-using Unity_UnityWebRequest.API.ImageAPI;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

@@ -3,11 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using LitJson;
 using System;
-using Xft;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using System.Reflection.Emit;
-using UnityEngine.Windows;
 public partial class ComicServer : MonoBehaviour {
 
 	/// <summary>
@@ -363,8 +361,8 @@ public partial class ComicServer : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Builds its body exactly like SetFlag_Series_Subscribe. The two differ only in which method
-	/// the retry re-enters.
+	/// Builds its body like SetFlag_Series_Subscribe, with Subscribe "0". The retry re-enters this
+	/// method.
 	/// </summary>
 	public IEnumerator SetFlag_Series_DisSubscribe(string mSID,Action<JsonData> result)
 	{
@@ -373,7 +371,7 @@ public partial class ComicServer : MonoBehaviour {
 		
 		JD ["UID"]					= s_UID;
 		JD ["SID"]					= mSID;
-		JD ["Subscribe"]			= "1";
+		JD ["Subscribe"]			= "0";
 		WWWForm form				= new WWWForm();
 		int P						= CC.GetNextP();
 		form.AddField("e",			CC.EncryptP(JD.ToJson(),P));

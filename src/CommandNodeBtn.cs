@@ -120,7 +120,7 @@ public class CommandNodeBtn : MonoBehaviour {
 			EditorCore.EC.FXeditor.SetOptions_PlayAudio();
 			EditorCore.TargetMaterial.EditorMat.CallFXEditor();
 			
-		}else if(EditorCore.EC.FXeditor.EdittingMatType == MatType.Character){
+		}else if(EditorCore.EC.FXeditor.EdittingMatType == MatType.Image){
 			if(commandNode.CommandType == "SetPosition"){			
 				FX_SetPosEditor.SetPosEdit.ReEdit(commandNode);
 				EditorCore.EC.FXeditor.SetOptions_SetPos();

@@ -3,10 +3,8 @@ using UnityEngine.UI;
 using System;
 using System.IO;
 using System.Xml;
-using UnityStandardAssets.ImageEffects;
 using System.Collections;
 using System.Collections.Generic;
-using UBlur;
 using LitJson;
 using System.Linq;
 
@@ -413,7 +411,7 @@ public class EditorCore : MonoBehaviour {
         string ProjectString = "<EpisodeData>";
         SingletonMonoBehaviour<MessageSystem>.Instance.ShowMessage("Saving Episode", false, 2);
 
-        DirectoryInfo FR = new DirectoryInfo(Application.dataPath + "\\ACProject\\" + CurAID + "\\" + EditorCore.EC.CurStoryName + "\\Temp\\");
+        DirectoryInfo FR = new DirectoryInfo(Application.dataPath + "/ACProject/" + CurAID + "/" + EditorCore.EC.CurStoryName + "/Temp/");
         FileInfo OMG = new FileInfo(Application.dataPath + "/ACProject/" + CurAID + "/" + CurStoryName + "/BetterExist.txt");
 
         try
@@ -597,21 +595,21 @@ public class EditorCore : MonoBehaviour {
     void ReplaceEpisodeFolderWithTemp()
     {
         SingletonMonoBehaviour<MessageSystem>.Instance.ShowMessage("ReplaceEpisodeFolderWithTemp0", false, 2);
-        if (Directory.Exists(Application.dataPath + "\\ACProject") == false)
+        if (Directory.Exists(Application.dataPath + "/ACProject") == false)
         {
-            Directory.CreateDirectory(Application.dataPath + "\\ACProject");
+            Directory.CreateDirectory(Application.dataPath + "/ACProject");
         }
-        if (Directory.Exists(Application.dataPath + "\\ACProject\\" + CurAID) == false)
+        if (Directory.Exists(Application.dataPath + "/ACProject/" + CurAID) == false)
         {
-            Directory.CreateDirectory(Application.dataPath + "\\ACProject\\" + CurAID);
+            Directory.CreateDirectory(Application.dataPath + "/ACProject/" + CurAID);
         }
-        if (Directory.Exists(Application.dataPath + "\\ACProject\\" + CurAID + "\\" + CurStoryName) == false)
+        if (Directory.Exists(Application.dataPath + "/ACProject/" + CurAID + "/" + CurStoryName) == false)
         {
-            Directory.CreateDirectory(Application.dataPath + "\\ACProject\\" + CurAID + "\\" + CurStoryName);
+            Directory.CreateDirectory(Application.dataPath + "/ACProject/" + CurAID + "/" + CurStoryName);
         }
         SingletonMonoBehaviour<MessageSystem>.Instance.ShowMessage("ReplaceEpisodeFolderWithTemp1", false, 2);
-        string TempPath = Application.dataPath + "\\ACProject\\" + CurAID + "\\" + CurStoryName + "\\Temp";
-        string episodePath = Application.dataPath + "\\ACProject\\" + CurAID + "\\" + CurStoryName + "\\" +CurProjectName;
+        string TempPath = Application.dataPath + "/ACProject/" + CurAID + "/" + CurStoryName + "/Temp";
+        string episodePath = Application.dataPath + "/ACProject/" + CurAID + "/" + CurStoryName + "/" +CurProjectName;
         DirectoryInfo Episode = new DirectoryInfo(episodePath);
         DirectoryInfo TempEpisode = new DirectoryInfo(TempPath);
         FileInfo[] TempEpisodeFiles;
@@ -653,7 +651,7 @@ public class EditorCore : MonoBehaviour {
         {
             DeleteDirectory(Application.dataPath + "/ACProject/" + CurAID + "/" + CurStoryName + "/" + CurProjectName);
         }
-        FileInfo DirFile = new FileInfo(Application.dataPath + "\\ACProject\\" + CurAID + "\\" + CurStoryName + "\\Temp\\DIR.TXT");
+        FileInfo DirFile = new FileInfo(Application.dataPath + "/ACProject/" + CurAID + "/" + CurStoryName + "/Temp/DIR.TXT");
         SingletonMonoBehaviour<MessageSystem>.Instance.ShowMessage("ReplaceEpisodeFolderWithTemp6", false, 2);
         Debug.Log(EpisodeFiles.Length);
         Debug.Log(FilesInXML.Count);
@@ -826,7 +824,7 @@ public class EditorCore : MonoBehaviour {
     /// A missing file yields an empty node list, so the callback always runs, either with frames or
     /// with none.
     /// </summary>
-    IEnumerator ReadCurXML(System.Action<XmlNodeList> frameXml)
+    public IEnumerator ReadCurXML(System.Action<XmlNodeList> frameXml)
     {
         FileInfo CurXMLFile = new FileInfo(Application.dataPath + "/ACProject/"+ CurAID + "/" + EditorCore.EC.CurStoryName + "/" + EditorCore.EC.CurProjectName + "/EpisiodeData.xml");
         if (CurXMLFile.Exists)

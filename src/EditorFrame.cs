@@ -729,28 +729,28 @@ public class EditorFrame : MonoBehaviour
             NewPath = NewPath.Remove(0, 7);
             Debug.Log(NewPath);
         }
-        FileInfo TempFolder = new FileInfo(Application.dataPath + "\\ACProject\\" + EditorCore.EC.CurAID + "\\" + EditorCore.EC.CurStoryName + "\\Temp\\");
+        FileInfo TempFolder = new FileInfo(Application.dataPath + "/ACProject/" + EditorCore.EC.CurAID + "/" + EditorCore.EC.CurStoryName + "/Temp/");
         if (TempFolder.Exists == false)
         {
             Directory.CreateDirectory(TempFolder.FullName);
         }
         FileInfo Target = new FileInfo(NewPath);
-        if (File.Exists(Application.dataPath + "\\ACProject\\" + EditorCore.EC.CurAID + "\\" + EditorCore.EC.CurStoryName + "\\Temp\\" + TargetFileName + Target.Extension))
+        if (File.Exists(Application.dataPath + "/ACProject/" + EditorCore.EC.CurAID + "/" + EditorCore.EC.CurStoryName + "/Temp/" + TargetFileName + Target.Extension))
         {
-            FileInfo OldTarget = new FileInfo(Application.dataPath + "\\ACProject\\" + EditorCore.EC.CurAID + "\\" + EditorCore.EC.CurStoryName + "\\Temp\\" + TargetFileName + Target.Extension);
+            FileInfo OldTarget = new FileInfo(Application.dataPath + "/ACProject/" + EditorCore.EC.CurAID + "/" + EditorCore.EC.CurStoryName + "/Temp/" + TargetFileName + Target.Extension);
             if (Target.Directory.FullName != OldTarget.Directory.FullName)
             {
                 Debug.Log("Copied");
                 Debug.Log(Target.Directory.FullName);
                 Debug.Log(OldTarget.Directory.FullName);
-                File.Copy(NewPath, Application.dataPath + "\\ACProject\\" + EditorCore.EC.CurAID + "\\" + EditorCore.EC.CurStoryName + "\\Temp\\" + TargetFileName + Target.Extension, true);
+                File.Copy(NewPath, Application.dataPath + "/ACProject/" + EditorCore.EC.CurAID + "/" + EditorCore.EC.CurStoryName + "/Temp/" + TargetFileName + Target.Extension, true);
 
             }
         }
         else
         {
             Debug.Log("Copied");
-            File.Copy(NewPath, Application.dataPath + "\\ACProject\\" + EditorCore.EC.CurAID + "\\" + EditorCore.EC.CurStoryName + "\\Temp\\" + TargetFileName + Target.Extension, true);
+            File.Copy(NewPath, Application.dataPath + "/ACProject/" + EditorCore.EC.CurAID + "/" + EditorCore.EC.CurStoryName + "/Temp/" + TargetFileName + Target.Extension, true);
         }
     }
 	
@@ -763,10 +763,10 @@ public class EditorFrame : MonoBehaviour
 
         FileInfo Target = new FileInfo(NewPath);
 		//複製素材路徑中，已有想要複製到目標素材檔名的檔案存在，且在檔案路徑中找到。
-        if (File.Exists(Application.dataPath + "\\ACProject\\" + EditorCore.EC.CurAID + "\\" + EditorCore.EC.CurStoryName + "\\" + EditorCore.EC.CurProjectName + "\\" + TargetFileName + Target.Extension))
+        if (File.Exists(Application.dataPath + "/ACProject/" + EditorCore.EC.CurAID + "/" + EditorCore.EC.CurStoryName + "/" + EditorCore.EC.CurProjectName + "/" + TargetFileName + Target.Extension))
         {
 			//尋找指定的素材目標位置
-            FileInfo OldTarget = new FileInfo(Application.dataPath + "\\ACProject\\" + EditorCore.EC.CurAID + "\\" + EditorCore.EC.CurStoryName + "\\" + EditorCore.EC.CurProjectName + "\\" + TargetFileName + Target.Extension);
+            FileInfo OldTarget = new FileInfo(Application.dataPath + "/ACProject/" + EditorCore.EC.CurAID + "/" + EditorCore.EC.CurStoryName + "/" + EditorCore.EC.CurProjectName + "/" + TargetFileName + Target.Extension);
 			//複製來源與目標檔案夾下的目錄路徑，是否相同。
 			//（表示不同檔案夾，可以執行複製動作）
             if (Target.Directory.FullName != OldTarget.Directory.FullName)
@@ -774,14 +774,14 @@ public class EditorFrame : MonoBehaviour
                 Debug.Log("Copied");
                 Debug.Log(Target.Directory.FullName);
                 Debug.Log(OldTarget.Directory.FullName);
-                File.Copy(NewPath, Application.dataPath + "\\ACProject\\" + EditorCore.EC.CurAID + "\\" + EditorCore.EC.CurStoryName + "\\" + EditorCore.EC.CurProjectName + "\\" + TargetFileName + Target.Extension, true);
+                File.Copy(NewPath, Application.dataPath + "/ACProject/" + EditorCore.EC.CurAID + "/" + EditorCore.EC.CurStoryName + "/" + EditorCore.EC.CurProjectName + "/" + TargetFileName + Target.Extension, true);
 
             }
         }
 		else //複製素材路徑中，已有想要複製到目標素材檔名的檔案不存在，未在檔案路徑中找到
         {
             Debug.Log("Copied");
-            File.Copy(NewPath, Application.dataPath + "\\ACProject\\" + EditorCore.EC.CurAID + "\\" + EditorCore.EC.CurStoryName + "\\" + EditorCore.EC.CurProjectName + "\\" + TargetFileName + Target.Extension, true);
+            File.Copy(NewPath, Application.dataPath + "/ACProject/" + EditorCore.EC.CurAID + "/" + EditorCore.EC.CurStoryName + "/" + EditorCore.EC.CurProjectName + "/" + TargetFileName + Target.Extension, true);
         }
     }
 

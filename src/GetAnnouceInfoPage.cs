@@ -1111,7 +1111,7 @@ public class GetAnnouceInfoPage : PanelBase
                 if (Contents[i].gameObject.name == "HotPanel")
                 {
                     RectTransform TargetRect = Contents[i];
-                    DOTween.To(() => TargetRect.sizeDelta, x => (TargetRect.sizeDelta = x), new Vector2(400, 640), 0.3f)
+                    DOTween.To(() => TargetRect.sizeDelta, x => TargetRect.sizeDelta = x, new Vector2(400, 640), 0.3f)
                    .OnUpdate(ResizeRect);
                 }
             }
@@ -1125,7 +1125,7 @@ public class GetAnnouceInfoPage : PanelBase
                 if (Contents[i].gameObject.name == "HotPanel")
                 {
                     RectTransform TargetRect = Contents[i];
-                    DOTween.To(() => TargetRect.sizeDelta, x => (TargetRect.sizeDelta = x), new Vector2(1040, 640), 0.3f)
+                    DOTween.To(() => TargetRect.sizeDelta, x => TargetRect.sizeDelta = x, new Vector2(1040, 640), 0.3f)
                    .OnUpdate(ResizeRect);
                 }
             }

@@ -8,7 +8,7 @@ public class ParamStruct  {
 	public string Class;
 	public string Value;
 	public string ParamString;
-	public ParamStruct(string name,string CLASS,string Val){
+	public ParamStruct(string CLASS,string name,string Val){
 		Class = CLASS;
 		Name=name;
 		Value=Val;

@@ -169,7 +169,7 @@ public class PictureFinder : SingletonMonoBehaviour<PictureFinder> {
 				PathRect.sizeDelta = new Vector2(470,135);
 			}
 		}
-		if(TargetMatType == MatType.Picture || TargetMatType == MatType.Portrait || TargetMatType == MatType.StoryCover || TargetMatType == MatType.EpisodeCover) {
+		if(TargetMatType == MatType.Image || TargetMatType == MatType.Portrait || TargetMatType == MatType.StoryCover || TargetMatType == MatType.EpisodeCover) {
 			foreach (FileInfo file in Files) {
 				if (file.Extension.ToLower() == ".jpg"){
 					FileNames.Add (file.Name);

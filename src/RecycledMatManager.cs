@@ -20,11 +20,3 @@ public class RecycledMatManager : MonoBehaviour
 	
 	}
 }
-/// <summary>
-/// Serializable so MatRecycled lists show in the Inspector.
-/// </summary>
-[System.Serializable]
-public class MatData
-{
-    public MatBase MatObj;
-}

@@ -214,7 +214,7 @@ public class SearchPanel : PanelBase
 	public void GetSIDs(List<int> nSIDs)
 	{
 		RectSID.gameObject.SetActive(true);
-		for (int i = 0; i < PanelManager.Instance.SearchPanel.AIDs.Count; i++)
+		for (int i = 0; i < AIDs.Count; i++)
 		{
 			FastPool_AuthorPrefab.FastDestroy(AIDs[i].gameObject);
 		}
@@ -240,6 +240,43 @@ public class SearchPanel : PanelBase
 		Resources.UnloadUnusedAssets();
 		ResizeAllRect();
 		TopPanel.gameObject.SetActive(true);
+	}
+
+	/// <summary>
+	/// The saved favorites keep series IDs as text.
+	/// </summary>
+	public void GetSIDs(List<string> nSIDs)
+	{
+		GetSIDs(nSIDs.ConvertAll(int.Parse));
+	}
+
+	/// <summary>
+	/// Fills the author grid from a list of author IDs and removes all series tiles, so only authors
+	/// are shown.
+	/// </summary>
+	public void GetAIDs(List<string> nAIDs)
+	{
+		RectAID.gameObject.SetActive(true);
+		foreach (AuthorInfo aID in AIDs)
+		{
+			FastPool_AuthorPrefab.FastDestroy(aID);
+		}
+		AIDs.Clear();
+		foreach (SeriesInfo sID in SIDs)
+		{
+			FastPool_SeriesPrefab.FastDestroy(sID);
+		}
+		SIDs.Clear();
+		for (int i = 0; i < nAIDs.Count; i++)
+		{
+			AuthorInfo nAI = FastPool_AuthorPrefab.FastInstantiate<AuthorInfo>(ContentRectAID);
+			nAI.transform.SetAsLastSibling();
+			nAI.transform.localScale = Vector3.one;
+			nAI.AID = nAIDs[i];
+			nAI.GetAuthorInfo();
+			AIDs.Add(nAI);
+		}
+		ResizeAllRect();
 	}
 
 	/// <summary>

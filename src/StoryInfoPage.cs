@@ -641,7 +641,7 @@ public class StoryInfoPage : PanelBase
                 {
                     EpInfo.AuthorName = Text_AuthorName.text;
                     EpInfo.EpisodeEndInfo.AuthorName = CurAuthorInfoData.Name;
-                    EpInfo.EpisodeEndInfo.ObderexStyleURL = CurAuthorInfoData.ObderexStyleURL;
+                    EpInfo.EpisodeEndInfo.PixoStyleURL = CurAuthorInfoData.PixoStyleURL;
                 }
 
                 CurAuthorInfoData.FileURL = Result["FileURL"].ToString();

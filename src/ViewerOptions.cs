@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using X.UBlur;
+using ExtensionMethods;
 
 public class ViewerOptions : PanelBase {
 	/// <summary>
