@@ -134,6 +134,7 @@ public static class SceneBuilder
 		{
 			foreach (Component c in m_Made.ToArray()) Fill(c, 0, new HashSet<Type>());
 			foreach (Action a in m_Sets) a();
+			foreach (Component c in m_Made.ToArray()) Fill(c, 0, new HashSet<Type>());
 			foreach (string p in m_Inactive.Where(p => p.Contains('/')))
 				Find(p)?.SetActive(false);
 			foreach (GameObject top in m_Tops)
@@ -199,12 +200,15 @@ public static class SceneBuilder
 			if (ft.IsArray) return ft.GetArrayRank() == 1 ? Array.CreateInstance(ft.GetElementType(), 0) : null;
 			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
 			if (owner == null) return null;
+			m_Prefabs.TryGetValue(key, out Type[] parts);
+			// A field named ...Prefab holds a prefab, unless it names an object of the scene (Comic.ViewerPrefab).
+			bool prefab = parts != null || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 && !m_Hubs.ContainsKey(ft);
 			if (ft == typeof(GameObject))
-				return m_Prefabs.TryGetValue(key, out Type[] gparts) ? MakePrefab(name, null, gparts, depth, chain) : MakeChild(owner, key, name).gameObject;
+				return prefab ? MakePrefab(name, null, parts ?? Type.EmptyTypes, depth, chain) : MakeChild(owner, key, name).gameObject;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
 				if (ft.IsAbstract || ft.ContainsGenericParameters) return null;
-				if (m_Prefabs.TryGetValue(key, out Type[] parts)) return MakePrefab(name, ft, parts, depth, chain);
+				if (prefab) return MakePrefab(name, ft, parts ?? Type.EmptyTypes, depth, chain);
 				if (!m_Plain.Contains(key) && m_Hubs.TryGetValue(ft, out Component hub)) return hub;
 				if (typeof(Transform).IsAssignableFrom(ft)) return MakeChild(owner, key, name).transform;
 				if (depth >= MaxDepth || chain.Contains(ft)) return null;
