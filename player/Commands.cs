@@ -35,7 +35,8 @@ public static class Commands
 		}
 		catch (Exception e)
 		{
-			Console.Out.WriteLine("Player: " + (e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e));
+			// A fault of the code that ran shows with its stack; a fault of the command line by its message.
+			Console.Out.WriteLine("Player: " + (e is TargetInvocationException t && t.InnerException != null ? t.InnerException.ToString() : e.Message));
 		}
 		return 0f;
 	}
@@ -63,12 +64,19 @@ public static class Commands
 		int dot = target.LastIndexOf('.');
 		object owner = Resolve(target.Substring(0, dot), out Type type);
 		string name = target.Substring(dot + 1);
-		MethodInfo m = type.GetMethods(Members).Where(x => x.Name == name && !x.ContainsGenericParameters)
+		// Of the overloads taking that many arguments, the first whose parameters the arguments convert to.
+		MethodInfo m = null;
+		object[] values = null;
+		foreach (MethodInfo x in type.GetMethods(Members).Where(x => x.Name == name && !x.ContainsGenericParameters)
 			.Where(x => args.Length <= x.GetParameters().Length && x.GetParameters().Skip(args.Length).All(p => p.IsOptional))
-			.OrderBy(x => x.GetParameters().Length - args.Length).FirstOrDefault();
-		if (m == null) throw new MissingMethodException(type.Name, name + " with " + args.Length + " argument(s)");
-		ParameterInfo[] ps = m.GetParameters();
-		object[] values = ps.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+			.OrderBy(x => x.GetParameters().Length - args.Length))
+		{
+			try { values = x.GetParameters().Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray(); }
+			catch (Exception) { continue; }
+			m = x;
+			break;
+		}
+		if (m == null) throw new MissingMethodException(type.Name, name + " taking " + string.Join(" ", args));
 		object result = m.Invoke(m.IsStatic ? null : owner, values);
 		if (result is IEnumerator routine)
 		{
@@ -141,12 +149,15 @@ public static class Commands
 		return System.Convert.ToString(v, CultureInfo.InvariantCulture);
 	}
 
-	/// <summary>Type[.member|index...]: the scene's object of Type (static members when there is none), then the members.</summary>
+	/// <summary>Type[#N][.member|index|child...]: the scene's (Nth) object of Type (static members when there is none), then
+	/// its members, list indexes or child objects by name.</summary>
 	public static object Resolve(string path, out Type type)
 	{
 		string[] parts = path.Split('.');
-		type = SceneBuilder.FindType(parts[0]) ?? throw new TypeLoadException("No type " + parts[0]);
-		object cur = typeof(Component).IsAssignableFrom(type) ? SceneBuilder.FindOne(type) : null;
+		string[] head = parts[0].Split('#'); // Type#N: the Nth object of that type (0 first)
+		type = SceneBuilder.FindType(head[0]) ?? throw new TypeLoadException("No type " + head[0]);
+		int nth = head.Length > 1 ? int.Parse(head[1]) : 0;
+		object cur = typeof(Component).IsAssignableFrom(type) ? SceneBuilder.FindAll(type).Skip(nth).FirstOrDefault() : null;
 		if (cur == null && typeof(Component).IsAssignableFrom(type) && parts.Length == 1) throw new Exception("No " + parts[0] + " in the scene");
 		for (int i = 1; i < parts.Length; i++)
 		{
@@ -173,7 +184,7 @@ public static class Commands
 		if (s == "null") return null;
 		if (typeof(UnityEngine.Object).IsAssignableFrom(t))
 		{
-			object v = s.Contains('.') || SceneBuilder.FindType(s) != null ? Resolve(s, out Type _) : GameObject.Find(s);
+			object v = s.Contains('.') || SceneBuilder.FindType(s.Split('#')[0]) != null ? Resolve(s, out Type _) : GameObject.Find(s);
 			if (v is GameObject go && t != typeof(GameObject)) v = typeof(Component).IsAssignableFrom(t) ? go.GetComponent(t) : v;
 			if (v is Component c && t == typeof(GameObject)) v = c.gameObject;
 			return v;

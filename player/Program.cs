@@ -51,7 +51,8 @@ public static class Program
 		reader.Start();
 
 		var clock = Stopwatch.StartNew();
-		double waitUntil = 0, next = 0;
+		double waitUntil = 0, next = FrameTime;
+		Engine.RunFrame(FrameTime); // the first frame (Start) comes before any input, as in Unity
 		while (!Engine.QuitRequested)
 		{
 			while (clock.Elapsed.TotalSeconds >= waitUntil && !Engine.QuitRequested && lines.TryTake(out string line))

@@ -29,7 +29,7 @@ public static class SceneBuilder
 		Application.persistentDataPath = Path.Combine(dataDir, "persistent");
 		Application.streamingAssetsPath = Path.Combine(dataDir, "StreamingAssets");
 		Resources.Folder = Path.Combine(dataDir, "Resources");
-		foreach (string d in new[] { dataDir, Application.persistentDataPath, Application.streamingAssetsPath })
+		foreach (string d in new[] { dataDir, Application.persistentDataPath, Application.streamingAssetsPath, Path.Combine(dataDir, "ACProject") })
 			Directory.CreateDirectory(d);
 		PlayerPrefs.FilePath = Path.Combine(dataDir, "PlayerPrefs.json");
 		ComicServer.SettingsFile = settingsFile != null ? Path.GetFullPath(settingsFile) : Path.Combine(dataDir, "settings.json");
@@ -52,8 +52,10 @@ public static class SceneBuilder
 	/// <summary>A scene of the given root components only (the small test scenes).</summary>
 	public static Scene Build(params Type[] roots)
 	{
+		SceneManager.SceneNames = new string[0];
+		SceneManager.Loader = index => Debug.Log("Player: scene " + index + " has no known content");
 		var s = new Scene();
-		foreach (Type t in roots) s.Obj(t.Name, t);
+		foreach (Type t in roots) Scenes.Small(s, t);
 		s.Finish();
 		return s;
 	}
@@ -81,9 +83,13 @@ public static class SceneBuilder
 		readonly Dictionary<string, string> m_Places = new Dictionary<string, string>();
 		readonly HashSet<string> m_Inactive = new HashSet<string>();
 		readonly HashSet<string> m_Plain = new HashSet<string>();
+		readonly HashSet<string> m_Same = new HashSet<string>();
+		readonly HashSet<string> m_None = new HashSet<string>();
 		readonly List<Action> m_Sets = new List<Action>();
 		readonly HashSet<object> m_Filled = new HashSet<object>(ReferenceEqualityComparer.Instance);
 		const int MaxDepth = 6;
+
+		public Scene() { Roots.RemoveAll(r => r == null); }
 
 		public string Server { get { return SceneBuilder.Server; } }
 
@@ -126,15 +132,19 @@ public static class SceneBuilder
 		public void Inactive(string fieldOrPath) { m_Inactive.Add(fieldOrPath); }
 		/// <summary>"Type.field" gets its own object even though its type is an object of the scene.</summary>
 		public void Own(string field) { m_Plain.Add(field); }
+		/// <summary>"Type.field" stays empty (a field the code checks for null, left unset in the scene).</summary>
+		public void None(string field) { m_None.Add(field); }
+		/// <summary>"Type.field"'s component sits on its owner's own object (as MatBase's tk2d sprite does).</summary>
+		public void Same(string field) { m_Same.Add(field); }
 		/// <summary>Values set on the scene's T after filling, before activation (as the inspector holds them).</summary>
 		public void Set<T>(Action<T> set) where T : Component { m_Sets.Add(() => { T c = Get<T>(); if (c != null) set(c); }); }
 		public void Set(Action set) { m_Sets.Add(set); }
 
 		internal void Finish()
 		{
-			foreach (Component c in m_Made.ToArray()) Fill(c, 0, new HashSet<Type>());
+			foreach (Component c in m_Made.ToArray()) Fill(c, c.gameObject, 0, new HashSet<Type>());
 			foreach (Action a in m_Sets) a();
-			foreach (Component c in m_Made.ToArray()) Fill(c, 0, new HashSet<Type>());
+			foreach (Component c in m_Made.ToArray()) Fill(c, c.gameObject, 0, new HashSet<Type>());
 			foreach (string p in m_Inactive.Where(p => p.Contains('/')))
 				Find(p)?.SetActive(false);
 			foreach (GameObject top in m_Tops)
@@ -173,16 +183,18 @@ public static class SceneBuilder
 		}
 
 		// ---- filling ----
-		void Fill(object owner, int depth, HashSet<Type> chain)
+		// go: the object that owns the fields (a component's own; for a serializable class, that of its component).
+		void Fill(object owner, GameObject go, int depth, HashSet<Type> chain)
 		{
 			if (!m_Filled.Add(owner)) return;
 			Type type = owner.GetType();
-			GameObject go = owner is Component oc ? oc.gameObject : null;
 			foreach (FieldInfo f in SerializedFields(type))
 			{
 				object v = f.GetValue(owner);
 				if (v != null && !(v is UnityEngine.Object o && o == null)) { FillInside(v, go, f, depth, chain); continue; }
-				v = MakeValue(go, f.DeclaringType.Name + "." + f.Name, f.Name, f.FieldType, depth, chain);
+				string key = f.DeclaringType.Name + "." + f.Name;
+				if (m_None.Contains(key)) continue;
+				v = MakeValue(go, key, f.Name, f.FieldType, depth, chain);
 				if (v != null) f.SetValue(owner, v);
 			}
 		}
@@ -191,7 +203,7 @@ public static class SceneBuilder
 		void FillInside(object v, GameObject go, FieldInfo f, int depth, HashSet<Type> chain)
 		{
 			if (go != null && IsProject(v.GetType()) && !(v is UnityEngine.Object) && IsSerializableClass(v.GetType()) && depth < MaxDepth)
-				Fill(v, depth + 1, chain);
+				Fill(v, go, depth + 1, chain);
 		}
 
 		object MakeValue(GameObject owner, string key, string name, Type ft, int depth, HashSet<Type> chain)
@@ -210,8 +222,11 @@ public static class SceneBuilder
 				if (ft.IsAbstract || ft.ContainsGenericParameters) return null;
 				if (prefab) return MakePrefab(name, ft, parts ?? Type.EmptyTypes, depth, chain);
 				if (!m_Plain.Contains(key) && m_Hubs.TryGetValue(ft, out Component hub)) return hub;
+				// A RectTransform field named after itself (rectTransform, RectTrans, ThisRect) is the owner's own.
+				if (ft == typeof(RectTransform) && System.Text.RegularExpressions.Regex.IsMatch(name, "^(rectTrans(form)?|RectTrans?|ThisRect)$")) return owner.transform;
 				if (typeof(Transform).IsAssignableFrom(ft)) return MakeChild(owner, key, name).transform;
 				if (depth >= MaxDepth || chain.Contains(ft)) return null;
+				if (m_Same.Contains(key)) return owner.GetComponent(ft) ?? owner.AddComponent(ft);
 				GameObject go = MakeChild(owner, key, name);
 				Component c = go.AddComponent(ft);
 				if (IsHubType(ft) && !m_Hubs.ContainsKey(ft)) m_Hubs[ft] = c;
@@ -220,9 +235,11 @@ public static class SceneBuilder
 			}
 			if (IsProject(ft) && IsSerializableClass(ft) && depth < MaxDepth && !chain.Contains(ft))
 			{
-				object v = Activator.CreateInstance(ft, true);
+				// As Unity's serializer: the parameterless constructor when there is one, else no constructor.
+				object v = ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+					? Activator.CreateInstance(ft, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(ft);
 				var inner = new HashSet<Type>(chain) { ft };
-				Fill(v, depth + 1, inner);
+				Fill(v, owner, depth + 1, inner);
 				return v;
 			}
 			return null;
@@ -231,7 +248,7 @@ public static class SceneBuilder
 		void FillNew(Component c, int depth, HashSet<Type> chain)
 		{
 			var inner = new HashSet<Type>(chain) { c.GetType() };
-			Fill(c, depth + 1, inner);
+			Fill(c, c.gameObject, depth + 1, inner);
 		}
 
 		GameObject MakeChild(GameObject owner, string key, string name)
@@ -248,7 +265,8 @@ public static class SceneBuilder
 		{
 			GameObject go = Engine.MakePrefab(NewObject(name, null));
 			Component result = null;
-			foreach (Type t in (main == null ? parts : new[] { main }.Concat(parts)))
+			// A part of the field's type (a cell view's own class) stands for the field's type.
+			foreach (Type t in (main == null ? parts : new[] { parts.FirstOrDefault(main.IsAssignableFrom) ?? main }.Concat(parts)))
 			{
 				Component c = go.GetComponent(t) ?? go.AddComponent(t);
 				if (result == null) result = c;
@@ -276,8 +294,7 @@ public static class SceneBuilder
 
 		static bool IsSerializableClass(Type t)
 		{
-			return t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
-				&& t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+			return t.IsClass && !t.IsAbstract && !t.IsGenericType && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t);
 		}
 
 		/// <summary>The project's own classes (src/), whose fields the scene fills.</summary>
@@ -313,11 +330,10 @@ public static class SceneBuilder
 	/// <summary>A type of the project, the stand-ins or the plug-ins by its name.</summary>
 	public static Type FindType(string name)
 	{
-		foreach (Assembly a in new[] { typeof(ComicServer).Assembly, typeof(GameObject).Assembly }.Concat(AppDomain.CurrentDomain.GetAssemblies()))
+		foreach (Assembly a in new[] { typeof(ComicServer).Assembly, typeof(GameObject).Assembly, typeof(DG.Tweening.DOTween).Assembly })
 		{
-			Type t = a.GetType(name, false);
-			if (t != null) return t;
-			t = a.GetTypes().FirstOrDefault(x => x.Name == name);
+			Type t = a.GetType(name, false) ?? a.GetTypes().FirstOrDefault(x => x.Name == name && !x.IsNested)
+				?? a.GetTypes().FirstOrDefault(x => x.Name == name);
 			if (t != null) return t;
 		}
 		return null;

@@ -36,19 +36,95 @@ public static class Scenes
 		return File.Exists(file) ? File.ReadAllText(file) : "[]";
 	}
 
+	// ---- the small scenes (--scene Type[,Type...]): each root named after its type, plus what its code looks up ----
+	public static void Small(Scene s, Type root)
+	{
+		switch (root.Name)
+		{
+			case "BrowserTester": // logs the server's replies through ComicServer
+				Server(s);
+				break;
+			case "BlockTest": // BtnBlock loads the cover of the episode its inspector names (the seeded episode 1)
+				Server(s);
+				s.Obj("CanvasScalerVer2", typeof(CanvasScalerVer2));
+				s.Obj("LoadingObj_Client", typeof(Canvas), typeof(LoadingObj_Client));
+				s.Inactive("BlockTest.BtnB"); // shown by the user: its OnEnable loads the cover (call BlockTest.BtnB.gameObject.SetActive true)
+				s.Set<BlockTest>(b =>
+				{
+					b.BtnB.Json_EpisodeInfo.EID = "1";
+					b.BtnB.Json_EpisodeInfo.s_SID = b.BtnB.Json_EpisodeInfo.s_AID = "1";
+					b.BtnB.Json_EpisodeInfo.FileURL = s.Server + "/Bookcase/1/1/1";
+				});
+				break;
+			case "TestMain": // Awake finds its child "Notification"; its push-server address is this machine
+				Server(s);
+				s.Obj("TestMain/Notification", typeof(NotificationMgr), typeof(SimpleCellHttp));
+				s.Set<SimpleCellHttp>(h => h.HttpServerIP = new Uri(s.Server).Authority);
+				break;
+			case "ConnectionTestScript": // the portal addresses it offers are this machine's portal
+				s.Set<ConnectionTestScript>(c => c.PortalURL = c.ParadisePortalURL = s.Server + "/portal");
+				break;
+			case "ConnectionTesting": // the picture it times is a file of this machine (the seeded author's portrait)
+				s.Set<ConnectionTesting>(c => c.PictureURL = s.Server + "/Bookcase/1/Cover.jpg");
+				break;
+			case "EvdatorServer": // reads ComicServer.PrintLogs; its portal and game addresses (static, ParadiseMode off) are this machine
+				Server(s);
+				foreach (string f in new[] { "Portal_URL", "Paradise_URL", "Gateway_URL", "PVP_URL", "Store_URL", "Bundle" })
+					typeof(EvdatorServer).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+						.SetValue(null, s.Server + (f == "Portal_URL" || f == "Paradise_URL" ? "/portal" : "/socket"));
+				break;
+			case "ColorPickerDemo": // the picker opens on a click; its sliders run 0..255
+				s.Inactive("ColorPickerDemo.picker");
+				s.Set<ColorPickerDemo>(d => { foreach (Slider sl in d.picker.GetComponentsInChildren<Slider>(true)) sl.maxValue = 255; });
+				break;
+			case "SimpleModel": // the model files the scene holds: a stand-in moc, an empty setting and a short motion
+				s.Set<SimpleModel>(m => { m.mocFile = new TextAsset("moc"); m.modelJson = new TextAsset("{}"); m.motionFile = new TextAsset("$fps=30\nPARAM_ANGLE_X=0,15,30"); });
+				break;
+			case "GetAuthorStoriesInfo": // lists the series of the author typed in; its Update sizes the list with CanvasScalerVer2
+				Server(s);
+				s.Obj("CanvasScalerVer2", typeof(CanvasScalerVer2));
+				break;
+			case "SpriteBase": // its viewer's Live2D model is loaded only with its files
+				s.Inactive("Viewer.L2DModel");
+				break;
+		}
+		s.Obj(root.Name, root); // after what it looks up, which is then awake
+	}
+
+	// ComicServer alone: the reader's hubs it names are not in a small scene.
+	static void Server(Scene s)
+	{
+		s.Obj("ComicServer", typeof(ComicServer));
+		s.None("ComicServer.SPM");
+		s.None("ComicServer.AccountManagerOnClient");
+	}
+
 	// ---- parts both programs hold ----
 	static void Common(Scene s, bool isClient)
 	{
 		s.Obj("LanguageManager", typeof(LanguageManager));
 		s.Obj("PrefData", typeof(PrefData));
 		s.Obj("ComicServer", typeof(ComicServer));
-		s.Obj("EditorCore", typeof(EditorCore), typeof(FXEditor));
+		s.Obj("EditorCore", typeof(EditorCore));
 		s.Obj("SoundSystem", typeof(SoundSystem));
+		for (int i = 0; i < 4; i++) s.Obj("SoundSystem/SFX" + i, typeof(AudioSource)); // the effect sources PlaySFX takes an idle one of
 		s.Obj("CanvasScalerVer2", typeof(CanvasScalerVer2));
 		s.Obj("CommandWeaver", typeof(CommandWeaver));
 		s.Obj("CommandReader", typeof(CommandReader));
+		// MatBase (TopPlane, the material prefabs) draws with tk2d sprites on its own object (UIBase.sprite).
+		s.Same("MatBase.Sprite");
+		s.Same("MatBase.SpriteFromText");
+		s.None("TextureData.CollectionData"); // built at run time ("Atlas - <name>"), as the viewer lays out a frame
+		s.None("MatBase.MatBaseBelong"); // set on the copies a material makes
+		s.Set<EditorCore>(e => { e.topPlane.SpriteFromText.ForceBuild(); e.topPlane.textureData.CollectionData = e.topPlane.Sprite.Collection; }); // the top plane's own sprite
+		// The viewer plays the frames (the editor previews with it): Comic finds it by the name "ViewerPrefab".
+		s.Obj("Comic", typeof(Comic));
+		s.Obj("ViewerPrefab", typeof(Viewer));
+		s.Inactive("Viewer.L2DModel"); // a Live2D model is loaded only with its files
+		s.Set<Viewer>(v => v.isClient = isClient);
 		s.Set<LanguageManager>(l => l.JsonString = LanguageJson());
 		s.Set<ComicServer>(c => c.isClient = isClient);
+		s.Set<ComicServer>(c => c.LoadCoverFailed = new Texture2D(8, 8)); // the picture shown when a cover cannot be loaded
 		s.Set<PrefData>(p => p.isClient = isClient);
 		s.Set<EditorCore>(e => e.isClient = isClient);
 	}
@@ -58,10 +134,14 @@ public static class Scenes
 	{
 		Common(s, true);
 		s.Obj("ComicBrowser", typeof(ComicBrowser));
-		s.Obj("Comic", typeof(Comic));
-		s.Obj("ViewerPrefab", typeof(Viewer));
-		s.Set<Viewer>(v => v.isClient = true);
 		s.Set<ComicBrowser>(b => b.URL = b.baseicURL = s.Server + "/Bookcase/");
+		s.Set<ComicBrowser>(b => b.EndOptions = s.Find("/ViewerCanvas/Panels/EndOptionsPanel")); // the end-of-episode panel
+		s.Same("ComicBrowser.Kamera"); // HideVR_Camera reads the tk2dCamera of ComicBrowser's own object
+		s.Inactive("ComicBrowser.VR_Camera");
+		// The reader's camera as the viewer's camera 0 (the frames' CameraCommand ToColor targets it).
+		s.Obj("ComicBrowser", typeof(CameraBase));
+		s.Set<CameraBase>(c => c.camera = c.GetComponent<tk2dCamera>());
+		s.Set<Viewer>(v => v.CameraOnStage.Add(s.Get<CameraBase>()));
 
 		// The panels, under the viewer canvas; only the top bar path is looked up by name (ComicServer.cs).
 		s.Obj("/ViewerCanvas", typeof(Canvas), typeof(PanelManager));
@@ -81,12 +161,16 @@ public static class Scenes
 		s.Obj("/ViewerCanvas/SidePanel", typeof(SidePanelManager));
 		s.Obj("/ViewerCanvas/AnnounceNews", typeof(AnnounceNews));
 		s.Obj("/ViewerCanvas/ViewerOptions", typeof(ViewerOptions));
+		// The viewer's page buttons (Viewer.Update presses Next for auto-next).
+		s.Set<ViewerOptions>(o => { o.Btn_Next_Info.onClick.AddListener(s.Get<ComicBrowser>().GotoNextPage); o.Btn_Prev_Info.onClick.AddListener(s.Get<ComicBrowser>().GotoPrevPage); });
 		s.Set<PanelManager>(p => p.TopPanel = s.Find("/ViewerCanvas/TopPanel_Mask"));
-		foreach (string panel in new[] { "StoryInfoPanel", "AuthorInfoPanel", "LoginInfoPanel", "EndOptionsPanel", "SearchPanel", "SpecialInfoPanel", "RensaiInfoPanel", "CategoryPanel" })
-			s.Inactive("/ViewerCanvas/Panels/" + panel);
+		// The panels start active, so their Start (pools) has run before a flow first shows one (AccountManager.RunLogin
+		// fills StoryInfoPanel right after activating it); ShowPanel hides the others. CategoryPanel's OnEnable reads
+		// what other objects' Start sets (EditorCore.EC, CanvasScalerVer2.Instance), so it is shown later.
+		s.Inactive("/ViewerCanvas/Panels/CategoryPanel");
+		s.Set<CategoryPanel>(c => { c.ContentRect.gameObject.AddComponent<GridLayoutGroup>(); c.RectColors.AddRange(new[] { Color.red, Color.white, Color.blue }); }); // the tag grid and its tile colours
+		s.Inactive("/ViewerCanvas/Panels/EndOptionsPanel"); // the end of an episode: loads the author's cover when shown
 		s.Inactive("/ViewerCanvas/TopPanel_Mask");
-		s.Inactive("PanelManager.MyFavoritePanel");
-		s.Inactive("PanelManager.MyFollowPanel");
 
 		// The home screen's slots: hot series, new episodes, and its sections in layout order.
 		s.Set<GetAnnouceInfoPage>(h =>
@@ -96,7 +180,12 @@ public static class Scenes
 			for (int i = 0; i < 18; i++)
 				h.NewEpisodeInfos.Add(s.Obj("/ViewerCanvas/Panels/AnnouceInfoPanel/NewPanel/New" + i, typeof(EpisodeInfo)).GetComponent<EpisodeInfo>());
 			h.Contents.AddRange(new[] { h.HotPanel, h.RensaiPanel, h.NewPanel, h.SpecialPanel });
+			h.HotPanel.sizeDelta = h.RensaiPanel.sizeDelta = h.SpecialPanel.sizeDelta = new Vector2(400, 640);
+			h.NewPanel.sizeDelta = new Vector2(1040, 640);
 		});
+		// The week panel's day cards (Sunday to Saturday); the installed version that update notices compare with.
+		s.Set<RensaiInfoPanel>(r => { for (int i = 0; i < 7; i++) r.Contents.Add(s.Obj("/ViewerCanvas/Panels/RensaiInfoPanel/Day" + i, typeof(RensaiInfo)).GetComponent<RensaiInfo>()); });
+		s.Set<AnnounceNews>(a => a.CurBundleVersion = s.Get<ComicServer>().Version);
 
 		s.Obj("AccountManager", typeof(AccountManager));
 		s.Obj("ClientMessageManager", typeof(ClientMessageManager));
@@ -104,6 +193,11 @@ public static class Scenes
 		s.Obj("OfflineModeManager", typeof(OfflineModeManager));
 		s.Obj("FacebookEventListener", typeof(FacebookComboManager));
 		s.Obj("FacebookTwitterManager", typeof(FacebookTwitterManager));
+		// The share panels the series page and the end of an episode open (SharingSubPanel, the item each shares).
+		s.None("StoryInfoPage.SharingPanel");
+		s.None("EndOptions.SharingPanel_TW");
+		s.Set<StoryInfoPage>(p => p.SharingPanel = SharePanel(s, "/ViewerCanvas/Panels/StoryInfoPanel/SharingPanel", SharingItem.SID));
+		s.Set<EndOptions>(e => e.SharingPanel_TW = SharePanel(s, "/ViewerCanvas/Panels/EndOptionsPanel/SharingPanel_TW", SharingItem.EID));
 
 		// The opening screen: the first-use guide's pages and the login and sign-up forms (paths from FirstUsingGuide).
 		const string Guide = "/OpeningCanvas/OpeningPanel/FirstUsing";
@@ -125,6 +219,7 @@ public static class Scenes
 			s.Place("FirstUsingGuide." + f, "SignUp/SignUpInput");
 		s.Place("FirstUsingGuide.Input_SignUp_Email", "SignUp/SignUpInput/Email");
 		s.Place("FirstUsingGuide.BtnFirstPageNext", "Page1");
+		s.None("FirstUsingGuide.LanguageText"); // a debug label: Update writes it only when set
 		foreach (string f in new[] { "Page3_Btn_SignUp", "Page3_Btn_Login", "Page3_Btn_Trial" })
 			s.Place("FirstUsingGuide." + f, "Page3");
 		s.Set<FirstUsingGuide>(g =>
@@ -146,6 +241,16 @@ public static class Scenes
 		});
 	}
 
+	// A share panel: the item it shares and its four phrase buttons; hidden until a share button shows it.
+	static RectTransform SharePanel(Scene s, string path, SharingItem item)
+	{
+		s.Inactive(path);
+		SharingSubPanel p = s.Obj(path, typeof(SharingSubPanel)).GetComponent<SharingSubPanel>();
+		p.mSharingItem = item;
+		for (int i = 1; i <= 4; i++) p.Btns.Add(s.Obj(path + "/Btn" + i, typeof(ButtonBase)).GetComponent<ButtonBase>());
+		return p.GetComponent<RectTransform>();
+	}
+
 	// ---- the editor ----
 	static void Editor(Scene s)
 	{
@@ -157,9 +262,161 @@ public static class Scenes
 		s.Obj("PictureFinder", typeof(PictureFinder));
 		s.Obj("UploadManager", typeof(UploadManager));
 		s.Obj("EpisodeImporter", typeof(EpisodeImporter));
-		s.Obj("Comic", typeof(Comic));
-		s.Obj("ViewerPrefab", typeof(Viewer));
-		s.Prefab("ProjectManager.StoryPrefab");
-		s.Prefab("ProjectManager.EpisodePrefab");
+		// The reader's hubs that ComicServer names are not in the editor's scene.
+		s.None("ComicServer.SPM");
+		s.None("ComicServer.AccountManagerOnClient");
+		s.Inactive("ProjectManager.MailSys"); // the mail panel lists mail when the author opens it
+		s.Set<LoginSystem>(l => l.EditorVersion = "1.0"); // the version the editor reports (GetUpdateInfo_Editor, its label)
+		LoginForms(s);
+		Authoring(s);
+		Stories(s);
 	}
+
+	// ---- the editor's story and episode lists: the pickers the story rows share, the episode importer (popups) ----
+	static void Stories(Scene s)
+	{
+		// ProjectManager hands each story row its pickers; a picker's receiver is set when a row opens it.
+		foreach (string f in new[] { "StoryData.LanguageSelection", "StoryData.TagSelection", "TagSelection.TagReciever", "EditorLanguageSelection.LanguageReciever" })
+			s.None(f);
+		foreach (string p in new[] { "ProjectManager.LanguageSelection", "ProjectManager.TagSelection", "EpisodeImporter" })
+			s.Inactive(p);
+		s.Set<ProjectManager>(pm =>
+		{
+			foreach (string n in pm.LanguageSelection.LanguageName) // one button per language, labelled by the picker's Start
+			{
+				GameObject b = Child(pm.LanguageSelection.ContainRect.gameObject, "Btn_" + n.Split(':')[1]);
+				Child(b, "Text").AddComponent<Text>();
+				b.AddComponent<Button>();
+				b.AddComponent<ButtonBase>();
+			}
+		});
+	}
+
+	// ---- the editor's frames: frame and material rows, the effect editors, the finder, BGM, colours ----
+	static readonly string[] FXNames = { "SetPos", "MoveTo", "FadeTo", "RotateTo", "ScaleTo", "Shake", "Splash", "Rain", "PlayAudio", "L2D_ApplyData" };
+	static readonly Type[] FXTypes = { typeof(FX_SetPosEditor), typeof(FX_MoveEditor), typeof(FX_FadeEditor), typeof(FX_RotateEditor), typeof(FX_ScaleEditor),
+		typeof(FX_ShakeEditor), typeof(FX_SplashEditor), typeof(FX_RainEditor), typeof(FX_PlayAudioEditor), typeof(FX_L2D_ApplyData) };
+
+	static void Authoring(Scene s)
+	{
+		// The effect editor: its panels in the order of its tabs (CommandNodeBtn takes Splash and Rain as panels 6 and 7).
+		// All are active at load, as their Awake/Start set the statics that re-editing a command goes through.
+		s.Obj("FXEditor", typeof(FXEditor));
+		for (int i = 0; i < FXNames.Length; i++) s.Obj("FXEditor/" + FXNames[i], FXTypes[i]);
+		s.Prefab("EditorCore.FramePrefab");
+		s.Prefab("EditorFrame.MaterialPrefab", typeof(EditorMaterial));
+		s.Prefab("PictureFinder.previewBtn");
+		s.Prefab("BGM_Editor.cellViewPrefab", typeof(BGM_Object));
+		// Set by the code when a command, a cover or a material is being edited; empty in the scene.
+		foreach (string f in new[] { "EditorCore.EdittingCmdBtn", "PictureFinder.TargetStoryData", "PictureFinder.TargetEpisodeData", "PictureFinder.TargetPortrait", "PictureFinder.TargetReplaceMat" })
+			s.None(f);
+		s.Inactive("EditorCore.ColorPicker");
+		s.Inactive("EditorCore.BGM_Editor");
+		s.Inactive("EditorCore.PreviewCanvas");
+		s.Set<FXEditor>(fx =>
+		{
+			LanInfo[] labels = { CommandWeaver.SetPosLI, CommandWeaver.MoveToLI, CommandWeaver.FadeToLI, CommandWeaver.RotateToLI, CommandWeaver.ScaleToLI,
+				CommandWeaver.ShakeLI, CommandWeaver.SplashLI, CommandWeaver.RainLI, CommandWeaver.PlayAudioLI, CommandWeaver.L2DApplyDataLI };
+			for (int i = 0; i < FXNames.Length; i++)
+			{
+				Component panel = s.Find("FXEditor/" + FXNames[i]).GetComponent(FXTypes[i]);
+				fx.CanvasList.Add(new CanvasObj { Name = FXNames[i], rectTrans = (RectTransform)panel.transform });
+				fx.Btns.Add(Child(fx.gameObject, "Tab_" + FXNames[i]).AddComponent<Button>());
+				FXTypes[i].GetField("LI").SetValue(panel, labels[i]); // the command's label, as the weaver names it
+			}
+			fx.AudioIcon = Icon();
+		});
+		s.Set<FX_MoveEditor>(m => Child(m.FootageTag.gameObject, "Text").AddComponent<Text>()); // a footage tag shows its number
+		// The previews' drag marks write the fields they stand for: positions (DragMe) and sizes (DragHanldle's corner handle).
+		s.Set<FXEditor>(fx => fx.gameObject.AddComponent<Canvas>());
+		s.Set<FX_SetPosEditor>(e => e.DragImg.gameObject.AddComponent<DragMe>().m_DragOption = DragMe.DragOption.SetPos);
+		s.Set<FX_MoveEditor>(e => e.DragImg.gameObject.AddComponent<DragMe>().m_DragOption = DragMe.DragOption.Move);
+		s.Set<FX_RainEditor>(e =>
+		{
+			e.EditableRangeImg.gameObject.AddComponent<DragMe>().m_DragOption = DragMe.DragOption.SetPosRainStart;
+			e.EditableTargetRangeImg.gameObject.AddComponent<DragMe>().m_DragOption = DragMe.DragOption.SetPosRainTarget;
+		});
+		s.Set<FX_ScaleEditor>(e => { DragHanldle d = Handle(e.DragImg); d.Width = e.ScaleX; d.Height = e.ScaleY; });
+		s.Set<FX_ShakeEditor>(e => { DragHanldle d = Handle(e.EditableRangeImg); d.BasicImage = e.EditableImg; d.AmptiX = e.InputRangeX; d.AmptiY = e.InputRangeY; });
+		s.Set<FX_SplashEditor>(e => { DragHanldle d = Handle(e.EditableRangeImg); d.Width = e.InputRangeX; d.Height = e.InputRangeY; });
+		s.Set<FX_RainEditor>(r => // the panel's fields start at the values its defaults button gives
+		{
+			r.InputGeneX.text = "0"; r.InputGeneY.text = "720"; r.InputGeneRangeX.text = "1280"; r.InputGeneRangeY.text = "360";
+			r.InputTargetX.text = "0"; r.InputTargetY.text = "-360"; r.InputTargetRangeX.text = "1280"; r.InputTargetRangeY.text = "128";
+		});
+		s.Set<PictureFinder>(p => { p.AudioIcon = Icon(); p.L2DCharaIcon = Icon(); });
+		s.Set<ProjectManager>(pm => Child(pm.EpisodePrefab.BtnPublish.gameObject, "Text").AddComponent<Text>()); // the episode row's Publish label
+		s.Set<EditorCore>(e =>
+		{
+			e.AudioIcon = Icon();
+			// The colour picker: 0..255 sliders and, in its first child, the row of saved colour boxes.
+			ColorPicker c = e.ColorPicker;
+			foreach (Slider slider in new[] { c.redSlider, c.greenSlider, c.blueSlider, c.bwSlider }) slider.maxValue = 255;
+			GameObject boxes = Child(Child(c.gameObject, "Panel"), "ColorBox");
+			boxes.transform.parent.SetAsFirstSibling();
+			for (int i = 0; i < 8; i++) Child(boxes, "Box" + i).AddComponent<Image>();
+			EditorFrame frame = e.FramePrefab;
+			frame.RectTrans = (RectTransform)frame.transform;
+			frame.AutoNextExtraDelay.text = "0";
+			EditorMaterial mat = frame.MaterialPrefab.GetComponent<EditorMaterial>();
+			mat.ThisRect = (RectTransform)mat.transform;
+			mat.AniTime.text = "1";
+			mat.AniTimes.text = "1";
+			mat.AniDelay.text = "0";
+			Child(mat.CommandNodeBtnPrefab.btn.gameObject, "Text").AddComponent<Text>(); // the effect's label
+			// EditorCore.Update lays out its frames and needs one: the scene holds the first frame.
+			EditorFrame first = UnityEngine.Object.Instantiate(frame);
+			first.name = "Frame0";
+			first.RectTrans.SetParent(e.ScrollRect, false);
+			first.FrameID = 0;
+			first.CanBeArranged = true;
+			e.Frames.Add(first);
+		});
+	}
+
+	// ---- the editor's log-in screen: the sign-up pickers, the profile's description tabs, the portrait's sprites ----
+	static void LoginForms(Scene s)
+	{
+		s.Inactive("LoginSystem.CountrySelect"); // the pickers open on a click and close on a choice
+		s.Inactive("LoginSystem.LanguageSelect");
+		s.Set<LoginSystem>(l =>
+		{
+			// One button per entry of each picker's list (their Start labels the container's children in order).
+			foreach (var (rect, names) in new[] { (l.CountrySelect.ContainRect, l.CountrySelect.CountryName), (l.LanguageSelect.ContainRect, l.LanguageSelect.LanguageName) })
+				foreach (string n in names)
+				{
+					GameObject b = Child(rect.gameObject, "Btn_" + n.Split(':')[1].Trim());
+					Child(b, "Text").AddComponent<Text>();
+					b.AddComponent<Button>();
+					b.AddComponent<ButtonBase>();
+				}
+			// The description tabs (main, 2nd, 3rd language), each with a language dropdown of the captions GetLanguage reads.
+			for (int i = 0; i < 3; i++)
+			{
+				var f = s.Obj("/LoginCanvas/LoginSystem/AuthorInfoObj/Description" + i, typeof(AuthorDescriptionFramgentUI), typeof(Dropdown)).GetComponent<AuthorDescriptionFramgentUI>();
+				f.Language = f.GetComponent<Dropdown>();
+				f.Language.AddOptions(new List<string> { "ENG", "JPN", "CHT", "CHS", "FRA", "THA", "KOR" });
+				l.AuthorDescriptionFragmentUIs.Add(f);
+			}
+			l.DefaultPortrait = Sprite.Create(Icon(), new Rect(0, 0, 64, 64), Vector2.zero);
+			l.Loading.Sprite_Failed = Sprite.Create(Icon(), new Rect(0, 0, 64, 64), Vector2.zero);
+		});
+	}
+
+	static DragHanldle Handle(Image image)
+	{
+		DragHanldle d = Child(image.gameObject, "Handle").AddComponent<DragHanldle>();
+		d.ImageToEdit = image;
+		return d;
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		var go = new GameObject(name, typeof(RectTransform));
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	// The finder's and editor's icons for sounds and Live2D models (textures of the scene).
+	static Texture2D Icon() { return new Texture2D(64, 64, TextureFormat.RGBA32, false); }
 }

@@ -156,16 +156,16 @@ public class CategoryPanel : PanelBase
             }
         }
 
-        // Colors repeat in turn through RectColors; e.g. with 3 colors, the fourth child gets the
-        // first color. Children are read by position under ContentRect.
-        for (int i = 0; i < CategoryInfos.Count; i++)
+        // Colors repeat in turn through RectColors; e.g. with 3 colors, the fourth button gets the
+        // first color.
+        for (int i = 0; i < CategoryBtns.Count; i++)
         {
             if (ColorIndex >= RectColors.Count)
             {
                 ColorIndex = 0;
             }
 
-            ContentRect.GetChild(i).GetComponent<CategoryBtn>().Btn.image.color = RectColors[ColorIndex];
+            CategoryBtns[i].Btn.image.color = RectColors[ColorIndex];
 
 
             ColorIndex++;

@@ -19,10 +19,12 @@ public class ConnectionTestScript : MonoBehaviour {
     public static XMLParserd xmlParser;
 
     public Dropdown LocationDD;
+    public string PortalURL = "http://galaxy.portal.example/SpiderWeb/index.php";
+    public string ParadisePortalURL = "http://lab.portal.example/SpiderWeb_Paradise/index.php";
 
     // Use this for initialization
     void Start () {
-        Input_PortalUrl.text = "http://galaxy.portal.example/SpiderWeb/index.php";
+        Input_PortalUrl.text = PortalURL;
     }
 	
 	// Update is called once per frame
@@ -35,10 +37,10 @@ public class ConnectionTestScript : MonoBehaviour {
     /// </summary>
     public void OnPortalDropdownValueChanged(Dropdown target) {
         if(target.value == 0) {
-            Input_PortalUrl.text = "http://galaxy.portal.example/SpiderWeb/index.php";
+            Input_PortalUrl.text = PortalURL;
         }
         else if (target.value == 1) {
-            Input_PortalUrl.text = "http://lab.portal.example/SpiderWeb_Paradise/index.php";
+            Input_PortalUrl.text = ParadisePortalURL;
         }
     }
 

@@ -15,6 +15,7 @@ public class ConnectionTesting : MonoBehaviour {
 
     public Image Cover;
     public Texture2D T;
+    public string PictureURL = "http://wallpapers.example/static/images/Baltic_Sea_Wallpaper_2560X1600.jpg";
 
     public GameObject FPS_Testing;
     public Text FPS_Display;
@@ -95,7 +96,7 @@ public class ConnectionTesting : MonoBehaviour {
         // fails.
         bytesOfPic = new byte[0];
 
-        UnityWebRequest request = UnityWebRequest.Get("http://wallpapers.example/static/images/Baltic_Sea_Wallpaper_2560X1600.jpg");
+        UnityWebRequest request = UnityWebRequest.Get(PictureURL);
 
         yield return request.Send();
         if (!request.isError)
@@ -114,7 +115,7 @@ public class ConnectionTesting : MonoBehaviour {
     {
         bytesOfPic = new byte[0];
 
-        UnityWebRequest textureRequest = UnityWebRequest.GetTexture("http://wallpapers.example/static/images/Baltic_Sea_Wallpaper_2560X1600.jpg");
+        UnityWebRequest textureRequest = UnityWebRequest.GetTexture(PictureURL);
 
         yield return textureRequest.Send();
         if (textureRequest.isError)
@@ -143,7 +144,7 @@ public class ConnectionTesting : MonoBehaviour {
 
     IEnumerator UseWebRequest_Picture(int level)
     {
-        UnityWebRequest pictureRequest = UnityWebRequest.GetTexture("http://wallpapers.example/static/images/Baltic_Sea_Wallpaper_2560X1600.jpg");
+        UnityWebRequest pictureRequest = UnityWebRequest.GetTexture(PictureURL);
 
         yield return pictureRequest.Send();
         if (pictureRequest.isError)
@@ -181,7 +182,7 @@ public class ConnectionTesting : MonoBehaviour {
 
     IEnumerator UseWWW(int level)
     {
-        WWW www = new WWW("http://wallpapers.example/static/images/Baltic_Sea_Wallpaper_2560X1600.jpg");
+        WWW www = new WWW(PictureURL);
         yield return www;
 
         if(string.IsNullOrEmpty(www.error))

@@ -100,7 +100,7 @@ public class EpisodeData : MonoBehaviour
         CoverPath = PD.FilePath;
         JsonData Result = new JsonData();
         SingletonMonoBehaviour<MessageSystem>.Instance.ShowMessage("Uploading Episode Cover.", false, 2);
-        yield return StartCoroutine(ComicServer.instance.UploadEpisodeCover(CoverPath, StoryBelongs.SID, EID, delegate (JsonData value) {
+        yield return StartCoroutine(ComicServer.instance.UploadEpisodeCover(CoverPath.Remove(0, 7), StoryBelongs.SID, EID, delegate (JsonData value) {
             Result = value;
         }));
         if (Result["Status"].ToString()== "Success")

@@ -146,8 +146,8 @@ public class FirstUsingGuide : MonoBehaviour
 				}
 				if (i == 2 && !ComicServer.instance.FeatureMode)
 				{
-					GameObject.Find("/OpeningCanvas/OpeningPanel/FirstUsing/Page3/Btn_Facebook").SetActive(value: false);
-					GameObject.Find("/OpeningCanvas/OpeningPanel/FirstUsing/Page3/Btn_Twitter").SetActive(value: false);
+					GameObject.Find("/OpeningCanvas/OpeningPanel/FirstUsing/Page3/Btn_Facebook")?.SetActive(value: false);
+					GameObject.Find("/OpeningCanvas/OpeningPanel/FirstUsing/Page3/Btn_Twitter")?.SetActive(value: false);
 				}
 			}
 			else
@@ -196,7 +196,7 @@ public class FirstUsingGuide : MonoBehaviour
 		Info_Login.text = string.Empty;
 		if (!ComicServer.instance.FeatureMode)
 		{
-			GameObject.Find("/OpeningCanvas/OpeningPanel/FirstUsing/Login/LoginInput/Btn_ForgotPassword").SetActive(value: false);
+			GameObject.Find("/OpeningCanvas/OpeningPanel/FirstUsing/Login/LoginInput/Btn_ForgotPassword")?.SetActive(value: false);
 		}
 		HideAllPages();
 	}

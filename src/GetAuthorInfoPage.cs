@@ -435,7 +435,7 @@ public class GetAuthorInfoPage : PanelBase
 
 		NPBinding.Sharing.ShowView(Twitterplugin, OnFinishedSharing);
 		
-		StartCoroutine(ComicServer.instance.SetFlag_Series_Forward(curAuthorInfo.AID));
+		StartCoroutine(ComicServer.instance.SetFlag_AID_Forward(curAuthorInfo.AID));
 	}
 	
 	/// <summary>
@@ -489,7 +489,7 @@ public class GetAuthorInfoPage : PanelBase
 		
 		NPBinding.Sharing.ShowView(Twitterplugin, OnFinishedSharing);
 		
-		StartCoroutine(ComicServer.instance.SetFlag_Series_Forward(curAuthorInfo.AID));
+		StartCoroutine(ComicServer.instance.SetFlag_AID_Forward(curAuthorInfo.AID));
 	}
 
 	#endregion

@@ -833,7 +833,7 @@ public class LoginSystem : SingletonMonoBehaviour<LoginSystem> {
         if (!string.IsNullOrEmpty(PortraitPath))
         {
            
-            yield return StartCoroutine(ComicServer.instance.UploadAuthorPortrait(PortraitPath, (value) =>
+            yield return StartCoroutine(ComicServer.instance.UploadAuthorPortrait(PortraitPath.Remove(0, 7), (value) =>
             {
                 result2 = value;
             }));
@@ -851,7 +851,6 @@ public class LoginSystem : SingletonMonoBehaviour<LoginSystem> {
 
                     if (CurMode != Mode.RESET_AUTHOR_INFO)
                     {
-                        CurMode = Mode.LOGIN;
                         MessageSystem.Instance.ShowMessage("Update complete", true);
                     }
                     else {
@@ -892,10 +891,7 @@ public class LoginSystem : SingletonMonoBehaviour<LoginSystem> {
             }));
             if (result["Status"].ToString() == "Success")
             {
-                if (CurMode != Mode.RESET_AUTHOR_INFO) {
-                    CurMode = Mode.LOGIN;
-                }
-                else
+                if (CurMode == Mode.RESET_AUTHOR_INFO)
                 {
                     MessageSystem.Instance.ShowMessage("Update complete", true);
                     gameObject.SetActive(false);
@@ -984,6 +980,7 @@ public class LoginSystem : SingletonMonoBehaviour<LoginSystem> {
         StreamWriter writer;
         DirectoryInfo Dir = new DirectoryInfo(Application.dataPath + "/Authors");
         FileInfo JsonFile = new FileInfo(Application.dataPath + "/ACProject/" + ComicServer.s_UID + "/" + Register_Username.text);
+        JsonFile.Directory.Create();
 
         if (!JsonFile.Exists)
         {
@@ -1057,6 +1054,7 @@ public class LoginSystem : SingletonMonoBehaviour<LoginSystem> {
         Debug.Log(sourceFile.Extension);
         Debug.Log(sourceFile.FullName);
         FileInfo desFile = new FileInfo(Application.dataPath + "/ACProject/" + ComicServer.s_UID + "/" + Register_Username.text);
+        desFile.Directory.Create();
         File.Copy(SourceFilePath, desFile.FullName, true);
     }
     public void OpenCountrySelect()

@@ -22,7 +22,7 @@ public class OfflineTest : MonoBehaviour {
     /// </summary>
     IEnumerator Run_GetAIDCover(string AID)
     {
-        WWW www = new WWW(GetStreamingAssetsPath("/AID/" + AID));
+        WWW www = new WWW(GetStreamingAssetsPath("AID/" + AID));
         yield return www;
         plane.material.mainTexture = www.texture;
     }

@@ -38,18 +38,6 @@ public class PanelManager : MonoBehaviour
 			Instance = GetComponent<PanelManager>();
 	}
 
-	void Update()
-	{
-		// The device back key leaves the episode being read, or goes back one panel.
-		if (Input.GetKeyDown(KeyCode.Escape))
-		{
-			if (ReadingPhase || (PanelRecord.Count > 0 && PanelRecord[PanelRecord.Count - 1] == EndOptionsPanel))
-				ComicBrowser.Instance.BackToStoryPage();
-			else
-				Back();
-		}
-	}
-
 	/// <summary>
 	/// Shows the panel and hides the others. With Record the panel goes to the end of
 	/// PanelRecord (moved there if it was already in it); without it, a recorded panel is returned

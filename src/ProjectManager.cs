@@ -250,6 +250,8 @@ public class ProjectManager : MonoBehaviour
         DirectoryInfo Dir = CurStoryData.DirInfo.CreateSubdirectory(NextNumber(CurStoryData.DirInfo));
         EditorCore.EC.CurStoryName = CurStoryData.DirInfo.Name;
         EpisodeData ED = CreateEpisodeData(Dir, CurStoryData);
+        // The episodes before it: SetEpisodeInfo_Create sends EpsodeCount + 1 as the new one's volume.
+        CurStoryData.EpsodeCount = Episodes.Count;
         Episodes.Add(ED);
         ArrangeRects(Episodes.Select(x => x.rectTransform), EpisodeContainer);
         ED.SaveEpisode();

@@ -246,7 +246,7 @@ public class SharingSubPanel : MonoBehaviour
 
         // The forward flag coroutine is started right after the share view is shown; it does not
         // depend on the share result.
-        StartCoroutine(ComicServer.instance.SetFlag_Series_Forward(PanelManager.Instance.AuthorInfoPanel.curAuthorInfo.AID));
+        StartCoroutine(ComicServer.instance.SetFlag_AID_Forward(PanelManager.Instance.AuthorInfoPanel.curAuthorInfo.AID));
     }
 
     public void ShareViaTW_SID(string Content)
@@ -277,7 +277,7 @@ public class SharingSubPanel : MonoBehaviour
         NPBinding.Sharing.ShowView(tweet, OnFinishedSharing);
 
         // The episode-level forward flag is set through the end options panel, while series and
-        // author shares go through ComicServer.SetFlag_Series_Forward.
+        // author shares start theirs on ComicServer directly.
         PanelManager.Instance.EndOptionsPanel.SetFlag_Episode_Forward();
     }
 

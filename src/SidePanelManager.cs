@@ -240,8 +240,8 @@ public class SidePanelManager : MonoBehaviour
         OpeningPanel.Instance.FirstUsingGuidePanel.Pages[2].SetActive(true);
         if(!ComicServer.instance.FeatureMode)
         {
-            GameObject.Find("/OpeningCanvas/OpeningPanel/FirstUsing/Page3/Btn_Facebook").SetActive(false);
-            GameObject.Find("/OpeningCanvas/OpeningPanel/FirstUsing/Page3/Btn_Twitter").SetActive(false);
+            GameObject.Find("/OpeningCanvas/OpeningPanel/FirstUsing/Page3/Btn_Facebook")?.SetActive(false);
+            GameObject.Find("/OpeningCanvas/OpeningPanel/FirstUsing/Page3/Btn_Twitter")?.SetActive(false);
         }
         PanelManager.Instance.ClientLoadingObj.GetComponent<Canvas>().sortingOrder = 4;
         TopPanelManager.Instance.ShowMenuSwich();

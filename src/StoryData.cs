@@ -98,7 +98,7 @@ public class StoryData : MonoBehaviour
         JsonData Result = new JsonData();
 
         SingletonMonoBehaviour<MessageSystem>.Instance.ShowMessage("Uploading Story Cover.", false, 2f);
-        yield return StartCoroutine(ComicServer.instance.UploadStoryCover(CoverPath, SID, (value) =>
+        yield return StartCoroutine(ComicServer.instance.UploadStoryCover(CoverPath.Remove(0, 7), SID, (value) =>
         {
             Result = value;
         }));

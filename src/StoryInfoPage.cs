@@ -767,7 +767,7 @@ public class StoryInfoPage : PanelBase
             share.Text = DescriptionShort;
             NPBinding.Sharing.ShowView(share, OnFinishedSharing);
         }
-        StartCoroutine(ComicServer.instance.SetFlag_Series_Forward(ComicBrowser.Instance.CurEpisodeEndInfo.SID));
+        StartCoroutine(ComicServer.instance.SetFlag_Series_Forward(SID));
     }
 
 

@@ -100,6 +100,7 @@ public class Viewer : MonoBehaviour
 	        Resources.UnloadUnusedAssets ();
 			CommandReader.ComNodes.Clear();
             XMLString = node.OuterXml;
+            FrameNode = node;
             Page = int.Parse(node.SelectSingleNode("child::FrameIndex").InnerText);
             
             int Count = node.SelectNodes("child::MaterialPath").Count;

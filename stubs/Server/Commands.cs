@@ -179,7 +179,7 @@ public partial class Backend
 				IssueCode(u, email);
 				return Ok().With("UID", S(u, "UID"));
 			}
-			return new JObject { ["Status"] = "Exists", ["Message"] = UserUsed, ["UID"] = S(u, "UID") };
+			return new JObject { ["Status"] = "Failed", ["Message"] = UserUsed, ["UID"] = S(u, "UID") };
 		}
 		if (name == "" || pw == "") return Fail("Error: Username and Password are required");
 		bool real = RealEmail(email);
@@ -308,6 +308,7 @@ public partial class Backend
 		var news = new JArray(((JArray)ann["News"] ?? new JArray()).OfType<JObject>().Select(n =>
 		{
 			var c = (JObject)n.DeepClone();
+			foreach (var k in new[] { "Text", "Picture", "URL", "AID", "SID" }) c[k] = S(c, k);	// the reader reads each key of an item
 			if (S(c, "Picture").StartsWith("/")) c["Picture"] = BaseUrl + S(c, "Picture");
 			return c;
 		}));
@@ -375,6 +376,8 @@ public partial class Backend
 		{
 			s = new JObject { ["ID"] = Store.NextId(st.A("series"), "ID"), ["AID"] = (int)me["UID"], ["Title"] = "", ["Language"] = "", ["Description"] = "", ["Tags"] = "", ["Price"] = 0, ["Hide"] = 1 };
 			st.A("series").Add(s);
+			// The editor's create sends Title and Description URL-escaped (edits send them plain): the text is what is kept.
+			foreach (var k in new[] { "Title", "Description" }) if (Has(q, k)) q[k] = Uri.UnescapeDataString(S(q, k).Replace('+', ' '));
 		}
 		else
 		{

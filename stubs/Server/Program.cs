@@ -122,6 +122,7 @@ public partial class Backend
 	{
 		string path = c.Request.Url.AbsolutePath.TrimEnd('/');
 		if (path.StartsWith("/Bookcase/", StringComparison.OrdinalIgnoreCase)) { SendFile(c, path.Substring(10)); return; }
+		if (path.EndsWith("/HttpServerEasySimple/android.php", StringComparison.OrdinalIgnoreCase)) { Push(c, FormFields(c.Request.Url.Query.TrimStart('?'))); return; }
 		if (c.Request.HttpMethod != "POST") { Reply(c, 404, Encoding.UTF8.GetBytes("not found"), "text/plain"); return; }
 		byte[] body;
 		using (var ms = new MemoryStream()) { c.Request.InputStream.CopyTo(ms); body = ms.ToArray(); }
@@ -197,10 +198,34 @@ public partial class Backend
 		return u != null && S(u, "Key") != "" ? u : null;
 	}
 
-	// ---- portal (XML QueryVersion) ----
+	// ---- push relay (SimpleCellHttp, GET android.php): parm=REGISTER&gcm_id=ID keeps a device; parm=SEND&Msg=..&title=.. goes to them ----
+	void Push(HttpListenerContext c, Dictionary<string, string> f)
+	{
+		string parm = Val(f, "parm"), r;
+		lock (gate)
+		{
+			var ids = st.A("push");
+			if (parm == "REGISTER" && Val(f, "gcm_id") != "" && !ids.Any(x => (string)x == Val(f, "gcm_id"))) ids.Add(Val(f, "gcm_id"));
+			st.SaveAll();
+			r = parm == "REGISTER" ? "Registered " + ids.Count + " device(s)" : parm == "SEND" ? "Sent \"" + Val(f, "title") + ": " + Val(f, "Msg") + "\" to " + ids.Count + " device(s)" : "Unknown parm " + parm;
+		}
+		Console.WriteLine("[push] " + r);
+		Reply(c, 200, Encoding.UTF8.GetBytes(r), "text/plain");
+	}
+
+	// ---- portal (XML QueryVersion; QueryServer) ----
 	void Portal(HttpListenerContext c, Dictionary<string, string> f)
 	{
 		string xml = WebUtility.UrlDecode(Val(f, "xml"));
+		if (xml.Contains("<Command>QueryServer</Command>"))
+		{
+			// The test panels' gateway query: one location, this server; asked for a location, its gateway address.
+			bool one = xml.Contains("<Location>");
+			Console.WriteLine("[portal] QueryServer" + (one ? " (a location)" : " (locations)"));
+			string g = one ? "<Location>Local</Location><Gateway>" + BaseUrl + "/socket</Gateway>" : "<Gateway><Location>Local</Location></Gateway>";
+			Reply(c, 200, Encoding.UTF8.GetBytes("<Root><Server><Status>Success</Status>" + g + "</Server></Root>"), "text/xml");
+			return;
+		}
 		bool reader = xml.Contains("<Command>QueryVersion</Command>");
 		Console.WriteLine("[portal] " + (reader ? "QueryVersion" : "QueryEditorVersion") + " -> Version " + Version);
 		string r = "<Root><Client><Status>" + (reader ? "Success" : "true") + "</Status><Version>" + Version + "</Version></Client></Root>";

@@ -82,8 +82,14 @@ public partial class Backend
 		string[] names = { "Comedy", "Fantasy", "Action", "Romance" };
 		for (int i = 0; i < names.Length; i++) tags.Add(new JObject { ["ID"] = i + 1, ["Text"] = names[i], ["Language"] = "en-us" });
 		st.O("variables")["SearchKeywordRecommend_en-us"] = "Sample";
-		st.O("announce")["News"] = new JArray(new JObject { ["Text"] = "Welcome to the test server.", ["Picture"] = "/Bookcase/News/news1.png", ["URL"] = "" });
-		st.O("announce")["Rotate"] = new JObject();
+		// The home screen's editorial picks: the promoted tags and series, the quick-report series, the weekly series by day (0 = Sunday).
+		st.O("variables")["PromoTag_en-us"] = "[\"Comedy\"]";
+		st.O("variables")["PromoTagInfo_en-us"] = "1";
+		st.O("variables")["QuickReportSID_en-us"] = "1";
+		st.O("announce")["News"] = new JArray(
+			new JObject { ["Text"] = "Welcome to the test server.", ["Picture"] = "/Bookcase/News/news1.png", ["URL"] = "", ["AID"] = "", ["SID"] = "1" },
+			new JObject { ["Text"] = "Update:Version=" + Version, ["Picture"] = "/Bookcase/News/news1.png", ["URL"] = "", ["AID"] = "", ["SID"] = "" });
+		st.O("announce")["Rotate"] = new JObject(Enumerable.Range(0, 7).Select(d => new JProperty(d.ToString(), new JArray(1))));
 		st.A("updates").Add(new JObject { ["ID"] = "1", ["Time"] = today, ["Type"] = "Info", ["Content"] = "Local test server.", ["URL"] = "", ["Hide"] = false });
 		st.A("flags");
 		st.A("mails");
@@ -105,13 +111,17 @@ public partial class Backend
 			Write(Path.Combine(ep, f + "_0.png"), bg);
 			Write(Path.Combine(ep, f + "_1.png"), fg);
 			xml.Append("<Frame><FrameIndex>" + f + "</FrameIndex>");
+			if (f == 0)	// the camera colour, as EditorFrame writes it when SetCameraColor is on
+				xml.Append("<CameraCommand><TargetCameraIndex>0</TargetCameraIndex><CommandType>ToColor</CommandType><Param><Class>Color</Class><Name>color</Name><Val>(0.200, 0.400, 0.600, 1.000)</Val></Param>" +
+					"<Param><Class>float</Class><Name>Time</Name><Val>0</Val></Param><Param><Class>float</Class><Name>Delay</Name><Val>0</Val></Param></CameraCommand>");
 			xml.Append(Cmd(-1, "AutoNext", "bool:havAutoNext:" + (f < 2 ? "True" : "False"), "float:ExtraDelayTime:0.5"));
 			xml.Append(Mat(f, 0, bg.Length) + Cmd(0, "SetPosition", "Vector2:TargetPos:(0,0)") + "<CommandCount>1</CommandCount>");
 			xml.Append(Mat(f, 1, fg.Length) + Cmd(1, "SetPosition", "Vector2:TargetPos:(-2,0)"));
 			xml.Append(Cmd(1, "MoveTo", "Vector2:TargetPos:(" + (f + 1) + ",1)", "float:Time:1", "float:Delay:0", "int:LoopTimes:1", "LoopType:LoopType:Restart", "Ease:EaseType:Linear"));
 			xml.Append(Cmd(1, "FadeTo", "float:value:" + (f == 1 ? "0.5" : "1"), "float:Time:1", "float:Delay:0.5", "int:LoopTimes:1", "LoopType:LoopType:Restart", "EaseType:ET:Linear"));
 			xml.Append(Cmd(1, "ScaleTo", "Vector2:Scale:(1.5,1.5)", "float:Time:1", "float:Delay:0", "Anchor:Anchor:MiddleCenter", "int:LoopTimes:1", "LoopType:LoopType:Yoyo", "Ease:EaseType:Linear"));
-			xml.Append("<CommandCount>4</CommandCount></Frame>");
+			if (f == 0) xml.Append(Cmd(1, "RotateTo", "float:value:90", "int:Laps:0", "float:Time:1", "float:Delay:0", "int:LoopTimes:1", "LoopType:LoopType:Restart", "EaseType:ET:Linear"));
+			xml.Append("<CommandCount>" + (f == 0 ? 5 : 4) + "</CommandCount></Frame>");
 		}
 		xml.Append("</EpisodeData>");
 		Write(Path.Combine(ep, "EpisiodeData.xml"), Encoding.UTF8.GetBytes(xml.ToString()));

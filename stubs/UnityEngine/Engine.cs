@@ -26,7 +26,7 @@ namespace UnityEngine
 		/// <summary>Set by Application.Quit and Engine.Quit.</summary>
 		public static bool QuitRequested { get; internal set; }
 
-		/// <summary>One frame: Start()s, Update, coroutines, Invokes, LateUpdate, end-of-frame coroutines, Destroy()s, scene load.</summary>
+		/// <summary>One frame: Start()s, Update, coroutines, Invokes, LateUpdate, OnGUI, end-of-frame coroutines, Destroy()s, scene load.</summary>
 		public static void RunFrame(float deltaTime = 1f / 30f)
 		{
 			Time.Advance(deltaTime);
@@ -40,6 +40,8 @@ namespace UnityEngine
 				Resume(s_Phase = 2);
 				RunInvokes();
 				Send("LateUpdate");
+				Send("OnGUI");
+				GUI.EndFrame();
 				Resume(s_Phase = 3);
 				s_Phase = 4;
 				RunDestroys();
@@ -72,6 +74,7 @@ namespace UnityEngine
 			QuitRequested = false;
 			Time.Reset();
 			Input.Reset();
+			GUI.EndFrame();
 			SceneManagement.SceneManager.Reset();
 		}
 

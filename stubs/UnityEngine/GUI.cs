@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): the immediate-mode GUI. Nothing is drawn and no control is ever
-// clicked; calls hand back what they were given.
+// Stand-in for the Unity engine (UnityEngine): the immediate-mode GUI. Nothing is drawn; calls hand back what they were
+// given. OnGUI runs once a frame; the player clicks a button with the stand-in call GUI.Click(caption).
 namespace UnityEngine
 {
 	public enum FontStyle { Normal, Bold }
@@ -36,9 +36,13 @@ namespace UnityEngine
 		public static Color color { get; set; } = Color.white;
 		public static void Label(Rect position, string text) { }
 		public static void Label(Rect position, string text, GUIStyle style) { }
-		public static bool Button(Rect position, string text) => false;
+		static string s_Click;
+		/// <summary>Stand-in: the button with this caption reports a click in the next frame's OnGUI.</summary>
+		public static void Click(string caption) { s_Click = caption; }
+		internal static void EndFrame() { s_Click = null; }
+		public static bool Button(Rect position, string text) => text != null && text == s_Click;
 		public static bool Button(Rect position, Texture image) => false;
-		public static bool Button(Rect position, string text, GUIStyle style) => false;
+		public static bool Button(Rect position, string text, GUIStyle style) => Button(position, text);
 		public static string TextField(Rect position, string text) => text;
 		public static string TextArea(Rect position, string text, int maxLength, GUIStyle style) => text;
 		public static void SetNextControlName(string name) { }

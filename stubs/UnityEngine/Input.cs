@@ -8,7 +8,7 @@ namespace UnityEngine
 	{
 		None = 0, Tab = 9, Return = 13, Escape = 27, Space = 32,
 		Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52, Alpha5 = 53, Alpha6 = 54,
-		C = 99, O = 111, LeftAlt = 308
+		C = 99, O = 111, LeftAlt = 308, Mouse0 = 323
 	}
 
 	public static class Input
@@ -20,7 +20,8 @@ namespace UnityEngine
 
 		public static bool GetKey(KeyCode key) { Begin(); return s_Held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { Begin(); return s_Held.Contains(key); }
-		public static bool GetButtonDown(string buttonName) { return false; }
+		/// <summary>"Fire1" is the left mouse button (KeyCode.Mouse0), as in Unity's default input settings.</summary>
+		public static bool GetButtonDown(string buttonName) { return buttonName == "Fire1" && GetKeyDown(KeyCode.Mouse0); }
 		public static Vector3 mousePosition { get; set; }
 		public static readonly LocationService location = new LocationService();
 		public static readonly Gyroscope gyro = new Gyroscope();

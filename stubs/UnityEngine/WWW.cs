@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): WWW and WWWForm. Real HTTP through System.Net.Http (a task started
-// in the constructor; isDone turns true when it ends) and file:// reads. A coroutine that yields a WWW waits for it.
+// in the constructor; isDone turns true when it ends) and file:// (and Android jar:file:// streaming-asset) reads. A coroutine that yields a WWW waits for it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,6 +29,10 @@ namespace UnityEngine
 			{
 				try
 				{
+					// Android's streaming assets (jar:file://<apk>!/assets/<file>) are read from Application.streamingAssetsPath.
+					int jar = url.IndexOf("!/assets/", StringComparison.Ordinal);
+					if (url.StartsWith("jar:file://", StringComparison.OrdinalIgnoreCase) && jar >= 0)
+						url = "file://" + Path.Combine(Application.streamingAssetsPath, url.Substring(jar + 9));
 					if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
 					{
 						string path = url.Substring(7);
