@@ -117,6 +117,7 @@ public static class Scenes
 		s.None("TextureData.CollectionData"); // built at run time ("Atlas - <name>"), as the viewer lays out a frame
 		s.None("MatBase.MatBaseBelong"); // set on the copies a material makes
 		s.Set<EditorCore>(e => { e.topPlane.SpriteFromText.ForceBuild(); e.topPlane.textureData.CollectionData = e.topPlane.Sprite.Collection; }); // the top plane's own sprite
+		s.Set<EditorCore>(e => e.AudioIcon = Icon()); // the picture a sound material shows
 		// The viewer plays the frames (the editor previews with it): Comic finds it by the name "ViewerPrefab".
 		s.Obj("Comic", typeof(Comic));
 		s.Obj("ViewerPrefab", typeof(Viewer));
@@ -159,7 +160,7 @@ public static class Scenes
 		s.Obj("/ViewerCanvas/TopPanel_Mask/Mask/Panel_Top/Button_Language");
 		s.Obj("/ViewerCanvas/TopPanel_Mask/Mask/Panel_Top", typeof(TopPanelManager));
 		s.Obj("/ViewerCanvas/SidePanel", typeof(SidePanelManager));
-		s.Obj("/ViewerCanvas/AnnounceNews", typeof(AnnounceNews));
+		s.Obj("/ViewerCanvas/AnnounceNews", typeof(Image), typeof(AnnounceNews)); // the pop-up's background takes the update colour
 		s.Obj("/ViewerCanvas/ViewerOptions", typeof(ViewerOptions));
 		// The viewer's page buttons (Viewer.Update presses Next for auto-next).
 		s.Set<ViewerOptions>(o => { o.Btn_Next_Info.onClick.AddListener(s.Get<ComicBrowser>().GotoNextPage); o.Btn_Prev_Info.onClick.AddListener(s.Get<ComicBrowser>().GotoPrevPage); });
@@ -184,7 +185,8 @@ public static class Scenes
 			h.NewPanel.sizeDelta = new Vector2(1040, 640);
 		});
 		// The week panel's day cards (Sunday to Saturday); the installed version that update notices compare with.
-		s.Set<RensaiInfoPanel>(r => { for (int i = 0; i < 7; i++) r.Contents.Add(s.Obj("/ViewerCanvas/Panels/RensaiInfoPanel/Day" + i, typeof(RensaiInfo)).GetComponent<RensaiInfo>()); });
+		s.Own("RensaiInfo.RensaiBtn");
+		s.Set<RensaiInfoPanel>(r => { for (int i = 0; i < 7; i++) { GameObject d = s.Obj("/ViewerCanvas/Panels/RensaiInfoPanel/Day" + i, typeof(RensaiInfo)); d.GetComponent<RectTransform>().sizeDelta = new Vector2(400, 640); r.Contents.Add(d.GetComponent<RensaiInfo>()); } });
 		s.Set<AnnounceNews>(a => a.CurBundleVersion = s.Get<ComicServer>().Version);
 
 		s.Obj("AccountManager", typeof(AccountManager));
@@ -290,6 +292,18 @@ public static class Scenes
 				b.AddComponent<ButtonBase>();
 			}
 		});
+		// The statistics header (AuthorStatistics finds its labels by path), the episode row's comment button label,
+		// the comment and mail lists' cells; the comment list, the mail viewer and sender open on a click.
+		const string Head = "/EditorProjectFinder/Head/StoryUI/AuthorStatistics";
+		s.Obj(Head, typeof(AuthorStatistics));
+		string[] labels = { "Fullname", "Rank", "Score", "Fans", "Total" };
+		foreach (string l in labels) s.Obj(Head + "/Base/Text_" + l);
+		s.Set(() => { foreach (string l in labels) s.Find(Head + "/Base/Text_" + l).AddComponent<Text>(); });
+		s.Set<ProjectManager>(pm => Child(pm.EpisodePrefab.BtnComment.gameObject, "Text").AddComponent<Text>());
+		s.Prefab("CommentViewer.cellViewPrefab", typeof(CommentViewerCell));
+		s.Prefab("MailSystem.cellViewPrefab", typeof(Mail.MailObject), typeof(Image), typeof(Button));
+		foreach (string p in new[] { "ProjectManager._CommentViewer", "MailSystem.MailViewer", "MailSystem.MailSender" })
+			s.Inactive(p);
 	}
 
 	// ---- the editor's frames: frame and material rows, the effect editors, the finder, BGM, colours ----
@@ -348,7 +362,6 @@ public static class Scenes
 		s.Set<ProjectManager>(pm => Child(pm.EpisodePrefab.BtnPublish.gameObject, "Text").AddComponent<Text>()); // the episode row's Publish label
 		s.Set<EditorCore>(e =>
 		{
-			e.AudioIcon = Icon();
 			// The colour picker: 0..255 sliders and, in its first child, the row of saved colour boxes.
 			ColorPicker c = e.ColorPicker;
 			foreach (Slider slider in new[] { c.redSlider, c.greenSlider, c.blueSlider, c.bwSlider }) slider.maxValue = 255;

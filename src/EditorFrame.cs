@@ -449,6 +449,7 @@ public class EditorFrame : MonoBehaviour
         {
             Debug.Log(EditorCore.EC.BGM_Editor._data[i].FI.FullName);
             CopyFileToTempFolder(EditorCore.EC.BGM_Editor._data[i].Path, i + "_" + i + "_BGM_" + i);
+            CopyFileToTempFolder(PictureFinder.oggToMp3(EditorCore.EC.BGM_Editor._data[i].Path), i + "_" + i + "_BGM_" + i);
         }
 
 
@@ -480,6 +481,11 @@ public class EditorFrame : MonoBehaviour
                 Debug.Log(NewPath);
             }
             CopyFileToTempFolder(NewPath, FrameID + "_" + i);
+            // A sound goes with the .mp3 beside its .ogg: the uploader and the reader take the .mp3.
+            if (Mats[i].MaterialType == MatType.Audio)
+            {
+                CopyFileToTempFolder(PictureFinder.oggToMp3(NewPath), FrameID + "_" + i);
+            }
 
             try
             {

@@ -179,7 +179,7 @@ public class GetAnnouceInfoPage : PanelBase
                 }
             }
 
-            if (haveDifference)
+            if (haveDifference || RefreshNew.Count != NewList.Count)
             {
                 Debug.Log("Refresh New list");
                 NewList = RefreshNew;
@@ -191,6 +191,7 @@ public class GetAnnouceInfoPage : PanelBase
                     {
                         Debug.Log(i);
                         NewEpisodeInfos[i].EID = NewList[i];
+                        NewEpisodeInfos[i].gameObject.SetActive(true);
                         NewEpisodeInfos[i].GetEpisodeInfo_Self();
                     }
                 }

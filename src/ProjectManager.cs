@@ -308,9 +308,9 @@ public class ProjectManager : MonoBehaviour
         XmlNodeList FrameNodes = null;
         yield return EC.StartCoroutine(EC.ReadCurXML(value => FrameNodes = value));
 
-        // The BGMs are saved as "i_i_BGM_i" files, and the StartBGM commands point at them by i.
+        // The BGMs are saved as "i_i_BGM_i" files (.ogg, with the .mp3 beside it), and the StartBGM commands point at them by i.
         EC.BGM_Editor._data.Clear();
-        foreach (FileInfo BGMFile in CurEpisodeData.DirInfo.GetFiles("*_BGM_*").OrderBy(x => x.Name))
+        foreach (FileInfo BGMFile in CurEpisodeData.DirInfo.GetFiles("*_BGM_*.ogg").OrderBy(x => x.Name))
         {
             PreviewData PD = new PreviewData();
             PD.FileName = BGMFile.Name;

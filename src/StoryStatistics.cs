@@ -113,10 +113,6 @@ public class StoryStatistics : MonoBehaviour
                     {
                         SetOldData(OldData);
                     }
-                    else
-                    {
-                        SetEmptyData();
-                    }
                 }
             }
             else

@@ -397,7 +397,7 @@ public partial class Backend
 		if (S(q, "SID") != "")
 		{
 			var s = Series(Int(q["SID"]));
-			return s == null ? Fail(NoData) : Ok().With("List", new JArray(SeriesReply(s)));
+			return s == null ? Fail(NoData).With("List", new JArray()) : Ok().With("List", new JArray(SeriesReply(s)));	// the reader counts List before it reads Status
 		}
 		string aid = S(q, "AID") != "" ? S(q, "AID") : S(q, "UID");
 		return Ok().With("List", new JArray(st.A("series").OfType<JObject>().Where(x => S(x, "AID") == aid).Select(SeriesReply)));
@@ -656,13 +656,16 @@ public partial class Backend
 
 	IEnumerable<JObject> MyMail(JObject me) => st.A("mails").OfType<JObject>().Where(m => (int)m["To"] == (int)me["UID"] || (int)m["From"] == (int)me["UID"]);
 
+	// The editor sends subject and body URL-escaped (WWW.EscapeURL); they are kept as text.
+	static string Unescape(string s) => System.Net.WebUtility.UrlDecode(s);
+
 	JObject SendMail(JObject me, JObject q)
 	{
 		int from = Int(q["From"]), to = Int(q["To"]);
 		if (from != 0 && from != (int)me["UID"]) return Fail("Error: Permission denied");
 		if (to != 0 && UserById(to.ToString()) == null) return Fail(NoUser);
 		var mails = st.A("mails");
-		var m = new JObject { ["ID"] = Store.NextId(mails, "ID"), ["From"] = from, ["To"] = to, ["Subject"] = S(q, "Subject"), ["Body"] = S(q, "Body"), ["Time"] = Now(), ["Flags"] = 0 };
+		var m = new JObject { ["ID"] = Store.NextId(mails, "ID"), ["From"] = from, ["To"] = to, ["Subject"] = Unescape(S(q, "Subject")), ["Body"] = Unescape(S(q, "Body")), ["Time"] = Now(), ["Flags"] = 0 };
 		mails.Add(m);
 		return Ok().With("ID", S(m, "ID"));
 	}
@@ -671,13 +674,13 @@ public partial class Backend
 	{
 		int uid = (int)me["UID"];
 		var list = Has(q, "From") ? MyMail(me).Where(m => (int)m["From"] == uid) : MyMail(me).Where(m => (int)m["To"] == uid);
-		return Ok().With("List", new JArray(list.Select(m => MailReply(m, false))));
+		return Ok().With("List", new JArray(list.Reverse().Select(m => MailReply(m, false))));
 	}
 
 	JObject RetrieveMail(JObject me, JObject q)
 	{
 		var mine = MyMail(me).ToList();
-		var list = Ids(q["ID"]).Select(id => mine.FirstOrDefault(m => (int)m["ID"] == id)).Where(m => m != null);
+		var list = Ids(q["ID"]).OrderBy(id => id).Select(id => mine.FirstOrDefault(m => (int)m["ID"] == id)).Where(m => m != null);
 		return Ok().With("List", new JArray(list.Select(m => MailReply(m, true))));
 	}
 

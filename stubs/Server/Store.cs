@@ -102,6 +102,7 @@ public partial class Backend
 		Write(Path.Combine(book, "News", "news1.png"), Png(64, 32, 240, 200, 120));
 		Write(Path.Combine(book, "1", "Cover.jpg"), Png(64, 64, 90, 140, 200));
 		Write(Path.Combine(book, "1", "1", "StoryCover.jpg"), Png(96, 128, 200, 90, 90));
+		Write(Path.Combine(book, "1", "1", "RotateCover.jpg"), Png(128, 96, 200, 160, 90));	// the banner of a weekly series
 		string ep = Path.Combine(book, "1", "1", "1");
 		Write(Path.Combine(ep, "EpisodeCover.jpg"), Png(96, 64, 90, 200, 120));
 		var xml = new StringBuilder("<EpisodeData>");

@@ -11,7 +11,7 @@ public class AuthoringTests
 	[Fact]
 	public void EpisodeBuiltInTheEditorIsSavedAndReopenedWithTheSameFramesAndCommands()
 	{
-		using (var h = new Harness("editor"))
+		using (var h = Editor())
 		{
 			string pictures = Pictures(h);
 			EditorCore ec = EnterNewEpisode(h);
@@ -48,7 +48,7 @@ public class AuthoringTests
 
 			ec.SaveProject();
 			string episode = Path.Combine(Application.dataPath, "ACProject", "1", "1", "1");
-			foreach (string file in new[] { "EpisiodeData.xml", "EpData.xml", "DIR.TXT", "0_0.png", "1_0.png", "2_0.png", "2_1.ogg", "0_0_BGM_0.ogg" })
+			foreach (string file in new[] { "EpisiodeData.xml", "EpData.xml", "DIR.TXT", "0_0.png", "1_0.png", "2_0.png", "2_1.ogg", "2_1.mp3", "0_0_BGM_0.ogg", "0_0_BGM_0.mp3" })
 				Assert.True(File.Exists(Path.Combine(episode, file)), file + " saved");
 			Assert.False(Directory.Exists(Path.Combine(episode, "..", "Temp")));
 			Assert.Contains("0_0.png", File.ReadAllText(Path.Combine(episode, "DIR.TXT")));
@@ -70,33 +70,35 @@ public class AuthoringTests
 			Assert.Equal(0.5f, viewer.MatOnStage[0].Alpha, 3);
 			ec.EndPreview();
 			Assert.True(EditorCore.FrameCanvas.activeSelf);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
-	// One case per effect editor: its tab, the values typed into it, and what the viewer shows when the effect has played.
-	static readonly (string Name, Action<FXEditor> Tab, Action Type, Action<MatBase> Played)[] Effects =
+	// One case per effect editor: its tab, the values typed into it, and what the viewer shows when the effect has played
+	// (with how far the material got from the centre while it played).
+	static readonly (string Name, Action<FXEditor> Tab, Action Type, Action<MatBase, float> Played)[] Effects =
 	{
 		("SetPos", fx => fx.SetOptions_SetPos(), () => { FX_SetPosEditor.SetPosEdit.destinationX.text = "120"; FX_SetPosEditor.SetPosEdit.destinationY.text = "-40"; },
-			m => Assert.Equal(new Vector3(120, -40, 0), m.transform.localPosition)),
-		("MoveTo", fx => fx.SetOptions_Move(), () => SetMove(-200, 80, 0.4f), m => Assert.Equal(new Vector3(-200, 80, 0), m.transform.localPosition)),
-		("FadeTo", fx => fx.SetOptions_Fade(), () => SetFade(0.25f, 0.4f), m => Assert.Equal(0.25f, m.Alpha, 3)),
+			(m, far) => Assert.Equal(new Vector3(120, -40, 0), m.transform.localPosition)),
+		("MoveTo", fx => fx.SetOptions_Move(), () => SetMove(-200, 80, 0.4f), (m, far) => Assert.Equal(new Vector3(-200, 80, 0), m.transform.localPosition)),
+		("FadeTo", fx => fx.SetOptions_Fade(), () => SetFade(0.25f, 0.4f), (m, far) => Assert.Equal(0.25f, m.Alpha, 3)),
 		("RotateTo", fx => fx.SetOptions_Rotation(), () => Fields(FX_RotateEditor.RotateEdit, ("InputRotation", "90"), ("InputLaps", "0"), ("InputTime", "0.4"), ("InputDelay", "0"), ("InputLoopTimes", "0")),
-			m => Assert.Equal(270f, (m.Rotation + 360f) % 360f, 2)),
+			(m, far) => Assert.Equal(270f, (m.Rotation + 360f) % 360f, 2)),
 		("ScaleTo", fx => fx.SetOptions_Scale(), () => Fields(FX_ScaleEditor.ScaleEdit, ("ScaleX", "2"), ("ScaleY", "0.5"), ("InputTime", "0.4"), ("InputDelay", "0"), ("InputLoopTimes", "0")),
-			m => Assert.Equal(new Vector3(2, 0.5f, 1), m.Scale)),
+			(m, far) => Assert.Equal(new Vector3(2, 0.5f, 1), m.Scale)),
 		("Shake", fx => fx.SetOptions_Shake(), () => Fields(FX_ShakeEditor.ShakeEdit, ("InputRangeX", "30"), ("InputRangeY", "0"), ("InputTimes", "5"), ("InputTime", "0.4"), ("InputDelay", "0")),
-			m => Assert.Equal(Vector3.zero, m.transform.localPosition)),
+			(m, far) => { Assert.InRange(far, 1f, 30f); Assert.Equal(Vector3.zero, m.transform.localPosition); }),
 		("Splash", fx => fx.SetOptions_Splash(), () => Fields(FX_SplashEditor.SplashEdit, ("InputAmount", "3"), ("InputTime", "0.3"), ("InputDelay", "0"), ("InputRangeX", "100"), ("InputRangeY", "100"), ("InputFadeTime", "0"), ("InputFadeDelay", "0"), ("InputLoopTimes", "0")),
-			m => Assert.Equal(3, m.SplashCopies.Count)),
+			(m, far) => Assert.Equal(3, m.SplashCopies.Count)),
 		("Rain", fx => fx.SetOptions_Rain(), () => Fields(FX_RainEditor.RainEdit, ("InputAmount", "4"), ("InputGeneX", "0"), ("InputGeneY", "300"), ("InputGeneRangeX", "100"), ("InputGeneRangeY", "0"), ("SpeedOffset", "0"),
 			("InputTargetX", "0"), ("InputTargetY", "-300"), ("InputTargetRangeX", "100"), ("InputTargetRangeY", "0"), ("InputTime", "0.4"), ("InputDelay", "0"), ("InputLoopTimes", "0")),
-			m => Assert.Equal(4, m.SplashCopies.Count)),
+			(m, far) => Assert.Equal(4, m.SplashCopies.Count)),
 	};
 
 	[Fact]
 	public void EachEffectEditorWeavesACommandTheViewerPlays()
 	{
-		using (var h = new Harness("editor"))
+		using (var h = Editor())
 		{
 			string pictures = Pictures(h);
 			EditorCore ec = EnterNewEpisode(h, "S");
@@ -113,8 +115,9 @@ public class AuthoringTests
 				Assert.Single(picture.Commands);
 				Assert.Equal(effect.Name == "SetPos" ? "SetPosition" : effect.Name, picture.Commands[0].CommandType);
 				ec.Frames[0].PreviewThisFrame();
-				MatBase played = Played(h).MatOnStage[0];
-				try { effect.Played(played); }
+				float far = 0;
+				MatBase played = Played(h, v => far = Math.Max(far, v.MatOnStage.Count > 0 ? v.MatOnStage[0].transform.localPosition.magnitude : 0)).MatOnStage[0];
+				try { effect.Played(played, far); }
 				catch (Exception e) { throw new Xunit.Sdk.XunitException(effect.Name + ": " + e.Message + string.Join("\n", Engine.Exceptions)); }
 				ec.EndPreview();
 			}
@@ -130,13 +133,14 @@ public class AuthoringTests
 			Assert.Equal(1, character.motionIndex);
 			Assert.Equal(1, character.expressionIndex);
 			ec.EndPreview();
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
 	[Fact]
 	public void EditorRefusesAPictureOver5MBAndAnEffectValueItCannotRead()
 	{
-		using (var h = new Harness("editor"))
+		using (var h = Editor())
 		{
 			string pictures = Pictures(h);
 			byte[] big = new Texture2D(64, 64).EncodeToPNG();
@@ -165,6 +169,13 @@ public class AuthoringTests
 	}
 
 	// ---- the author's steps ----
+
+	/// <summary>The editor's scene; no material is being edited yet (EditorCore's static outlives a test's scene).</summary>
+	static Harness Editor()
+	{
+		EditorCore.TargetMaterial = null;
+		return new Harness("editor");
+	}
 
 	/// <summary>A story and an episode made as the episode list makes them, opened in the frame editor (CurAID as the log-in sets it).</summary>
 	static EditorCore EnterNewEpisode(Harness h, string userClass = "B")
@@ -229,12 +240,12 @@ public class AuthoringTests
 			((UnityEngine.UI.InputField)editor.GetType().GetField(v.Field).GetValue(editor)).text = v.Text;
 	}
 
-	/// <summary>Waits until the viewer has loaded the previewed frame and played it to its end.</summary>
-	static Viewer Played(Harness h)
+	/// <summary>Waits until the viewer has loaded the previewed frame and played it to its end, watching it each frame.</summary>
+	static Viewer Played(Harness h, Action<Viewer> watch = null)
 	{
 		Viewer viewer = Comic.comic.GetCurViewer();
 		h.Frames(0.1f);
-		h.Until(() => viewer.Phase == ViewerPhase.LOADED && !viewer.PlayingComic, "the previewed frame played");
+		h.Until(() => { watch?.Invoke(viewer); return viewer.Phase == ViewerPhase.LOADED && !viewer.PlayingComic; }, "the previewed frame played");
 		return viewer;
 	}
 

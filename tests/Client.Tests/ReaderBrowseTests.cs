@@ -80,8 +80,7 @@ public class ReaderBrowseTests
 			h.Do("call PanelManager.SearchPanel.Search"); // an empty keyword searches nothing
 			Assert.Equal(new PanelBase[] { PanelManager.Instance.AnnouceInfoPanel }, PanelManager.Instance.PanelRecord);
 			SearchPanel search = Search(h, "Demo");
-			Assert.Equal(new[] { "Demo Author" }, search.AIDs.Select(a => a.AuthorName.text));
-			Assert.Equal("Demo Author", search.SIDs[0].Text_AuthorName.text);
+			h.Until(() => search.SIDs[0].Text_AuthorName.text == "Demo Author" && search.AIDs.Count == 1 && search.AIDs[0].AuthorName.text == "Demo Author", "the author found");
 
 			// The tags with series, each a coloured button; the recommended keyword from the server's variable.
 			h.Do("call PanelManager.ShowPanel CategoryPanel");
@@ -89,7 +88,7 @@ public class ReaderBrowseTests
 			h.Until(() => tags.CategoryBtns.Count == 2 && tags.CategoryBtns[1].Btn.image.color.Equals(tags.RectColors[1]), "the tag list");
 			Assert.Equal(new[] { "Comedy\n(1)", "Fantasy\n(1)" }, tags.CategoryBtns.Select(b => b.Txt.text));
 			Assert.Equal("Try: Sample", tags.Text_Recommend.text);
-			search.SIDs[0].Text_Title.text = "";
+			search.SIDs[0].Text_Title.text = ""; // the tag search fills the tile anew
 			h.Do("call CategoryPanel.CategoryBtns.1.SearchCategory");
 			h.Until(() => search.gameObject.activeInHierarchy && search.SIDs.Count == 1 && search.SIDs[0].Text_Title.text == "Sample Story" && search.AIDs.Count == 0, "the series with the tag");
 
@@ -120,6 +119,7 @@ public class ReaderBrowseTests
 			SearchPanel follows = PanelManager.Instance.MyFollowPanel;
 			h.Until(() => follows.gameObject.activeInHierarchy && follows.AIDs.Count == 1 && follows.AIDs[0].AuthorName.text == "Demo Author", "the followed authors");
 			Assert.False(favourites.gameObject.activeSelf);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -278,7 +278,8 @@ public class ReaderBrowseTests
 			Assert.Equal(new[] { "1" }, PrefData.FavoriteSIDs);
 			Assert.Equal(new[] { "1" }, PrefData.SubscribeSIDs);
 			Assert.Equal(new[] { "1" }, PrefData.FollowAIDs);
-			story = Open(h, "GetAnnouceInfoPage.HotSeriesInfos.0");
+			Search(h, "Sample");
+			story = Open(h, "PanelManager.SearchPanel.SIDs.0");
 			Assert.True(story.IsFavorite && story.IsSubscribe);
 		}
 	}

@@ -132,7 +132,7 @@ public class ReaderMiscTests
 	{
 		TextWriter old = Console.Out;
 		var log = new StringWriter();
-		Console.SetOut(log);
+		Console.SetOut(TextWriter.Synchronized(log)); // the backend's thread writes too
 		try { action(); }
 		finally { Console.SetOut(old); }
 		return log.ToString();

@@ -1,6 +1,7 @@
 // Small working replacement, written for this project, for the EnhancedScroller asset (EnhancedUI.EnhancedScroller):
 // ReloadData asks the delegate for the number of cells, their sizes and their views, and lays every cell out,
 // one under the other, in the scroller's content. Cell views made from a prefab are recycled on the next reload.
+// Setting the delegate reloads on the scroller's next Update.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,7 +21,14 @@ namespace EnhancedUI.EnhancedScroller
 
 	public class EnhancedScroller : MonoBehaviour
 	{
-		public IEnhancedScrollerDelegate Delegate { get; set; }
+		private IEnhancedScrollerDelegate _delegate;
+		private bool _reloadData;
+		public IEnhancedScrollerDelegate Delegate { get { return _delegate; } set { _delegate = value; _reloadData = true; } }
+
+		void Update()
+		{
+			if (_reloadData) ReloadData();
+		}
 
 		private readonly List<EnhancedScrollerCellView> _activeCells = new List<EnhancedScrollerCellView>();
 		private readonly List<EnhancedScrollerCellView> _recycledCells = new List<EnhancedScrollerCellView>();
@@ -28,6 +36,7 @@ namespace EnhancedUI.EnhancedScroller
 
 		public void ReloadData()
 		{
+			_reloadData = false;
 			foreach (EnhancedScrollerCellView cell in _activeCells)
 			{
 				if (cell == null) continue;
