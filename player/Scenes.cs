@@ -339,10 +339,10 @@ public static class Scenes
 				FXTypes[i].GetField("LI").SetValue(panel, labels[i]); // the command's label, as the weaver names it
 			}
 			fx.AudioIcon = Icon();
+			fx.gameObject.AddComponent<Canvas>(); // the drag marks below move on it
 		});
 		s.Set<FX_MoveEditor>(m => Child(m.FootageTag.gameObject, "Text").AddComponent<Text>()); // a footage tag shows its number
 		// The previews' drag marks write the fields they stand for: positions (DragMe) and sizes (DragHanldle's corner handle).
-		s.Set<FXEditor>(fx => fx.gameObject.AddComponent<Canvas>());
 		s.Set<FX_SetPosEditor>(e => e.DragImg.gameObject.AddComponent<DragMe>().m_DragOption = DragMe.DragOption.SetPos);
 		s.Set<FX_MoveEditor>(e => e.DragImg.gameObject.AddComponent<DragMe>().m_DragOption = DragMe.DragOption.Move);
 		s.Set<FX_RainEditor>(e =>
@@ -353,7 +353,7 @@ public static class Scenes
 		s.Set<FX_ScaleEditor>(e => { DragHanldle d = Handle(e.DragImg); d.Width = e.ScaleX; d.Height = e.ScaleY; });
 		s.Set<FX_ShakeEditor>(e => { DragHanldle d = Handle(e.EditableRangeImg); d.BasicImage = e.EditableImg; d.AmptiX = e.InputRangeX; d.AmptiY = e.InputRangeY; });
 		s.Set<FX_SplashEditor>(e => { DragHanldle d = Handle(e.EditableRangeImg); d.Width = e.InputRangeX; d.Height = e.InputRangeY; });
-		s.Set<FX_RainEditor>(r => // the panel's fields start at the values its defaults button gives
+		s.Set<FX_RainEditor>(r => // the panel's fields start at its default values (its Start sizes the areas from them)
 		{
 			r.InputGeneX.text = "0"; r.InputGeneY.text = "720"; r.InputGeneRangeX.text = "1280"; r.InputGeneRangeY.text = "360";
 			r.InputTargetX.text = "0"; r.InputTargetY.text = "-360"; r.InputTargetRangeX.text = "1280"; r.InputTargetRangeY.text = "128";

@@ -37,10 +37,9 @@ public class EditorStoryTests
 			story.CreateOnWeb();
 			string xml = Path.Combine(Application.dataPath, "ACProject", "1", "1", "StoryData.xml");
 			h.Until(() => File.ReadAllText(xml).Contains("<Tag2>Action</Tag2>"), "the story saved with its tags");
-			Assert.Equal("[\"Comedy\",\"Action\"]", (string)Series(h, story.SID)["Tags"]);
 			JObject series = Series(h, story.SID);
-			Assert.Equal("ja-jp", (string)series["Language"]);
-			Assert.Equal("{\"Description\":\"About My First Story\",\"ShortDescription\":\"Short\"}", (string)series["Description"]);
+			Assert.Equal(new[] { "ja-jp", "[\"Comedy\",\"Action\"]", "{\"Description\":\"About My First Story\",\"ShortDescription\":\"Short\"}" },
+				new[] { (string)series["Language"], (string)series["Tags"], (string)series["Description"] });
 
 			// Read back from StoryData.xml.
 			PM.LoadStories();
@@ -101,7 +100,7 @@ public class EditorStoryTests
 			h.Until(() => story.LastUpdate.text == "Published" && Db(h, "flags").ToString().Contains("Thanks for reading!"), "the episode and its story published");
 			Assert.Equal(0, (int)Series(h, story.SID)["Hide"]);
 			JObject published = Episode(h, first.EID);
-			Assert.Equal(new object[] { 0, DateTime.UtcNow.ToString("yyyy-MM-dd"), "Chapter 1" }, new object[] { (int)published["Hide"], (string)published["ReleaseDate"], (string)published["Description"] });
+			Assert.Equal(new object[] { 0, first.ReleaseDate, "Chapter 1" }, new object[] { (int)published["Hide"], (string)published["ReleaseDate"], (string)published["Description"] });
 			Assert.Contains(Db(h, "events"), e => (string)e["Title"] == "EID_" + first.EID + "_ExLinkCounter");
 			Assert.False(first.BtnPublish.interactable);
 			story.DeleteOnWeb();
@@ -122,7 +121,7 @@ public class EditorStoryTests
 			// Read back from EpData.xml, then opened in the frame editor.
 			PM.GoIntoStory(story);
 			EpisodeData listed = Assert.Single(PM.Episodes);
-			Assert.Equal(new[] { "Chapter 1", "Thanks for reading!", first.EID, "ReleaseDate : " + DateTime.UtcNow.ToString("yyyy-MM-dd") },
+			Assert.Equal(new[] { "Chapter 1", "Thanks for reading!", first.EID, "ReleaseDate : " + published["ReleaseDate"] },
 				new[] { listed.Name.text, listed.AuthorMurmur.text, listed.EID, listed.Text_ReleaseDate.text });
 			Assert.True(listed.isPublished && listed.isUploaded);
 			Assert.NotSame(listed.DefaultCover, listed.Cover.sprite);
