@@ -306,6 +306,7 @@ public class MatDataHandler : MonoBehaviour
 		}
 
 		XmlNodeList MainMatNodes = node.SelectNodes ("child::FileName");
+		int BGMCount = 0;
 		for (int i = 0; i < MainMatNodes.Count; i++) {
 			string matName = MainMatNodes [i].InnerText;
 			string RecyledMat = string.Empty;
@@ -323,19 +324,20 @@ public class MatDataHandler : MonoBehaviour
 					if(string.IsNullOrEmpty (ComicServer.instance.C_DownloadGateWay))
 					{
 						StartCoroutine (GetImg (ComicServer.instance.CurFileURL + "/Bookcase/" + ComicBrowser.Instance.UserPID + "/" + ComicBrowser.Instance.StoryPID + "/" 
-							+ ComicBrowser.Instance.EpisodePID + "/" + matName, i, false, string.Empty));
+							+ ComicBrowser.Instance.EpisodePID + "/" + matName, i - BGMCount, false, string.Empty));
 					}
 					else
 					{
-						StartCoroutine (GetImg (ComicBrowser.Instance.UserPID, ComicBrowser.Instance.StoryPID, ComicBrowser.Instance.EpisodePID, matName, i, false, RecyledMat));
+						StartCoroutine (GetImg (ComicBrowser.Instance.UserPID, ComicBrowser.Instance.StoryPID, ComicBrowser.Instance.EpisodePID, matName, i - BGMCount, false, RecyledMat));
 					}
 				} else {
-					StartCoroutine (GetImg (Path.Combine (LowLevelMatCacheAddress, matName), i, false, string.Empty));
+					StartCoroutine (GetImg (Path.Combine (LowLevelMatCacheAddress, matName), i - BGMCount, false, string.Empty));
 				}
 			} else {
 				// 주의!!! ogg를 mp3로 바꿔야 한다.
 				matName = matName.Replace ("ogg", "mp3");
 				StartCoroutine (GetBGM (ComicBrowser.Instance.UserPID, ComicBrowser.Instance.StoryPID, ComicBrowser.Instance.EpisodePID, matName));
+				BGMCount++;
 			}
 		}
 

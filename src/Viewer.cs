@@ -119,6 +119,7 @@ public class Viewer : MonoBehaviour
             {
                 isFrameEnded = false;
                 XmlNodeList MaterialNodes = node.SelectNodes("child::FileName");
+                int BGMCount = 0;
 
                 for (int i = 0; i < MaterialNodes.Count; i++)
                 {
@@ -143,23 +144,24 @@ public class Viewer : MonoBehaviour
                         {
                             if(string.IsNullOrEmpty(ComicServer.instance.C_DownloadGateWay))
                             {
-                                StartCoroutine(GetImg(ComicServer.instance.CurFileURL + "/Bookcase/" + ComicBrowser.Instance.UserPID + "/" + ComicBrowser.Instance.StoryPID + "/" + ComicBrowser.Instance.EpisodePID + "/" + imgPath, i, false, string.Empty, 0));
+                                StartCoroutine(GetImg(ComicServer.instance.CurFileURL + "/Bookcase/" + ComicBrowser.Instance.UserPID + "/" + ComicBrowser.Instance.StoryPID + "/" + ComicBrowser.Instance.EpisodePID + "/" + imgPath, i - BGMCount, false, string.Empty, 0));
                             }
                             else
                             {
                                 
-                                StartCoroutine(GetImg(ComicBrowser.Instance.UserPID, ComicBrowser.Instance.StoryPID, ComicBrowser.Instance.EpisodePID, imgPath, i, false, RecycleMatPath, 0));
+                                StartCoroutine(GetImg(ComicBrowser.Instance.UserPID, ComicBrowser.Instance.StoryPID, ComicBrowser.Instance.EpisodePID, imgPath, i - BGMCount, false, RecycleMatPath, 0));
                             }
                         }
                         else
                         {
-                            StartCoroutine(GetImg(Path.Combine(PathPrefix, imgPath), i, false, string.Empty, 0));
+                            StartCoroutine(GetImg(Path.Combine(PathPrefix, imgPath), i - BGMCount, false, string.Empty, 0));
                         }
                     }
                     else
                     {
                         imgPath = imgPath.Replace("ogg", "mp3");
                         StartCoroutine(GetBGM(ComicBrowser.Instance.UserPID, ComicBrowser.Instance.StoryPID, ComicBrowser.Instance.EpisodePID, imgPath));
+                        BGMCount++;
                         
                     }
                 }
@@ -174,8 +176,7 @@ public class Viewer : MonoBehaviour
                         if (string.IsNullOrEmpty(ComicServer.instance.C_DownloadGateWay))
                         {
                             // Animated materials take IDs after the plain ones (Count + i), where
-                            // Count is the number of MaterialPath nodes, so MatIDs stay unique
-                            // only while the frame's FileName and MaterialPath counts agree.
+                            // Count is the number of MaterialPath nodes.
                             StartCoroutine(GetImg(ComicServer.instance.CurFileURL + "/Bookcase/" + ComicBrowser.Instance.UserPID + "/" + ComicBrowser.Instance.StoryPID + "/" + ComicBrowser.Instance.EpisodePID + "/" + MaterialNodes[i].SelectSingleNode("child::FileName").InnerText, Count + i, true, string.Empty, 0));
                         }
                         else

@@ -71,6 +71,31 @@ public class AuthoringTests
 			ec.EndPreview();
 			Assert.True(EditorCore.FrameCanvas.activeSelf);
 			Assert.Empty(Engine.Exceptions);
+
+			// The reader plays the saved episode from the server: the BGM starts in frame 0 and ends in frame 1, the sound plays in frame 2.
+			foreach (string file in Directory.GetFiles(episode)) File.Copy(file, Path.Combine(h.Dir, "server", "Bookcase", "1", "1", "1", Path.GetFileName(file)), true);
+			Engine.Reset();
+			SceneBuilder.Setup(Path.Combine(h.Dir, "reader"), h.Url, Path.Combine(h.Dir, "settings.json"));
+			SceneBuilder.Build("reader");
+			h.Frames(1f);
+			h.Do("call FirstUsingGuide.NewUser");
+			h.Until(() => PrefData.GetString(SaveStringsOptions.User_Name) == "GUEST", "trial sign-in");
+			h.Do("call GetAnnouceInfoPage.RunGoto_SID 1");
+			h.Until(() => PanelManager.Instance.StoryInfoPanel.Episodes.Count == 1 && PanelManager.Instance.StoryInfoPanel.Episodes[0].Cover.sprite != null, "series page");
+			h.Do("call StoryInfoPage.Episodes.0.ReadEpisode");
+			viewer = ComicBrowser.Instance.V;
+			h.Until(() => viewer.Phase == ViewerPhase.LOADED && viewer.Page == 0, "frame 0 read");
+			h.Frames(1f);
+			Assert.Equal(new Vector3(200, 30, 0), viewer.MatOnStage[0].transform.localPosition);
+			BGM_Source bgm = Assert.Single(SoundSystem.Instance.BGM_AudioSourceWithVolume);
+			Assert.True(bgm.AudioSource.isPlaying);
+			h.Do("call ComicBrowser.GotoNextPage");
+			h.Until(() => viewer.Page == 1 && viewer.Phase == ViewerPhase.LOADED && !bgm.AudioSource.isPlaying, "frame 1 ending the BGM");
+			h.Until(() => viewer.isFrameEnded && ComicBrowser.Instance.PreloadDataHandler1.Phase == ViewerPhase.LOADED, "frame 2 preloaded");
+			h.Do("call ComicBrowser.GotoNextPage");
+			h.Until(() => SoundSystem.AudioSourceWithVolume.Any(s => s.isPlaying), "frame 2's sound playing");
+			Assert.Equal(0.8f, SoundSystem.AudioSourceWithVolume.First(s => s.isPlaying).volume);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -269,12 +294,12 @@ public class AuthoringTests
 		string dir = Path.Combine(h.Dir, "pictures");
 		Directory.CreateDirectory(dir);
 		File.WriteAllBytes(Path.Combine(dir, "a.png"), new Texture2D(160, 240).EncodeToPNG());
-		File.WriteAllBytes(Path.Combine(dir, "b.png"), new Texture2D(32, 32).EncodeToPNG());
+		File.WriteAllBytes(Path.Combine(dir, "b.png"), new Texture2D(64, 64).EncodeToPNG());
 		File.WriteAllBytes(Path.Combine(dir, "c.png"), new Texture2D(64, 48).EncodeToPNG());
 		foreach (string sound in new[] { "s", "m" })
 		{
 			File.WriteAllBytes(Path.Combine(dir, sound + ".ogg"), Ogg(2));
-			File.WriteAllBytes(Path.Combine(dir, sound + ".mp3"), new byte[64]);
+			File.WriteAllBytes(Path.Combine(dir, sound + ".mp3"), new byte[] { 0xFF, 0xFB, 0x90 }.Concat(new byte[31997]).ToArray()); // 2 s at 128 kbit/s
 		}
 		return dir;
 	}
