@@ -17,16 +17,16 @@ public class AuthoringTests
 			EditorCore ec = EnterNewEpisode(h);
 
 			// Three frames with a picture each, an audio material and a BGM.
-			Pick(h, ec.Frames[0].CallPictureFinder, pictures, "a.png");
+			Harness.Pick(h, ec.Frames[0].CallPictureFinder, pictures, "a.png");
 			ec.AddFrame();
 			ec.AddFrame();
 			ec.AddFrame();
 			ec.Frames[3].DeleteFrame();
-			Pick(h, ec.Frames[1].CallPictureFinder, pictures, "b.png");
-			Pick(h, ec.Frames[2].CallPictureFinder, pictures, "c.png");
-			Pick(h, ec.Frames[2].CallAudioFinder, pictures, "s.ogg");
+			Harness.Pick(h, ec.Frames[1].CallPictureFinder, pictures, "b.png");
+			Harness.Pick(h, ec.Frames[2].CallPictureFinder, pictures, "c.png");
+			Harness.Pick(h, ec.Frames[2].CallAudioFinder, pictures, "s.ogg");
 			ec.OpenBGM_System();
-			Pick(h, ec.BGM_Editor.CallPictureFinder, pictures, "m.ogg");
+			Harness.Pick(h, ec.BGM_Editor.CallPictureFinder, pictures, "m.ogg");
 			Assert.Equal(3, ec.Frames.Count);
 			Assert.Equal(MatType.Audio, ec.Frames[2].Mats[1].MaterialType);
 
@@ -74,14 +74,8 @@ public class AuthoringTests
 
 			// The reader plays the saved episode from the server: the BGM starts in frame 0 and ends in frame 1, the sound plays in frame 2.
 			foreach (string file in Directory.GetFiles(episode)) File.Copy(file, Path.Combine(h.Dir, "server", "Bookcase", "1", "1", "1", Path.GetFileName(file)), true);
-			Engine.Reset();
-			SceneBuilder.Setup(Path.Combine(h.Dir, "reader"), h.Url, Path.Combine(h.Dir, "settings.json"));
-			SceneBuilder.Build("reader");
-			h.Frames(1f);
-			h.Do("call FirstUsingGuide.NewUser");
-			h.Until(() => PrefData.GetString(SaveStringsOptions.User_Name) == "GUEST", "trial sign-in");
-			h.Do("call GetAnnouceInfoPage.RunGoto_SID 1");
-			h.Until(() => PanelManager.Instance.StoryInfoPanel.Episodes.Count == 1 && PanelManager.Instance.StoryInfoPanel.Episodes[0].Cover.sprite != null, "series page");
+			h.SwitchTo("reader");
+			h.TrialSeries("1");
 			h.Do("call StoryInfoPage.Episodes.0.ReadEpisode");
 			viewer = ComicBrowser.Instance.V;
 			h.Until(() => viewer.Phase == ViewerPhase.LOADED && viewer.Page == 0, "frame 0 read");
@@ -127,9 +121,9 @@ public class AuthoringTests
 		{
 			string pictures = Pictures(h);
 			EditorCore ec = EnterNewEpisode(h, "S");
-			Pick(h, ec.Frames[0].CallPictureFinder, pictures, "a.png");
-			Pick(h, ec.Frames[0].CallAudioFinder, pictures, "s.ogg");
-			Pick(h, ec.Frames[0].CallL2DCharaFinder, Live2D(h), "chara.moc");
+			Harness.Pick(h, ec.Frames[0].CallPictureFinder, pictures, "a.png");
+			Harness.Pick(h, ec.Frames[0].CallAudioFinder, pictures, "s.ogg");
+			Harness.Pick(h, ec.Frames[0].CallL2DCharaFinder, Live2D(h), "chara.moc");
 			MatNCommand picture = ec.Frames[0].Mats[0], sound = ec.Frames[0].Mats[1], model = ec.Frames[0].Mats[2];
 			Assert.Equal(MatType.L2D_Character, model.MaterialType);
 
@@ -172,7 +166,7 @@ public class AuthoringTests
 			File.WriteAllBytes(Path.Combine(pictures, "big.png"), big.Concat(new byte[5000000]).ToArray());
 			EditorCore ec = EnterNewEpisode(h);
 
-			Pick(h, ec.Frames[0].CallPictureFinder, pictures, "big.png");
+			Harness.Pick(h, ec.Frames[0].CallPictureFinder, pictures, "big.png");
 			Assert.Empty(ec.Frames[0].Mats);
 			Assert.Equal("Loading  failed, File size > 5MB", MessageSystem.Instance.Message.text);
 			Assert.True(ec.PF.gameObject.activeSelf);
@@ -214,24 +208,6 @@ public class AuthoringTests
 		ProjectManager.PM.Episodes[0].EditEpisode();
 		h.Frames(0.2f);
 		return EditorCore.EC;
-	}
-
-	/// <summary>Opens the finder, walks from the root drive button down the folder buttons, and loads the file's preview.</summary>
-	static void Pick(Harness h, Action open, string dir, string file)
-	{
-		open();
-		h.Frames(0.1f);
-		PictureFinder pf = EditorCore.EC.PF;
-		if (pf.curPath != dir)
-		{
-			pf.RootDriveRect.GetComponentsInChildren<FolderBtn>().First(b => b.Path == "/").RootPress();
-			foreach (string part in dir.Split('/', StringSplitOptions.RemoveEmptyEntries))
-				pf.folderBtns.First(b => b.text.text == part).PathPress();
-		}
-		h.Until(() => pf.PreviewBtns.Count == pf.FileNames.Count && pf.PreviewBtns.Any(b => b.FileName.text == file), "the previews, with " + file);
-		h.Frames(0.2f);
-		pf.PreviewBtns.First(b => b.FileName.text == file).LoadToEditor();
-		h.Frames(0.1f);
 	}
 
 	/// <summary>The material's effect button, a tab of the effect editor, the values, then OK.</summary>

@@ -16,19 +16,6 @@ public class EditorAccountTests
 
 	static string Message { get { return MessageSystem.Instance.Message.text; } }
 
-	// The backend's stored account of that user name.
-	static JObject User(Harness h, string name)
-	{
-		return JArray.Parse(File.ReadAllText(Path.Combine(h.Dir, "server", "db", "users.json"))).OfType<JObject>().First(u => (string)u["Username"] == name);
-	}
-
-	static void LogIn(Harness h, string name, string password)
-	{
-		h.Do("set LoginSystem.Login_Username.text " + name);
-		h.Do("set LoginSystem.Login_Password.text " + password);
-		h.Do("call LoginSystem.Login");
-	}
-
 	// The sign-up form filled as an author does it (country and language through their pickers) and sent.
 	static void FillSignUp(Harness h, string name, string email)
 	{
@@ -51,9 +38,9 @@ public class EditorAccountTests
 		h.Frames(0.5f);
 		FillSignUp(h, name, name + "@example.com");
 		h.Until(() => LS.CurMode == LoginSystem.Mode.AUTH_INFO, "the activation form");
-		h.Do("set LoginSystem.Auth_Code.text " + (string)User(h, name)["Code"]);
+		h.Do("set LoginSystem.Auth_Code.text " + (string)h.User(name)["Code"]);
 		h.Do("call LoginSystem.ConfirmEmail");
-		h.Until(() => LS.CurMode == LoginSystem.Mode.AUTHOR_INFO && (string)User(h, name)["Country"] == "TW", "the author profile form");
+		h.Until(() => LS.CurMode == LoginSystem.Mode.AUTHOR_INFO && (string)h.User(name)["Country"] == "TW", "the author profile form");
 	}
 
 	[Fact]
@@ -66,7 +53,7 @@ public class EditorAccountTests
 			File.WriteAllText(Path.Combine(story, "StoryData.xml"), "<Story><StoryTitle>Kept+Story</StoryTitle><Language>en-us</Language><isHide>1</isHide><SID>1</SID></Story>");
 			h.Frames(0.5f);
 			LoginSystem ls = LS;
-			LogIn(h, Backend.SeedUser, Backend.SeedPassword);
+			h.EditorLogIn(Backend.SeedUser, Backend.SeedPassword);
 			h.Until(() => !ls.gameObject.activeSelf, "the editor past the log-in");
 
 			Assert.Equal("1", ComicServer.s_UID);
@@ -85,11 +72,11 @@ public class EditorAccountTests
 		using (var h = new Harness("editor"))
 		{
 			h.Frames(0.5f);
-			LogIn(h, "author", Backend.SeedPassword);
+			h.EditorLogIn("author", Backend.SeedPassword);
 			Assert.Equal("Name must atleast has 8 characters.", LS.Login_Warning.text);
-			LogIn(h, Backend.SeedUser, "pass");
+			h.EditorLogIn(Backend.SeedUser, "pass");
 			Assert.Equal("Password must atleast has 8 characters.", LS.Login_Warning.text);
-			LogIn(h, Backend.SeedUser, "password02");
+			h.EditorLogIn(Backend.SeedUser, "password02");
 			h.Until(() => Message == "Error: Wrong password", "the wrong password message");
 			Assert.True(LS.gameObject.activeSelf);
 
@@ -114,14 +101,14 @@ public class EditorAccountTests
 			FillSignUp(h, "newauthor", "newauthor@example.com");
 			h.Until(() => LS.CurMode == LoginSystem.Mode.AUTH_INFO, "the activation form");
 			Assert.Equal("An activation code has been sent to newauthor@example.com", LS.Auth_Warning.text);
-			JObject user = User(h, "newauthor");
+			JObject user = h.User("newauthor");
 			Assert.False((bool)user["Active"]);
 			Assert.Contains("activation code for newauthor <newauthor@example.com>: " + (string)user["Code"], File.ReadAllText(Path.Combine(h.Dir, "server", "mail.log")));
 
 			h.Do("set LoginSystem.Auth_Code.text " + (string)user["Code"]);
 			h.Do("call LoginSystem.ConfirmEmail");
-			h.Until(() => LS.CurMode == LoginSystem.Mode.AUTHOR_INFO && (string)User(h, "newauthor")["Country"] == "TW", "the author profile form");
-			user = User(h, "newauthor");
+			h.Until(() => LS.CurMode == LoginSystem.Mode.AUTHOR_INFO && (string)h.User("newauthor")["Country"] == "TW", "the author profile form");
+			user = h.User("newauthor");
 			Assert.True((bool)user["Active"]);
 			Assert.Equal("en-us", (string)user["Language"]);
 			Assert.Equal("ENG", EditorCore.Language);
@@ -138,9 +125,9 @@ public class EditorAccountTests
 			FillSignUp(h, "newauthor", "newauthor@example.com");
 			h.Until(() => LS.CurMode == LoginSystem.Mode.AUTH_INFO, "the activation form");
 			h.Do("call LoginSystem.CancleRegister");
-			LogIn(h, "newauthor", "secret123");
+			h.EditorLogIn("newauthor", "secret123");
 			h.Until(() => LS.CurMode == LoginSystem.Mode.AUTH_INFO && LS.Auth_Username.text == "newauthor", "the activation form from the log-in");
-			string first = (string)User(h, "newauthor")["Code"];
+			string first = (string)h.User("newauthor")["Code"];
 
 			h.Do("set LoginSystem.Auth_Email.text later@example.com");
 			h.Do("call LoginSystem.ResendCAPCHA");
@@ -148,7 +135,7 @@ public class EditorAccountTests
 			h.Frames(0.5f);
 			Assert.Equal("(9)", LS.SendAuthCoolDownText.text);
 			Assert.False(LS.SendAuthBtn.interactable);
-			JObject user = User(h, "newauthor");
+			JObject user = h.User("newauthor");
 			Assert.NotEqual(first, (string)user["Code"]);
 
 			h.Frames(10f);
@@ -160,8 +147,8 @@ public class EditorAccountTests
 			h.Until(() => LS.CurMode == LoginSystem.Mode.LOGIN, "the log-in form");
 			Assert.Equal("newauthor", LS.Login_Username.text);
 			Assert.Equal("secret123", LS.Login_Password.text);
-			Assert.True((bool)User(h, "newauthor")["Active"]);
-			Assert.Equal("later@example.com", (string)User(h, "newauthor")["Email"]);
+			Assert.True((bool)h.User("newauthor")["Active"]);
+			Assert.Equal("later@example.com", (string)h.User("newauthor")["Email"]);
 		}
 	}
 
@@ -190,7 +177,7 @@ public class EditorAccountTests
 			h.Until(() => Message == "Register complete", "the completed sign-up");
 
 			Assert.Equal(File.ReadAllBytes(Path.Combine(pictures, "me.jpg")), File.ReadAllBytes(Path.Combine(h.Dir, "server", "Bookcase", uid, "Cover.jpg")));
-			JObject user = User(h, "newauthor");
+			JObject user = h.User("newauthor");
 			Assert.Equal("New Author", (string)user["Fullname"]);
 			JObject info = JObject.Parse((string)user["Information"]);
 			Assert.Equal("I draw comics.", (string)info["Description"]);
@@ -220,10 +207,10 @@ public class EditorAccountTests
 			h.Until(() => LS.CurMode == LoginSystem.Mode.LOGIN, "the log-in form");
 			Assert.Equal("A new password has been sent to author01@example.com", LS.Login_Warning.text);
 			Assert.Equal(Backend.SeedUser, LS.Login_Username.text);
-			string oneTime = (string)User(h, Backend.SeedUser)["OneTime"];
+			string oneTime = (string)h.User(Backend.SeedUser)["OneTime"];
 			Assert.Contains("one-time password for author01 <author01@example.com>: " + oneTime, File.ReadAllText(Path.Combine(h.Dir, "server", "mail.log")));
 
-			LogIn(h, Backend.SeedUser, oneTime);
+			h.EditorLogIn(Backend.SeedUser, oneTime);
 			h.Until(() => LS.CurMode == LoginSystem.Mode.RESET_PASSWORD, "the new password form");
 			Assert.True(LS.ResetPasswordPanel.activeSelf);
 			h.Do("set LoginSystem.Reset_NewPassword.text newpass99");
@@ -234,7 +221,7 @@ public class EditorAccountTests
 			h.Do("call LoginSystem.ResetPassword");
 			LoginSystem ls = LS;
 			h.Until(() => !ls.gameObject.activeSelf, "the editor past the log-in");
-			Assert.Equal("newpass99", (string)User(h, Backend.SeedUser)["Password"]);
+			Assert.Equal("newpass99", (string)h.User(Backend.SeedUser)["Password"]);
 			Assert.Equal("newpass99", PrefData.GetString(SaveStringsOptions.User_Password));
 		}
 	}
@@ -277,7 +264,7 @@ public class EditorAccountTests
 		{
 			h.Frames(0.5f);
 			LoginSystem ls = LS;
-			LogIn(h, Backend.SeedUser, Backend.SeedPassword);
+			h.EditorLogIn(Backend.SeedUser, Backend.SeedPassword);
 			h.Until(() => !ls.gameObject.activeSelf, "the editor past the log-in");
 
 			// The same author signs in on another machine: this editor's session key is no longer the server's.

@@ -19,7 +19,7 @@ public class EditorStoryTests
 		using (var h = new Harness("editor"))
 		{
 			string pictures = Pictures(h);
-			LogIn(h);
+			h.EditorLogIn();
 			StoryData story = NewStory(h, "My First Story");
 			Assert.Equal("My First Story", (string)Series(h, story.SID)["Title"]);
 
@@ -72,7 +72,7 @@ public class EditorStoryTests
 		using (var h = new Harness("editor"))
 		{
 			string pictures = Pictures(h);
-			LogIn(h);
+			h.EditorLogIn();
 			StoryData story = NewStory(h, "Story");
 			Pick(h, story.SelectCover, pictures, "cover.jpg");
 			h.Until(() => story.CoverPath.EndsWith("StoryCover.jpg"), "the story cover");
@@ -97,11 +97,11 @@ public class EditorStoryTests
 			first.PublishEID();
 			Assert.Equal("Once published, the episode can be read by everyone. Publish now?", Message);
 			MessageSystem.Instance.ClickConfimation(true);
-			h.Until(() => story.LastUpdate.text == "Published" && Db(h, "flags").ToString().Contains("Thanks for reading!"), "the episode and its story published");
+			h.Until(() => story.LastUpdate.text == "Published" && h.Db("flags").ToString().Contains("Thanks for reading!"), "the episode and its story published");
 			Assert.Equal(0, (int)Series(h, story.SID)["Hide"]);
 			JObject published = Episode(h, first.EID);
 			Assert.Equal(new object[] { 0, first.ReleaseDate, "Chapter 1" }, new object[] { (int)published["Hide"], (string)published["ReleaseDate"], (string)published["Description"] });
-			Assert.Contains(Db(h, "events"), e => (string)e["Title"] == "EID_" + first.EID + "_ExLinkCounter");
+			Assert.Contains(h.Db("events"), e => (string)e["Title"] == "EID_" + first.EID + "_ExLinkCounter");
 			Assert.False(first.BtnPublish.interactable);
 			story.DeleteOnWeb();
 			Assert.Equal("Can't delete a story which has published episode", Message);
@@ -138,7 +138,7 @@ public class EditorStoryTests
 		using (var h = new Harness("editor"))
 		{
 			string pictures = Pictures(h);
-			LogIn(h);
+			h.EditorLogIn();
 			NewStory(h, "Story").GotoThisStory();
 			NewEpisode(h, "Chapter 1", "").EditEpisode();
 			h.Frames(0.2f);
@@ -171,7 +171,7 @@ public class EditorStoryTests
 	{
 		using (var h = new Harness("editor"))
 		{
-			LogIn(h);
+			h.EditorLogIn();
 			h.Do("call ProjectManager.NewStory");
 			StoryData story = PM.Stories[0];
 			story.Name.text = "Story";
@@ -208,21 +208,11 @@ public class EditorStoryTests
 			story.DeleteOnWeb();
 			Assert.Equal("To Delete this story please delete all episodes under this story. ", Message);
 			Assert.NotNull(Series(h, story.SID));
-			Assert.Single(Db(h, "episodes"), e => (string)e["SID"] == story.SID);
+			Assert.Single(h.Db("episodes"), e => (string)e["SID"] == story.SID);
 		}
 	}
 
 	// ---- the steps the jobs share ----
-
-	static void LogIn(Harness h)
-	{
-		h.Frames(0.3f);
-		LoginSystem ls = Harness.Find<LoginSystem>();
-		h.Do("set LoginSystem.Login_Username.text " + Backend.SeedUser);
-		h.Do("set LoginSystem.Login_Password.text " + Backend.SeedPassword);
-		h.Do("call LoginSystem.Login");
-		h.Until(() => !ls.gameObject.activeSelf, "the editor past the log-in");
-	}
 
 	// The story list's new row, filled in and created on the server.
 	static StoryData NewStory(Harness h, string title)
@@ -270,16 +260,7 @@ public class EditorStoryTests
 		return dir;
 	}
 
-	static JArray Db(Harness h, string name)
-	{
-		// The backend writes its files between requests: a read that meets a write half done is tried again.
-		string file = Path.Combine(h.Dir, "server", "db", name + ".json");
-		for (int i = 0; ; i++)
-			try { return File.Exists(file) ? JArray.Parse(File.ReadAllText(file)) : new JArray(); }
-			catch (Exception) when (i < 5) { System.Threading.Thread.Sleep(20); }
-	}
+	static JObject Series(Harness h, string sid) { return h.Db("series").OfType<JObject>().FirstOrDefault(s => (string)s["ID"] == sid); }
 
-	static JObject Series(Harness h, string sid) { return Db(h, "series").OfType<JObject>().FirstOrDefault(s => (string)s["ID"] == sid); }
-
-	static JObject Episode(Harness h, string eid) { return Db(h, "episodes").OfType<JObject>().FirstOrDefault(e => (string)e["ID"] == eid); }
+	static JObject Episode(Harness h, string eid) { return h.Db("episodes").OfType<JObject>().FirstOrDefault(e => (string)e["ID"] == eid); }
 }

@@ -30,7 +30,7 @@ public class EditorUploadTests
 			Assert.Equal(File.ReadAllText(Path.Combine(ep.DirInfo.FullName, "EpisiodeData.xml")), File.ReadAllText(Path.Combine(served, "EpisiodeData.xml")));
 			Publish(h, ep, pictures);
 
-			SwitchTo(h, "reader");
+			h.SwitchTo("reader");
 			Viewer v = Read(h, ep.StoryBelongs.SID);
 			Assert.Equal(1, ComicBrowser.Instance.FrameXmlNodes.Count);
 			Assert.Equal(160, Assert.Single(v.MatOnStage).textureData.tex.width);
@@ -82,7 +82,7 @@ public class EditorUploadTests
 			h.Do("call ComicBrowser.LikeThisEpisode");
 			h.Until(() => PrefData.LikeEIDs.Contains("1"), "the like sent");
 
-			SwitchTo(h, "editor");
+			h.SwitchTo("editor");
 			KeptStory(false);
 			LogIn(h);
 			ProjectManager pm = ProjectManager.PM;
@@ -191,11 +191,7 @@ public class EditorUploadTests
 
 	static void LogIn(Harness h)
 	{
-		h.Frames(0.5f);
-		h.Do("set LoginSystem.Login_Username.text " + Backend.SeedUser);
-		h.Do("set LoginSystem.Login_Password.text " + Backend.SeedPassword);
-		h.Do("call LoginSystem.Login");
-		h.Until(() => !Harness.Find<LoginSystem>().gameObject.activeSelf, "the editor past the log-in");
+		h.EditorLogIn();
 		MessageSystem.Instance.CloseMessage();
 	}
 
@@ -223,7 +219,7 @@ public class EditorUploadTests
 		for (int i = 0; i < frames; i++)
 		{
 			if (i > 0) ec.AddFrame();
-			Pick(h, ec.Frames[i].CallPictureFinder, pictures, "a.png");
+			Harness.Pick(h, ec.Frames[i].CallPictureFinder, pictures, "a.png");
 		}
 		ec.SaveProject();
 		ec.BackToEpisodeList();
@@ -241,10 +237,10 @@ public class EditorUploadTests
 	static void Publish(Harness h, EpisodeData ep, string pictures)
 	{
 		ep.StoryBelongs.SelectCover();
-		Pick(h, null, pictures, "cover.jpg");
+		Harness.Pick(h, null, pictures, "cover.jpg");
 		h.Until(() => Message == Localized("StoryData_Info_StorySaved"), "the story cover uploaded");
 		ep.SelectCover();
-		Pick(h, null, pictures, "cover.jpg");
+		Harness.Pick(h, null, pictures, "cover.jpg");
 		h.Until(() => Message == Localized("Editor_Info_UploadCompleted"), "the episode cover uploaded");
 		ep.PublishEID();
 		MessageSystem.Instance.ClickConfimation(true);
@@ -272,24 +268,6 @@ public class EditorUploadTests
 			+ DateTime.Now.ToString("yyyy-MM-dd") + "</ReleaseDate><Donate>False</Donate><LastUpdate></LastUpdate></Episode>");
 	}
 
-	/// <summary>Opens the finder, walks from the root drive button down the folder buttons, and loads the file's preview.</summary>
-	static void Pick(Harness h, Action open, string dir, string file)
-	{
-		if (open != null) open();
-		h.Frames(0.1f);
-		PictureFinder pf = EditorCore.EC.PF;
-		if (pf.curPath != dir)
-		{
-			pf.RootDriveRect.GetComponentsInChildren<FolderBtn>().First(b => b.Path == "/").RootPress();
-			foreach (string part in dir.Split('/', StringSplitOptions.RemoveEmptyEntries))
-				pf.folderBtns.First(b => b.text.text == part).PathPress();
-		}
-		h.Until(() => pf.PreviewBtns.Count == pf.FileNames.Count && pf.PreviewBtns.Any(b => b.FileName.text == file), "the previews, with " + file);
-		h.Frames(0.2f);
-		pf.PreviewBtns.First(b => b.FileName.text == file).LoadToEditor();
-		h.Frames(0.1f);
-	}
-
 	static string Pictures(Harness h)
 	{
 		string dir = Path.Combine(h.Dir, "pictures");
@@ -306,23 +284,10 @@ public class EditorUploadTests
 
 	// ---- the reader's steps ----
 
-	/// <summary>The other program on the same server, with its own data folder.</summary>
-	static void SwitchTo(Harness h, string program)
-	{
-		Engine.Reset();
-		SceneBuilder.Setup(Path.Combine(h.Dir, program), h.Url, Path.Combine(h.Dir, "settings.json"));
-		SceneBuilder.Build(program);
-	}
-
 	/// <summary>The trial account, the series page, then its first episode read until its first frame shows.</summary>
 	static Viewer Read(Harness h, string sid)
 	{
-		h.Frames(1f);
-		h.Do("call FirstUsingGuide.NewUser");
-		h.Until(() => PrefData.GetString(SaveStringsOptions.User_Name) == "GUEST", "trial sign-in");
-		h.Do("call GetAnnouceInfoPage.RunGoto_SID " + sid);
-		StoryInfoPage story = PanelManager.Instance.StoryInfoPanel;
-		h.Until(() => story.Episodes.Count == 1 && story.Episodes[0].Cover.sprite != null, "series page with the episode");
+		h.TrialSeries(sid);
 		h.Do("call StoryInfoPage.Episodes.0.ReadEpisode");
 		Viewer v = ComicBrowser.Instance.V;
 		h.Until(() => v.Phase == ViewerPhase.LOADED && v.Page == 0, "frame 0 loaded");
@@ -331,22 +296,12 @@ public class EditorUploadTests
 
 	// ---- the server's state ----
 
-	/// <summary>A file of the server's state (db/NAME.json), read again when caught while the server rewrites it.</summary>
-	static JToken Db(Harness h, string name)
-	{
-		for (int i = 0; ; i++)
-		{
-			try { return JToken.Parse(File.ReadAllText(Path.Combine(h.Dir, "server", "db", name + ".json"))); }
-			catch (Exception) when (i < 20) { System.Threading.Thread.Sleep(20); }
-		}
-	}
-
 	static System.Collections.Generic.List<JObject> Comments(Harness h)
 	{
-		return Db(h, "flags").OfType<JObject>().Where(f => (string)f["Flag"] == "Comment").ToList();
+		return h.Db("flags").OfType<JObject>().Where(f => (string)f["Flag"] == "Comment").ToList();
 	}
 
-	static System.Collections.Generic.List<JObject> Mails(Harness h) { return Db(h, "mails").OfType<JObject>().ToList(); }
+	static System.Collections.Generic.List<JObject> Mails(Harness h) { return h.Db("mails").OfType<JObject>().ToList(); }
 
-	static JObject Registry(Harness h) { return (JObject)Db(h, "registry")["1"]; }
+	static JObject Registry(Harness h) { return (JObject)h.Db("registry")["1"]; }
 }

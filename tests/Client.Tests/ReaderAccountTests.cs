@@ -21,9 +21,7 @@ public class ReaderAccountTests
 
 	static void Home(Harness h, string after)
 	{
-		GetAnnouceInfoPage home = Harness.Find<GetAnnouceInfoPage>();
-		h.Until(() => home.HotList.Contains("1") && !OpeningPanel.Instance.gameObject.activeSelf, "the home screen after " + after);
-		Assert.True(home.gameObject.activeInHierarchy);
+		Assert.True(h.ReaderHome("the home screen after " + after).gameObject.activeInHierarchy);
 	}
 
 	// The language page's button i (0 en-us, 3 ja-jp), then its confirm.
@@ -36,14 +34,6 @@ public class ReaderAccountTests
 	static void Fill(Harness h, params string[] fieldsAndValues)
 	{
 		for (int i = 0; i < fieldsAndValues.Length; i += 2) h.Do("set " + fieldsAndValues[i] + ".text \"" + fieldsAndValues[i + 1] + "\"");
-	}
-
-	// The backend's stored account; it rewrites the file after each request, so a read may catch it half written.
-	static JObject User(Harness h, string name)
-	{
-		for (int i = 0; ; i++)
-			try { return JArray.Parse(File.ReadAllText(Path.Combine(h.Dir, "server", "db", "users.json"))).OfType<JObject>().SingleOrDefault(u => (string)u["Username"] == name); }
-			catch (Newtonsoft.Json.JsonReaderException) when (i < 50) { System.Threading.Thread.Sleep(10); }
 	}
 
 	// The codes and one-time passwords the backend mailed to a user, oldest first.
@@ -62,7 +52,7 @@ public class ReaderAccountTests
 			h.Do("call FirstUsingGuide.NewUser");
 			h.Until(() => g.PageIndex == 3 && PrefData.GetString(SaveStringsOptions.User_Name) == "GUEST", "the trial account");
 			string trial = PrefData.GetString(SaveStringsOptions.User_Username), uid = ComicServer.s_UID;
-			Assert.Equal("TEMP", (string)User(h, trial)["Password"]);
+			Assert.Equal("TEMP", (string)h.User(trial)["Password"]);
 			Language(h, 0);
 			Home(h, "the trial account");
 
@@ -72,10 +62,10 @@ public class ReaderAccountTests
 			h.Do("call FirstUsingGuide.SignUp");
 			h.Until(() => PrefData.GetString(SaveStringsOptions.User_Password) == "secret999" && !g.SignUpPage.activeSelf, "the trial account registered");
 			Home(h, "registering");
-			JObject u = User(h, "reader0001");
+			JObject u = h.User("reader0001");
 			Assert.Equal(uid, (string)u["UID"]);
 			Assert.Equal("New Reader", (string)u["Fullname"]);
-			Assert.Null(User(h, trial));
+			Assert.Null(h.User(trial));
 		}
 	}
 
@@ -91,7 +81,7 @@ public class ReaderAccountTests
 			h.Until(() => g.PageIndex == 3 && g.Pages[3].activeSelf && !g.SignUpPage.activeSelf, "the language page");
 			Language(h, 3);
 			Home(h, "signing up");
-			Assert.Equal("ja-jp", (string)User(h, "reader0002")["Language"]);
+			Assert.Equal("ja-jp", (string)h.User("reader0002")["Language"]);
 			Assert.Equal("ja-jp", PrefData.GetString(SaveStringsOptions.User_Language));
 		}
 	}
@@ -135,7 +125,7 @@ public class ReaderAccountTests
 			Home(h, "the log-in panel's new user");
 			string name = PrefData.GetString(SaveStringsOptions.User_Username);
 			Assert.Equal(name, Harness.Find<LoginInfoPage>().Username.text);
-			Assert.Equal(ComicServer.s_UID, (string)User(h, name)["UID"]);
+			Assert.Equal(ComicServer.s_UID, (string)h.User(name)["UID"]);
 		}
 	}
 
@@ -153,7 +143,7 @@ public class ReaderAccountTests
 			ExtraInfoManager x = OpeningPanel.Instance.ExtraInfoManager;
 			h.Until(() => x.gameObject.activeSelf, "the activation page");
 			Assert.Equal("An activation code has been sent to reader3@example.com", x.EmailInfo.text);
-			Assert.False((bool)User(h, "reader0003")["Active"]);
+			Assert.False((bool)h.User("reader0003")["Active"]);
 
 			h.Frames(10.5f);
 			h.Do("call ExtraInfoManager.ResendCAPCHA");
@@ -162,9 +152,9 @@ public class ReaderAccountTests
 			Fill(h, "ExtraInfoManager.AuthCode", Mail(h, "reader0003")[1]);
 			h.Do("call ExtraInfoManager.Input");
 			h.Until(() => !x.gameObject.activeSelf && g.PageIndex == 3, "the language page after activation");
-			Assert.True((bool)User(h, "reader0003")["Active"]);
-			Assert.Equal("reader3@example.com", (string)User(h, "reader0003")["Email"]);
-			Assert.Equal(ComicServer.s_UID, (string)User(h, "reader0003")["UID"]);
+			Assert.True((bool)h.User("reader0003")["Active"]);
+			Assert.Equal("reader3@example.com", (string)h.User("reader0003")["Email"]);
+			Assert.Equal(ComicServer.s_UID, (string)h.User("reader0003")["UID"]);
 		}
 	}
 
@@ -191,7 +181,7 @@ public class ReaderAccountTests
 			Fill(h, "ExtraInfoManager.AuthCode", Mail(h, trial)[0]);
 			h.Do("call ExtraInfoManager.Input");
 			h.Until(() => !OpeningPanel.Instance.gameObject.activeSelf && PrefData.GetString(SaveStringsOptions.User_Username) == "reader0004", "the confirmed account");
-			JObject u = User(h, "reader0004");
+			JObject u = h.User("reader0004");
 			Assert.Equal("reader4@example.com", (string)u["Email"]);
 			Assert.Equal("secret999", (string)u["Password"]);
 			Assert.Equal(ComicServer.s_UID, (string)u["UID"]);
@@ -228,7 +218,7 @@ public class ReaderAccountTests
 			Fill(h, "ResetPasswordManager.Input_Confirm", "newpass01");
 			h.Do("call ResetPasswordManager.ResetPassword");
 			Home(h, "the new password");
-			Assert.Equal("newpass01", (string)User(h, "author01")["Password"]);
+			Assert.Equal("newpass01", (string)h.User("author01")["Password"]);
 		}
 	}
 
@@ -246,8 +236,8 @@ public class ReaderAccountTests
 			h.Do("call SidePanelManager.Register");
 			h.Until(() => PrefData.GetString(SaveStringsOptions.User_Username) == "reader0005", "the registered account");
 			Assert.Equal("secret999", PrefData.GetString(SaveStringsOptions.User_Password));
-			Assert.Equal("Side Reader", (string)User(h, "reader0005")["Fullname"]);
-			Assert.Equal(ComicServer.s_UID, (string)User(h, "reader0005")["UID"]);
+			Assert.Equal("Side Reader", (string)h.User("reader0005")["Fullname"]);
+			Assert.Equal(ComicServer.s_UID, (string)h.User("reader0005")["UID"]);
 		}
 	}
 
@@ -272,7 +262,7 @@ public class ReaderAccountTests
 			Assert.True(g.Pages[3].activeSelf && !g.SignUpPage.activeSelf && g.RestartAfterSwitchLanguage);
 
 			Language(h, 1);
-			h.Until(() => (string)User(h, "author01")["Language"] == "zh-tw" && OpeningPanel.Instance.FirstUsingGuidePanel != g, "the language kept and the reader restarted");
+			h.Until(() => (string)h.User("author01")["Language"] == "zh-tw" && OpeningPanel.Instance.FirstUsingGuidePanel != g, "the language kept and the reader restarted");
 			Assert.Equal("zh-tw", PrefData.GetString(SaveStringsOptions.User_Language));
 		}
 	}
@@ -311,7 +301,7 @@ public class ReaderAccountTests
 			h.Until(() => x.EmailInfo.text == "The code or the email does not match.", "the wrong code message");
 			h.Do("call ExtraInfoManager.Close");
 			Assert.True(!x.gameObject.activeSelf && g.Pages[2].activeSelf);
-			Assert.False((bool)User(h, "reader0006")["Active"]);
+			Assert.False((bool)h.User("reader0006")["Active"]);
 		}
 	}
 }

@@ -31,13 +31,7 @@ public class ReaderBrowseTests
 		h.Until(() => g.PageIndex == 3 && g.Pages[3].activeSelf, "the language page");
 		h.Do("call FirstUsingGuide.SetLanguage FirstUsingGuide.LanguageBtns.0");
 		h.Do("call FirstUsingGuide.SetUserInfo_Language");
-		Home(h);
-	}
-
-	static void Home(Harness h)
-	{
-		GetAnnouceInfoPage home = Harness.Find<GetAnnouceInfoPage>();
-		h.Until(() => home.HotList.Contains("1") && !OpeningPanel.Instance.gameObject.activeSelf, "the home screen");
+		h.ReaderHome();
 	}
 
 	// The keyword typed in the top bar's search box, then its search button.
@@ -198,7 +192,7 @@ public class ReaderBrowseTests
 			h.Do("set FirstUsingGuide.Input_Login_Username.text " + Backend.SeedUser);
 			h.Do("set FirstUsingGuide.Input_Login_Password.text " + Backend.SeedPassword);
 			h.Do("call FirstUsingGuide.Login");
-			Home(h);
+			h.ReaderHome();
 			SidePanelManager side = SidePanelManager.Instance;
 			Assert.True(side.Btn_MyComics.gameObject.activeSelf);
 			Assert.False(side.Btn_CreateComic.gameObject.activeSelf);
@@ -273,7 +267,7 @@ public class ReaderBrowseTests
 			h.Do("set FirstUsingGuide.Input_Login_Username.text reader0102");
 			h.Do("set FirstUsingGuide.Input_Login_Password.text secret999");
 			h.Do("call FirstUsingGuide.Login");
-			Home(h);
+			h.ReaderHome();
 			Assert.Equal(uid, ComicServer.s_UID);
 			Assert.Equal(new[] { "1" }, PrefData.FavoriteSIDs);
 			Assert.Equal(new[] { "1" }, PrefData.SubscribeSIDs);

@@ -21,13 +21,7 @@ public class ReaderHomeTests
 	// The trial account through the first-use guide, up to the home screen filled with the announcement.
 	static GetAnnouceInfoPage SignIn(Harness h)
 	{
-		h.Frames(0.5f);
-		FirstUsingGuide guide = Harness.Find<FirstUsingGuide>();
-		h.Do("call FirstUsingGuide.NewUser");
-		h.Until(() => guide.PageIndex == 3, "the trial account");
-		h.Do("call FirstUsingGuide.SetLanguage FirstUsingGuide.LanguageBtns.0");
-		h.Do("call FirstUsingGuide.SetUserInfo_Language");
-		GetAnnouceInfoPage home = Harness.Find<GetAnnouceInfoPage>();
+		GetAnnouceInfoPage home = h.TrialAccount();
 		h.Until(() => home.HotSeriesInfos[0].Text_Title.text == "Sample Story" && home.RensaiInfoPanel.RensaiBtn.Text_Title.text == "Sample Story"
 			&& home.NewEpisodeInfos[0].text_Description.text == "Episode 1", "the home screen");
 		return home;
@@ -38,16 +32,6 @@ public class ReaderHomeTests
 		StoryInfoPage story = Harness.Find<StoryInfoPage>();
 		h.Until(() => story.gameObject.activeInHierarchy && story.Text_Title.text == "Sample Story" && story.Episodes.Count == 1, what);
 		return story;
-	}
-
-	// One request to the backend as another client would send it (the default key, or a session's key and UID).
-	static JObject Ask(Harness h, object request, string key = null, string iv = null, string uid = "")
-	{
-		var cc = ComicServer.instance.CC;
-		string k = cc.StringShift(key ?? ComicServer.DefaultKey, 5), v = cc.StringShift(iv ?? ComicServer.DefaultIV, 5);
-		var form = new Dictionary<string, string> { ["e"] = cc.Encrypt(JsonConvert.SerializeObject(request), k, v), ["p"] = "5", ["u"] = uid };
-		using (var http = new HttpClient())
-			return JObject.Parse(WebUtility.UrlDecode(cc.Decrypt(http.PostAsync(h.Url + "/socket", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result, k, v)));
 	}
 
 	[Fact]
@@ -86,9 +70,9 @@ public class ReaderHomeTests
 		using (var h = new Harness("reader"))
 		{
 			GetAnnouceInfoPage home = SignIn(h);
-			JObject me = Ask(h, new { Command = "SignIn", Username = Backend.SeedUser, Password = Backend.SeedPassword });
+			JObject me = h.Ask(new { Command = "SignIn", Username = Backend.SeedUser, Password = Backend.SeedPassword });
 			string uid = (string)me["UID"], key = (string)me["Key"], iv = (string)me["IV"];
-			Assert.Equal("Success", (string)Ask(h, new { Command = "SetEpisodeInfo", UID = uid, SID = "1", Description = "Episode 2", Hide = "0", ReleaseDate = DateTime.Now.ToString("yyyy-MM-dd") }, key, iv, uid)["Status"]);
+			Assert.Equal("Success", (string)h.Ask(new { Command = "SetEpisodeInfo", UID = uid, SID = "1", Description = "Episode 2", Hide = "0", ReleaseDate = DateTime.Now.ToString("yyyy-MM-dd") }, key, iv, uid)["Status"]);
 			// The home's first enable after sign-in only arms the refresh: it is left and shown again twice.
 			for (int i = 0; i < 2; i++)
 			{

@@ -58,14 +58,8 @@ public class ReaderMiscTests
 	// The reader's trial account (first-use guide: try it, pick a language) up to the filled home screen.
 	static void SignInAsTrial(Harness h)
 	{
-		h.Frames(0.5f);
-		FirstUsingGuide guide = Harness.Find<FirstUsingGuide>();
-		h.Do("call FirstUsingGuide.NewUser");
-		h.Until(() => guide.PageIndex == 3, "the trial account");
-		h.Do("call FirstUsingGuide.SetLanguage /OpeningCanvas/OpeningPanel/FirstUsing/Page4/Btn_en-us");
-		h.Do("call FirstUsingGuide.SetUserInfo_Language");
-		GetAnnouceInfoPage home = Harness.Find<GetAnnouceInfoPage>();
-		h.Until(() => home.HotList.Count > 0 && home.HotSeriesInfos[0].Text_Title.text == "Sample Story", "the home screen");
+		GetAnnouceInfoPage home = h.TrialAccount();
+		h.Until(() => home.HotSeriesInfos[0].Text_Title.text == "Sample Story", "the hot series");
 	}
 
 	// The home screen's hot series (the seeded series 1) opened on the series page.
@@ -87,38 +81,21 @@ public class ReaderMiscTests
 		return end;
 	}
 
-	// One request to the backend as another client would send it (default key, or a session's key and UID).
-	static JObject Ask(Harness h, object request, string key = null, string iv = null, string uid = "")
-	{
-		var cc = ComicServer.instance.CC;
-		string k = cc.StringShift(key ?? ComicServer.DefaultKey, 5), v = cc.StringShift(iv ?? ComicServer.DefaultIV, 5);
-		var form = new Dictionary<string, string> { ["e"] = cc.Encrypt(JsonConvert.SerializeObject(request), k, v), ["p"] = "5", ["u"] = uid };
-		using (var http = new HttpClient())
-			return JObject.Parse(WebUtility.UrlDecode(cc.Decrypt(http.PostAsync(h.Url + "/socket", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result, k, v)));
-	}
-
 	// The seeded author gives episode 1 an external link tied to a new event and turns donations on, as the editor does.
 	static string LinkEpisodeToAnEvent(Harness h)
 	{
-		JObject me = Ask(h, new { Command = "SignIn", Username = Backend.SeedUser, Password = Backend.SeedPassword });
+		JObject me = h.Ask(new { Command = "SignIn", Username = Backend.SeedUser, Password = Backend.SeedPassword });
 		string uid = (string)me["UID"], key = (string)me["Key"], iv = (string)me["IV"];
-		string eventId = (string)Ask(h, new { Command = "CreateEvent", UID = uid, Title = "Vote", Description = "Pick one" }, key, iv, uid)["EventID"];
+		string eventId = (string)h.Ask(new { Command = "CreateEvent", UID = uid, Title = "Vote", Description = "Pick one" }, key, iv, uid)["EventID"];
 		string note = JsonConvert.SerializeObject(new { Note = "Episode 1", Toggle_Donate = true, ExteranalLink = true, ExternalLinkDescription = "Vote now", ExteranalLinkURL = h.Url + "/vote", EventID = eventId });
-		Assert.Equal("Success", (string)Ask(h, new { Command = "SetEpisodeInfo", UID = uid, EID = "1", Description = note }, key, iv, uid)["Status"]);
+		Assert.Equal("Success", (string)h.Ask(new { Command = "SetEpisodeInfo", UID = uid, EID = "1", Description = note }, key, iv, uid)["Status"]);
 		return eventId;
-	}
-
-	static JArray Db(Harness h, string name)
-	{
-		try { return JArray.Parse(File.ReadAllText(Path.Combine(h.Dir, "server", "db", name + ".json"))); }
-		catch (IOException) { return new JArray(); }
-		catch (JsonException) { return new JArray(); }
 	}
 
 	// Whether the backend holds the flag (Kind A/S/E, target id, flag name) of any user.
 	static bool Flag(Harness h, string kind, int id, string flag)
 	{
-		return Db(h, "flags").Any(f => (string)f["Kind"] == kind && (int)f["ID"] == id && (string)f["Flag"] == flag);
+		return h.Db("flags").Any(f => (string)f["Kind"] == kind && (int)f["ID"] == id && (string)f["Flag"] == flag);
 	}
 
 	// SimpleCellHttp times its request out by frame time, so these frames follow the clock (as the player's do).
@@ -231,7 +208,7 @@ public class ReaderMiscTests
 			string log = Log(() => { h.Do("call EndOptions.OpenExternalLink"); h.Do("call EndOptions.OpenMessagingWebView"); });
 			Assert.Contains("Application.OpenURL: " + h.Url + "/vote", log);
 			Assert.Contains(h.Url + "/web/Comment/index.php?eid=1&uid=" + ComicServer.s_UID, log);
-			h.Until(() => Db(h, "events").Any(e => (string)e["EventID"] == eventId && e["Links"].Any(l => (string)l["UID"] == ComicServer.s_UID)), "the event link");
+			h.Until(() => h.Db("events").Any(e => (string)e["EventID"] == eventId && e["Links"].Any(l => (string)l["UID"] == ComicServer.s_UID)), "the event link");
 
 			// Donations as written: the reader holds no tokens, so the second confirmation never opens.
 			h.Do("call EndOptions.ShowDonatePanel");
@@ -258,7 +235,7 @@ public class ReaderMiscTests
 			FirstUsingGuide guide = Harness.Find<FirstUsingGuide>();
 			h.Do("call FirstUsingGuide.NextPage");
 			h.Do("call FirstUsingGuide.NextPage");
-			string users = Db(h, "users").ToString();
+			string users = h.Db("users").ToString();
 			string log = Log(() =>
 			{
 				h.Do("call FirstUsingGuide.LoginWithFB");
@@ -269,7 +246,7 @@ public class ReaderMiscTests
 			Assert.Contains("FB Error", log);
 			Assert.True(guide.Pages[2].activeInHierarchy);
 			Assert.Equal(2, guide.PageIndex);
-			Assert.Equal(users, Db(h, "users").ToString());
+			Assert.Equal(users, h.Db("users").ToString());
 		}
 	}
 
@@ -312,7 +289,7 @@ public class ReaderMiscTests
 			Assert.False(Flag(h, "S", 1, "Subscribe"));
 
 			// The same account signs in on another device: this reader's session key is no longer the server's.
-			Assert.Equal("Success", (string)Ask(h, new { Command = "SignIn", Username = PrefData.GetString(SaveStringsOptions.User_Username), Password = "TEMP" })["Status"]);
+			Assert.Equal("Success", (string)h.Ask(new { Command = "SignIn", Username = PrefData.GetString(SaveStringsOptions.User_Username), Password = "TEMP" })["Status"]);
 			PanelManager before = PanelManager.Instance;
 			// A reply under another key fails to decrypt almost always; a rare one that does not is tried again.
 			for (int i = 0; i < 3 && dialog.Message.text != "Dual Login"; i++)

@@ -13,12 +13,7 @@ public class ViewerTests
 	// The trial account, the series page (as its link opens it), then the reader taps episode 1 once its cover shows.
 	static Viewer Open(Harness h, bool waitForFrame = true)
 	{
-		h.Frames(1f);
-		h.Do("call FirstUsingGuide.NewUser");
-		h.Until(() => PrefData.GetString(SaveStringsOptions.User_Name) == "GUEST", "trial sign-in");
-		h.Do("call GetAnnouceInfoPage.RunGoto_SID 1");
-		StoryInfoPage story = PanelManager.Instance.StoryInfoPanel;
-		h.Until(() => story.Episodes.Count == 1 && story.Episodes[0].Cover.sprite != null, "series page with episode 1");
+		h.TrialSeries("1");
 		Engine.Exceptions.Clear();
 		if (!waitForFrame) File.Delete(Path.Combine(h.Dir, "server", "Bookcase", "1", "1", "1", "EpisiodeData.xml"));
 		h.Do("call StoryInfoPage.Episodes.0.ReadEpisode");
