@@ -29,14 +29,6 @@ public partial class Backend
 		"Subscribe", "Unsubscribe", "GetAddressFromIP",
 	};
 
-	// Older request names sent by the JsonData copies of the registry calls.
-	static readonly Dictionary<string, string> LegacyRegistry = new Dictionary<string, string>
-	{
-		["SetRegistryData_User_City"] = "UserData/Location/City", ["SetRegistryData_User_Email"] = "UserData/Email",
-		["SetRegistryData_User_Gender"] = "UserData/Gender", ["SetRegistryData_User_RegistryError"] = "UserData/Err",
-		["GetRegistryData_City"] = "UserData/Location/City", ["GetRegistryData_Email"] = "UserData/Email",
-	};
-
 	JObject Dispatch(string cmd, JObject q, JObject keyOwner)
 	{
 		var u = UserById(S(q, "UID"));
@@ -72,13 +64,11 @@ public partial class Backend
 			case "SetFlag": return SetFlag(me, q);
 			case "GetFlag": case "GetFlagType": return GetFlag(me, q);
 			case "GetStatisticsData": return GetStatistics(q);
-			case "GetRegistryData": case "RetRegistryData": case "GetRegistryData_City": case "GetRegistryData_Email":
-				string path = LegacyRegistry.TryGetValue(cmd, out var lp) ? lp : S(q, "Path");
-				var reg = Registry(me)[path];
+			case "GetRegistryData":
+				var reg = Registry(me)[S(q, "Path")];
 				return reg == null ? Fail(NoData) : Ok().With("Data", reg.ToString());
-			case "SetRegistryData": case "SetRegistryData_User_City": case "SetRegistryData_User_Email": case "SetRegistryData_User_Gender": case "SetRegistryData_User_RegistryError":
-				if (LegacyRegistry.TryGetValue(cmd, out var lp2)) Registry(me)[lp2] = S(q, q.Properties().Select(x => x.Name).Last(x => x != "Command" && x != "UID" && x != "ForceChina"));
-				else Registry(me)[S(q, "Path")] = S(q, "Data");
+			case "SetRegistryData":
+				Registry(me)[S(q, "Path")] = S(q, "Data");
 				return Ok();
 			case "GetUpdateInfo": case "GetVersionInfo_Editor": return Ok().With("Data", new JArray(st.A("updates")));
 			case "GetGateway":
