@@ -35,10 +35,6 @@ public class EditorLanguageSelection : MonoBehaviour {
 		}
 	}
 
-	public void Close(){
-		this.gameObject.SetActive(false);
-	}
-
 	/// <summary>
 	/// The chosen button tweens to opaque white and the rest to half alpha, over 0.3 s with
 	/// OutExpo; the receiver gets the code through GetLanguageFromSelection(string).

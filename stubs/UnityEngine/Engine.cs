@@ -10,23 +10,21 @@ namespace UnityEngine
 	public static class Engine
 	{
 		internal enum Wait { NextFrame, EndOfFrame, Child, Seconds, Condition }
-		internal sealed class Invocation { internal MonoBehaviour m_Owner; internal string m_Name; internal float m_Time; internal int m_Frame; }
 
 		internal static readonly List<GameObject> s_GameObjects = new List<GameObject>();
 		internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
 		internal static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
-		internal static readonly List<Invocation> s_Invokes = new List<Invocation>();
 		internal static readonly List<KeyValuePair<Object, float>> s_PendingDestroys = new List<KeyValuePair<Object, float>>();
 		static int s_Phase;
 
-		/// <summary>Every exception a message, coroutine or invoke threw (Unity logs them and goes on).</summary>
+		/// <summary>Every exception a message or coroutine threw (Unity logs them and goes on).</summary>
 		public static readonly List<Exception> Exceptions = new List<Exception>();
 		/// <summary>True while RunFrame runs.</summary>
 		public static bool InFrame { get; private set; }
 		/// <summary>Set by Application.Quit and Engine.Quit.</summary>
 		public static bool QuitRequested { get; internal set; }
 
-		/// <summary>One frame: Start()s, Update, coroutines, Invokes, LateUpdate, OnGUI, end-of-frame coroutines, Destroy()s, scene load.</summary>
+		/// <summary>One frame: Start()s, Update, coroutines, LateUpdate, OnGUI, end-of-frame coroutines, Destroy()s, scene load.</summary>
 		public static void RunFrame(float deltaTime = 1f / 30f)
 		{
 			Time.Advance(deltaTime);
@@ -38,7 +36,6 @@ namespace UnityEngine
 				s_Phase = 1;
 				Send("Update");
 				Resume(s_Phase = 2);
-				RunInvokes();
 				Send("LateUpdate");
 				Send("OnGUI");
 				GUI.EndFrame();
@@ -69,7 +66,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (GameObject go in s_GameObjects.Where(g => g.transform.m_Parent == null).ToArray()) go.DestroyNow();
-			s_GameObjects.Clear(); s_Behaviours.Clear(); s_Coroutines.Clear(); s_Invokes.Clear(); s_PendingDestroys.Clear();
+			s_GameObjects.Clear(); s_Behaviours.Clear(); s_Coroutines.Clear(); s_PendingDestroys.Clear();
 			Exceptions.Clear();
 			QuitRequested = false;
 			Time.Reset();
@@ -112,18 +109,6 @@ namespace UnityEngine
 				if (mb.m_Started && mb.isActiveAndEnabled) mb.SendMsg(message);
 		}
 
-		static void RunInvokes()
-		{
-			foreach (Invocation i in s_Invokes.ToArray())
-			{
-				if (!s_Invokes.Contains(i) || Time.frameCount <= i.m_Frame || Time.time < i.m_Time) continue;
-				if (i.m_Owner.m_Destroyed) { s_Invokes.Remove(i); continue; }
-				s_Invokes.Remove(i);
-				if (!i.m_Owner.SendMsg(i.m_Name))
-					Debug.LogError("Trying to Invoke method: " + i.m_Owner.GetType().Name + "." + i.m_Name + " couldn't be called.");
-			}
-		}
-
 		static void RunDestroys()
 		{
 			while (true)
@@ -140,7 +125,6 @@ namespace UnityEngine
 		{
 			s_Behaviours.Remove(mb);
 			StopCoroutines(mb, null);
-			s_Invokes.RemoveAll(i => i.m_Owner == (object)mb);
 		}
 
 		// ---- coroutines ----

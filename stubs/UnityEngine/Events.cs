@@ -14,7 +14,6 @@ namespace UnityEngine.Events
 		[NonSerialized] readonly List<Delegate> m_Listeners = new List<Delegate>();
 		protected void Add(Delegate d) { if (d != null) m_Listeners.Add(d); }
 		protected void Remove(Delegate d) { int i = m_Listeners.LastIndexOf(d); if (i >= 0) m_Listeners.RemoveAt(i); }
-		public void RemoveAllListeners() { m_Listeners.Clear(); }
 		protected Delegate[] Listeners() { return m_Listeners.ToArray(); }
 	}
 
@@ -22,7 +21,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { Add(call); }
-		public void RemoveListener(UnityAction call) { Remove(call); }
 		public void Invoke() { foreach (UnityAction a in Listeners()) a(); }
 	}
 

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public enum KeyCode
 	{
-		None = 0, Tab = 9, Return = 13, Escape = 27, Space = 32,
+		None = 0, Tab = 9, Return = 13, Escape = 27,
 		Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52, Alpha5 = 53, Alpha6 = 54,
 		C = 99, O = 111, LeftAlt = 308, Mouse0 = 323
 	}
@@ -43,8 +43,8 @@ namespace UnityEngine
 		internal static void Reset() { s_Pending.Clear(); s_Held.Clear(); s_Frame = -1; mousePosition = default(Vector3); }
 	}
 
-	public enum LocationServiceStatus { Stopped = 0, Initializing = 1, Running = 2, Failed = 3 }
-	public struct LocationInfo { public float latitude, longitude, altitude, horizontalAccuracy; public double timestamp; }
+	public enum LocationServiceStatus { Stopped = 0, Initializing = 1, Failed = 3 }
+	public struct LocationInfo { public float latitude, longitude, altitude, horizontalAccuracy; }
 
 	public class LocationService
 	{

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): MonoBehaviour (messages by reflection, coroutines, Invoke) and the
+// Stand-in for the Unity engine (UnityEngine): MonoBehaviour (messages by reflection, coroutines) and the
 // yield instructions (WaitForSeconds, WaitForEndOfFrame, AsyncOperation). Engine.cs runs them.
 using System;
 using System.Collections;
@@ -75,12 +75,6 @@ namespace UnityEngine
 		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, c => c.m_Routine == routine); }
 		public void StopCoroutine(string methodName) { }
 		public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
-
-		// ---- Invoke ----
-		public void Invoke(string methodName, float time)
-		{
-			Engine.s_Invokes.Add(new Engine.Invocation { m_Owner = this, m_Name = methodName, m_Time = Time.time + time, m_Frame = Time.frameCount });
-		}
 
 		public static void print(object message) { Debug.Log(message); }
 	}

@@ -67,7 +67,6 @@ namespace UnityEngine
 		}
 
 		// ---- Instantiate ----
-		public static Object Instantiate(Object original) { return Clone(original); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original); }
 
 		static Object Clone(Object original)

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): camera, canvas and raycasts. Nothing is rendered: these hold their values.
 namespace UnityEngine
 {
-	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+	public enum RenderMode { ScreenSpaceOverlay }
 
 	public class Camera : Behaviour
 	{

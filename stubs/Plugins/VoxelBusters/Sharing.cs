@@ -6,10 +6,7 @@ using UnityEngine;
 
 namespace VoxelBusters.NativePlugins
 {
-	public enum eShareOptions
-	{
-		UNDEFINED, MESSAGE, MAIL, FB, TWITTER, WHATSAPP
-	}
+	public enum eShareOptions { }
 
 	public enum eShareResult
 	{

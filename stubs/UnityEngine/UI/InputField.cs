@@ -5,7 +5,7 @@ namespace UnityEngine.UI
 {
 	public class InputField : Selectable
 	{
-		public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+		public enum ContentType { Standard, Alphanumeric, Password }
 		protected TouchScreenKeyboard m_Keyboard;
 		string m_Text = "";
 		Text m_TextComponent;
