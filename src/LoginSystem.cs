@@ -499,9 +499,10 @@ public class LoginSystem : SingletonMonoBehaviour<LoginSystem> {
     public void ResendCAPCHA()
     {
 
-        bool emailRegexSuccess = Regex.IsMatch(Register_Email.text, @"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z", RegexOptions.IgnoreCase);
+        bool emailRegexSuccess = Regex.IsMatch(Auth_Email.text, @"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z", RegexOptions.IgnoreCase);
         if (!emailRegexSuccess) {
-            Register_Warning.text =LanguageManager.Instance.GetLocalizedString_String ("Auth_ActivateAccount_Error_EMailFormat");
+            Auth_Warning.text =LanguageManager.Instance.GetLocalizedString_String ("Auth_ActivateAccount_Error_EMailFormat");
+            return;
         }
         if (SendAuthCoolDown > 0.0f)
         {

@@ -129,6 +129,12 @@ public class EditorAccountTests
 			h.Until(() => LS.CurMode == LoginSystem.Mode.AUTH_INFO && LS.Auth_Username.text == "newauthor", "the activation form from the log-in");
 			string first = (string)h.User("newauthor")["Code"];
 
+			// A bad address is refused on the form and nothing is sent.
+			h.Do("set LoginSystem.Auth_Email.text later@nowhere");
+			h.Do("call LoginSystem.ResendCAPCHA");
+			Assert.Equal("Please enter a valid email address.", LS.Auth_Warning.text);
+			h.Frames(0.5f);
+			Assert.Equal(first, (string)h.User("newauthor")["Code"]);
 			h.Do("set LoginSystem.Auth_Email.text later@example.com");
 			h.Do("call LoginSystem.ResendCAPCHA");
 			h.Until(() => LS.Auth_Warning.text == "An activation code has been sent to later@example.com", "the resent code");
