@@ -309,9 +309,9 @@ public partial class ComicServer : MonoBehaviour
                                 PrefData.IsAuthor = value;
                             }));
                             Debug.Log("Not Author > Lock Publish function");
-                            if (isClient == false && PrefData.IsAuthor == false)
+                            if (isClient == false)
                             {
-                                ProjectManager.PM.PublishLock = true;
+                                ProjectManager.PM.PublishLock = !PrefData.IsAuthor;
                             }
                         }
                         else

@@ -84,6 +84,15 @@ public class ProjectManager : MonoBehaviour
     }
 
     /// <summary>
+    /// The projects screen's Profile button: the author profile form, to edit it after log-in.
+    /// </summary>
+    public void ShowAuthorInfo()
+    {
+        ShowLoginSystem();
+        SingletonMonoBehaviour<LoginSystem>.Instance.CurMode = LoginSystem.Mode.RESET_AUTHOR_INFO;
+    }
+
+    /// <summary>
     /// Forgets the session and the saved password and starts the editor scene again at the login.
     /// </summary>
     public void LogOut()

@@ -198,6 +198,37 @@ public class EditorAccountTests
 	}
 
 	[Fact]
+	public void ANewAuthorLogsInEditsTheProfileFromTheProjectsAndMayPublish()
+	{
+		using (var h = new Harness("editor"))
+		{
+			SignUpAndActivate(h, "newauthor");
+			h.Do("set LoginSystem.EndRegister_Name.text \"New Author\"");
+			h.Do("set LoginSystem.Description.text \"I draw comics.\"");
+			h.Do("set LoginSystem.DescriptionShort.text Drawer");
+			h.Do("call LoginSystem.StartCompleteRegister");
+			h.Until(() => LS.CurMode == LoginSystem.Mode.LOGIN, "the completed sign-up");
+			Assert.True(ProjectManager.PM.PublishLock);
+			LoginSystem ls = LS;
+			h.Do("call LoginSystem.Login");
+			h.Until(() => !ls.gameObject.activeSelf, "the editor past the log-in");
+			Assert.False(ProjectManager.PM.PublishLock);
+
+			// The projects screen's Profile button: the profile form again, sent as an update.
+			h.Do("call ProjectManager.ShowAuthorInfo");
+			Assert.Equal(LoginSystem.Mode.RESET_AUTHOR_INFO, LS.CurMode);
+			Assert.True(ls.gameObject.activeSelf && ls.Btn_EndRegister.gameObject.activeSelf);
+			h.Do("set LoginSystem.EndRegister_Name.text \"New Name\"");
+			h.Do("set LoginSystem.Description.text \"I draw more.\"");
+			h.Do("set LoginSystem.DescriptionShort.text Drawer");
+			h.Do("call LoginSystem.StartCompleteRegister");
+			h.Until(() => !ls.gameObject.activeSelf && Message == "Update complete", "the profile updated");
+			Assert.Equal("New Name", (string)h.User("newauthor")["Fullname"]);
+			Assert.Equal("I draw more.", (string)JObject.Parse((string)h.User("newauthor")["Information"])["Description"]);
+		}
+	}
+
+	[Fact]
 	public void ForgottenPasswordIsMailedAndItsOneTimeLogInAsksForANewPassword()
 	{
 		using (var h = new Harness("editor"))
