@@ -105,7 +105,8 @@ public class ProjectManager : MonoBehaviour
     #region Stories
 
     /// <summary>
-    /// Lists every story folder of the signed-in author that holds a StoryData.xml, in number order.
+    /// Lists every story folder of the signed-in author that holds a StoryData.xml, in number order,
+    /// and starts the author's statistics and the mail inbox.
     /// </summary>
     public void LoadStories()
     {
@@ -151,6 +152,9 @@ public class ProjectManager : MonoBehaviour
         StoryMainRect.gameObject.SetActive(true);
         EpisodeMainRect.gameObject.SetActive(false);
         ArrangeRects(Stories.Select(x => x.rectTransform), StoryContainer);
+        _AuthorStatistics.SetName(PrefData.Username);
+        _AuthorStatistics.Init();
+        StartCoroutine(ComicServer.instance.ListMail(MailSys.ListMail));
     }
 
     /// <summary>

@@ -303,6 +303,7 @@ public class EditorAccountTests
 			LoginSystem ls = LS;
 			h.EditorLogIn(Backend.SeedUser, Backend.SeedPassword);
 			h.Until(() => !ls.gameObject.activeSelf, "the editor past the log-in");
+			h.Frames(1f); // the statistics and the inbox that the log-in loads
 
 			// The same author signs in on another machine: this editor's session key is no longer the server's.
 			var cc = ComicServer.instance.CC;

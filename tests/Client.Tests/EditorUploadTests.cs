@@ -88,7 +88,6 @@ public class EditorUploadTests
 			ProjectManager pm = ProjectManager.PM;
 			StoryData story = Assert.Single(pm.Stories);
 			story.ShowStoryStatistics();
-			pm._AuthorStatistics.Init();
 			pm.GoIntoStory(story);
 			EpisodeData ep = Assert.Single(pm.Episodes);
 			ep.ShowEpisodeStatistics();
@@ -184,6 +183,25 @@ public class EditorUploadTests
 			mail.Toggle_ShowInbox.isOn = false;
 			h.Until(() => mail._data_Outbox.Count == 1 && mail._data_Outbox[0].Body != null, "the outbox listed again");
 			Assert.Equal("First", mail._data_Outbox[0].Subject);
+		}
+	}
+
+	[Fact]
+	public void TheInboxListsTheMailToTheAuthorAtLogIn()
+	{
+		using (var h = new Harness("editor"))
+		{
+			LogIn(h);
+			h.Do("call MailSystem.OpenMailSystem");
+			h.Do("call MailSystem.DemoSendMail");
+			h.Until(() => Mails(h).Count == 1, "the demo mail stored");
+			h.Do("call ProjectManager.LogOut");
+			h.Frames(0.2f);
+			LogIn(h);
+			Mail.MailSystem mail = ProjectManager.PM.MailSys;
+			h.Until(() => mail._data_Inbox.Count == 1, "the inbox listed");
+			Assert.Equal("DemoSubject", mail._data_Inbox[0].Subject);
+			Assert.Equal("Administrator", mail._data_Inbox[0].From.name);
 		}
 	}
 
