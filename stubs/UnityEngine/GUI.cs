@@ -48,7 +48,7 @@ namespace UnityEngine
 		public static void SetNextControlName(string name) { }
 		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
 		public static void EndScrollView() { }
-		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) => clientRect;
+		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { func(id); return clientRect; }
 		public static void DragWindow() { }
 		public static void BringWindowToFront(int windowID) { }
 	}

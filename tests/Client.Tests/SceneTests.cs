@@ -105,6 +105,25 @@ public class SceneTests
 	}
 
 	[Fact]
+	public void PixFinderListsTheTypedFolderFromItsWindowAndCancels()
+	{
+		using (var h = Scene(typeof(PixFinder)))
+		{
+			PixFinder f = Harness.Find<PixFinder>();
+			h.Do("call GUI.Click /");
+			h.Frames(0.1f);
+			Assert.Equal(new[] { "/" }, f.UsedDir);
+			h.Do("set PixFinder.DirectoryString " + Path.Combine(h.Dir, "server", "Bookcase", "1") + "/");
+			h.Do("call GUI.Click \"" + f.DirNames[0] + "\""); // a folder button loads the folder typed in
+			h.Until(() => f.PreviewPix.Count == 1 && f.PreviewPix[0].Loaded, "the folder's picture");
+			Assert.Equal(new[] { "Cover.jpg" }, f.FileNames);
+			h.Do("call GUI.Click Cancel");
+			h.Frames(0.1f);
+			Assert.False(f.ShowFinder);
+		}
+	}
+
+	[Fact]
 	public void ColorPickerDemoPaintsTheBackgroundWithThePickedColour()
 	{
 		using (var h = Scene(typeof(ColorPickerDemo)))
