@@ -67,11 +67,9 @@ public static class Scenes
 			case "ConnectionTesting": // the picture it times is a file of this machine (the seeded author's portrait)
 				s.Set<ConnectionTesting>(c => c.PictureURL = s.Server + "/Bookcase/1/Cover.jpg");
 				break;
-			case "EvdatorServer": // reads ComicServer.PrintLogs; its portal and game addresses (static, ParadiseMode off) are this machine
+			case "EvdatorServer": // reads ComicServer.PrintLogs; its portal addresses are this machine's portal (which names the gateway)
 				Server(s);
-				foreach (string f in new[] { "Portal_URL", "Paradise_URL", "Gateway_URL", "PVP_URL", "Store_URL", "Bundle" })
-					typeof(EvdatorServer).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-						.SetValue(null, s.Server + (f == "Portal_URL" || f == "Paradise_URL" ? "/portal" : "/socket"));
+				s.Set<EvdatorServer>(e => e.Portal_URL = e.Paradise_URL = s.Server + "/portal");
 				break;
 			case "ColorPickerDemo": // the picker opens on a click; its sliders run 0..255
 				s.Inactive("ColorPickerDemo.picker");

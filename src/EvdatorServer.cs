@@ -5,8 +5,8 @@ public class EvdatorServer : MonoBehaviour {
     public string Version = "1.0.8";
     public string P_ServerDebugFlag = "0x00";
 
-    static string Portal_URL = "http://portal.example/SpiderWeb/index.php";
-    static string Paradise_URL = "http://paradise.example/SpiderWeb_Paradise/index.php";
+    public string Portal_URL = "http://portal.example/SpiderWeb/index.php";
+    public string Paradise_URL = "http://paradise.example/SpiderWeb_Paradise/index.php";
     static string Gateway_URL = "http://game.example/SoccerSniper/gateway.php";
     static string PVP_URL = "http://game.example/SoccerSniperr/pvp.php";
     static string Store_URL = "http://game.example/SoccerSniperr/store.php";

@@ -135,6 +135,7 @@ public partial class Backend
 		{
 			case "/socket": Socket(c, f); break;
 			case "/portal": Portal(c, f); break;
+			case "/gateway": Gateway(c, f); break;
 			case "/upload": Upload(c, f, files); break;
 			case "/download": Download(c, f); break;
 			default: Reply(c, 404, Encoding.UTF8.GetBytes("not found"), "text/plain"); break;
@@ -219,17 +220,30 @@ public partial class Backend
 		string xml = WebUtility.UrlDecode(Val(f, "xml"));
 		if (xml.Contains("<Command>QueryServer</Command>"))
 		{
-			// The test panels' gateway query: one location, this server; asked for a location, its gateway address.
-			bool one = xml.Contains("<Location>");
-			Console.WriteLine("[portal] QueryServer" + (one ? " (a location)" : " (locations)"));
-			string g = one ? "<Location>Local</Location><Gateway>" + BaseUrl + "/socket</Gateway>" : "<Gateway><Location>Local</Location></Gateway>";
-			Reply(c, 200, Encoding.UTF8.GetBytes("<Root><Server><Status>Success</Status>" + g + "</Server></Root>"), "text/xml");
+			// The test panels' gateway query: the game's one location, a gateway of this server (EvdatorServer's game
+			// RocketCube: the XML gateway); asked for a location, its gateway address, or Failed for one not listed.
+			var q = System.Xml.Linq.XElement.Parse(xml).Element("Server");
+			string loc = (string)q.Element("Location"), at = (string)q.Element("Game") == "RocketCube" ? "Japan" : "Local";
+			Console.WriteLine("[portal] QueryServer" + (loc != null ? " " + loc : " (locations)"));
+			string g = loc == null ? "<Status>Success</Status><Gateway><Location>" + at + "</Location></Gateway>" : loc != at ? "<Status>Failed</Status>"
+				: "<Status>Success</Status><Location>" + at + "</Location><Gateway>" + BaseUrl + (at == "Japan" ? "/gateway" : "/socket") + "</Gateway>";
+			Reply(c, 200, Encoding.UTF8.GetBytes("<Root><Server>" + g + "</Server></Root>"), "text/xml");
 			return;
 		}
 		bool reader = xml.Contains("<Command>QueryVersion</Command>");
 		Console.WriteLine("[portal] " + (reader ? "QueryVersion" : "QueryEditorVersion") + " -> Version " + Version);
 		string r = "<Root><Client><Status>" + (reader ? "Success" : "true") + "</Status><Version>" + Version + "</Version></Client></Root>";
 		Reply(c, 200, Encoding.UTF8.GetBytes(r), "text/xml");
+	}
+
+	// ---- XML gateway (EvdatorServer's Login): a sign-in to the stored accounts, its Status and session key ----
+	void Gateway(HttpListenerContext c, Dictionary<string, string> f)
+	{
+		var p = System.Xml.Linq.XElement.Parse(Val(f, "xml")).Element("Player");
+		JObject r;
+		lock (gate) { r = SignIn(new JObject { ["Username"] = (string)p.Element("Username"), ["Password"] = (string)p.Element("Password") }); st.SaveAll(); }
+		Console.WriteLine("[gateway] Login " + (string)p.Element("Username") + " -> " + S(r, "Status"));
+		Reply(c, 200, Encoding.UTF8.GetBytes("<Root><Player><Status>" + S(r, "Status") + "</Status><SK>" + S(r, "Key") + "</SK></Player></Root>"), "text/xml");
 	}
 
 	// ---- files ----

@@ -36,6 +36,22 @@ public class SceneTests
 	}
 
 	[Fact]
+	public void EvdatorServerChecksAccountsAtTheGatewayThePortalNames()
+	{
+		using (var h = Scene(typeof(EvdatorServer)))
+		{
+			h.Do("call EvdatorServer.QueryServer");
+			h.Until(() => EvdatorServer.DLString.Contains("<Player>"), "the device's account check");
+			Assert.Equal(h.Url + "/gateway", Harness.Find<EvdatorServer>().GetGatewayURL());
+			Assert.Contains("<Status>Failed</Status>", EvdatorServer.DLString);
+			h.Do("set EvdatorServer.Username author01");
+			h.Do("set EvdatorServer.Password password01");
+			h.Do("call EvdatorServer.Login");
+			h.Until(() => EvdatorServer.DLString.Contains("<Status>Success</Status>"), "the author's log-in");
+		}
+	}
+
+	[Fact]
 	public void ConnectionTestingLoadsAndScalesThePictureAndShowsTheFrameTime()
 	{
 		using (var h = Scene(typeof(ConnectionTesting)))
