@@ -35,11 +35,13 @@ public static class Program
 		}
 		if (data == null && scene != null) data = Path.Combine(Path.GetTempPath(), "player-scene");
 		if ((program == null) == (scene == null) || data == null) return Usage();
+		string notComponent = scene?.Split(',').Select(n => n.Trim()).FirstOrDefault(n => !typeof(Component).IsAssignableFrom(SceneBuilder.FindType(n)));
+		if (notComponent != null) { Console.Error.WriteLine("Not a component type: " + notComponent); return Usage(); }
 
 		SceneBuilder.Setup(data, server, settings);
 		Console.Out.WriteLine("Player: " + (program ?? "scene " + scene) + ", server " + SceneBuilder.Server + ", data " + Application.dataPath);
 		if (program != null) SceneBuilder.Build(program);
-		else SceneBuilder.Build(scene.Split(',').Select(n => SceneBuilder.FindType(n.Trim()) ?? throw new ArgumentException("No type " + n)).ToArray());
+		else SceneBuilder.Build(scene.Split(',').Select(n => SceneBuilder.FindType(n.Trim())).ToArray());
 
 		var lines = new BlockingCollection<string>();
 		var reader = new Thread(() =>
