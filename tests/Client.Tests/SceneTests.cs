@@ -36,6 +36,22 @@ public class SceneTests
 	}
 
 	[Fact]
+	public void EvdatorServerChecksAccountsAtTheGatewayThePortalNames()
+	{
+		using (var h = Scene(typeof(EvdatorServer)))
+		{
+			h.Do("call EvdatorServer.QueryServer");
+			h.Until(() => EvdatorServer.DLString.Contains("<Player>"), "the device's account check");
+			Assert.Equal(h.Url + "/gateway", Harness.Find<EvdatorServer>().GetGatewayURL());
+			Assert.Contains("<Status>Failed</Status>", EvdatorServer.DLString);
+			h.Do("set EvdatorServer.Username author01");
+			h.Do("set EvdatorServer.Password password01");
+			h.Do("call EvdatorServer.Login");
+			h.Until(() => EvdatorServer.DLString.Contains("<Status>Success</Status>"), "the author's log-in");
+		}
+	}
+
+	[Fact]
 	public void ConnectionTestingLoadsAndScalesThePictureAndShowsTheFrameTime()
 	{
 		using (var h = Scene(typeof(ConnectionTesting)))
@@ -101,6 +117,25 @@ public class SceneTests
 			h.Do("call GUI.Click \"Android Send Local Msg\"");
 			h.Frames(0.1f);
 			Assert.Equal("title: Hello , Msg: See you , ntime: 3", TestMain.MsgLog);
+		}
+	}
+
+	[Fact]
+	public void PixFinderListsTheTypedFolderFromItsWindowAndCancels()
+	{
+		using (var h = Scene(typeof(PixFinder)))
+		{
+			PixFinder f = Harness.Find<PixFinder>();
+			h.Do("call GUI.Click /");
+			h.Frames(0.1f);
+			Assert.Equal(new[] { "/" }, f.UsedDir);
+			h.Do("set PixFinder.DirectoryString " + Path.Combine(h.Dir, "server", "Bookcase", "1") + "/");
+			h.Do("call GUI.Click \"" + f.DirNames[0] + "\""); // a folder button loads the folder typed in
+			h.Until(() => f.PreviewPix.Count == 1 && f.PreviewPix[0].Loaded, "the folder's picture");
+			Assert.Equal(new[] { "Cover.jpg" }, f.FileNames);
+			h.Do("call GUI.Click Cancel");
+			h.Frames(0.1f);
+			Assert.False(f.ShowFinder);
 		}
 	}
 
