@@ -117,6 +117,7 @@ public static class Scenes
 		s.None("TextureData.CollectionData"); // built at run time ("Atlas - <name>"), as the viewer lays out a frame
 		s.None("MatBase.MatBaseBelong"); // set on the copies a material makes
 		s.Set<EditorCore>(e => { e.topPlane.SpriteFromText.ForceBuild(); e.topPlane.textureData.CollectionData = e.topPlane.Sprite.Collection; }); // the top plane's own sprite
+		s.Set<EditorCore>(e => e.topPlane.TopPlane = true); // marked as the top plane: a fade to clear does not destroy it
 		s.Set<EditorCore>(e => e.AudioIcon = Icon()); // the picture a sound material shows
 		// The viewer plays the frames (the editor previews with it): Comic finds it by the name "ViewerPrefab".
 		s.Obj("Comic", typeof(Comic));
@@ -268,6 +269,8 @@ public static class Scenes
 		s.None("ComicServer.SPM");
 		s.None("ComicServer.AccountManagerOnClient");
 		s.Inactive("ProjectManager.MailSys"); // the mail panel lists mail when the author opens it
+		// The editor's camera as the viewer's camera 0 (a previewed frame's CameraCommand ToColor targets it).
+		s.Set<Viewer>(v => { tk2dCamera k = s.Get<CanvasScalerVer2>().Camera; CameraBase c = k.gameObject.AddComponent<CameraBase>(); c.camera = k; v.CameraOnStage.Add(c); });
 		s.Set<LoginSystem>(l => l.EditorVersion = "1.0"); // the version the editor reports (GetUpdateInfo_Editor, its label)
 		LoginForms(s);
 		Authoring(s);
@@ -353,11 +356,16 @@ public static class Scenes
 		s.Set<FX_ScaleEditor>(e => { DragHanldle d = Handle(e.DragImg); d.Width = e.ScaleX; d.Height = e.ScaleY; });
 		s.Set<FX_ShakeEditor>(e => { DragHanldle d = Handle(e.EditableRangeImg); d.BasicImage = e.EditableImg; d.AmptiX = e.InputRangeX; d.AmptiY = e.InputRangeY; });
 		s.Set<FX_SplashEditor>(e => { DragHanldle d = Handle(e.EditableRangeImg); d.Width = e.InputRangeX; d.Height = e.InputRangeY; });
-		s.Set<FX_RainEditor>(r => // the panel's fields start at its default values (its Start sizes the areas from them)
+		// The panels' fields start at their default values (their ApplyDefaultParameters runs only when a command of another
+		// material is opened); Rain's Start sizes its areas from them.
+		s.Set<FX_RainEditor>(r =>
 		{
 			r.InputGeneX.text = "0"; r.InputGeneY.text = "720"; r.InputGeneRangeX.text = "1280"; r.InputGeneRangeY.text = "360";
 			r.InputTargetX.text = "0"; r.InputTargetY.text = "-360"; r.InputTargetRangeX.text = "1280"; r.InputTargetRangeY.text = "128";
+			r.InputTime.text = "1"; r.InputAmount.text = "40"; r.InputDelay.text = "0"; r.SpeedOffset.text = "0"; r.InputLoopTimes.text = "0";
 		});
+		s.Set<FX_FadeEditor>(f => { f.InputAlpha.text = "1"; f.InputTime.text = "1"; f.InputDelay.text = "0"; f.InputLoopTimes.text = "0"; });
+		s.Set<FX_RotateEditor>(r => { r.InputTime.text = "1"; r.InputDelay.text = "0"; r.InputLaps.text = "0"; r.InputLoopTimes.text = "0"; });
 		s.Set<PictureFinder>(p => { p.AudioIcon = Icon(); p.L2DCharaIcon = Icon(); });
 		s.Set<ProjectManager>(pm => Child(pm.EpisodePrefab.BtnPublish.gameObject, "Text").AddComponent<Text>()); // the episode row's Publish label
 		s.Set<EditorCore>(e =>
