@@ -864,7 +864,7 @@ public class EditorFrame : MonoBehaviour
 
             EditorCore.EC.BGM_Editor._data[tempIndex2].EndFrame = int.Parse(node.SelectNodes("descendant::Param/Val")[7].InnerText) + 1;
 
-            EditorCore.EC.BGM_Editor._data[tempIndex2].Description = node.SelectSingleNode("descendant::Description").InnerText;
+            EditorCore.EC.BGM_Editor._data[tempIndex2].Description = WWW.UnEscapeURL(node.SelectSingleNode("descendant::Description").InnerText);
 
             EditorCore.EC.BGM_Editor._data[tempIndex2].StartDelay = float.Parse(node.SelectNodes("descendant::Param/Val")[1].InnerText);
 

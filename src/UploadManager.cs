@@ -344,14 +344,14 @@ public class UploadManager : SingletonMonoBehaviour<UploadManager>
         }
 
         WWWForm postForm = new WWWForm();
-        // Extension checks are case-sensitive. ".TXT" matches DIR.TXT, but ".txt" matches nothing.
-        if (UploadList[UploadIndex].Info.Extension == ".jpg")
+        // Picture and sound extensions are compared lower-cased (the finder lists them in any case). ".TXT" matches DIR.TXT.
+        if (UploadList[UploadIndex].Info.Extension.ToLower() == ".jpg")
         {
             // These names are lowercased on upload. .xml and .TXT keep their case, so DIR.TXT is
             // stored under the same name as its entry in NotToCleanUpList.
             postForm.AddBinaryData("File", localFile.bytes, UploadList[UploadIndex].Info.Name.ToLower(), "image/jpeg");
         }
-        else if (UploadList[UploadIndex].Info.Extension == ".png")
+        else if (UploadList[UploadIndex].Info.Extension.ToLower() == ".png")
         {
             postForm.AddBinaryData("File", localFile.bytes, UploadList[UploadIndex].Info.Name.ToLower(), "image/png");
         }
@@ -359,11 +359,11 @@ public class UploadManager : SingletonMonoBehaviour<UploadManager>
         {
             postForm.AddBinaryData("File", localFile.bytes, UploadList[UploadIndex].Info.Name, "text/xml");
         }
-        else if (UploadList[UploadIndex].Info.Extension == ".mp3")
+        else if (UploadList[UploadIndex].Info.Extension.ToLower() == ".mp3")
         {
             postForm.AddBinaryData("File", localFile.bytes, UploadList[UploadIndex].Info.Name.ToLower(), "audio/mp3");
         }
-        else if (UploadList[UploadIndex].Info.Extension == ".ogg")
+        else if (UploadList[UploadIndex].Info.Extension.ToLower() == ".ogg")
         {
             postForm.AddBinaryData("File", localFile.bytes, UploadList[UploadIndex].Info.Name.ToLower(), "audio/ogg");
         }

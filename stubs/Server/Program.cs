@@ -233,6 +233,7 @@ public partial class Backend
 	}
 
 	// ---- files ----
+	// Names match stored files without regard to case (an upload sends "0_0_bgm_0.mp3" for the XML's "0_0_BGM_0.mp3").
 	string BookcasePath(string rel)
 	{
 		rel = WebUtility.UrlDecode(rel.Split('?')[0]);
@@ -240,7 +241,10 @@ public partial class Backend
 		if (b >= 0) rel = rel.Substring(b + 10);
 		var parts = rel.Split('/', StringSplitOptions.RemoveEmptyEntries);
 		if (parts.Length == 0 || parts.Any(x => x == ".." || x == "." || x.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)) return null;
-		return Path.Combine(new[] { Dir, "Bookcase" }.Concat(parts).ToArray());
+		string path = Path.Combine(Dir, "Bookcase");
+		foreach (string x in parts)
+			path = (Directory.Exists(path) ? Directory.EnumerateFileSystemEntries(path).FirstOrDefault(e => string.Equals(Path.GetFileName(e), x, StringComparison.OrdinalIgnoreCase)) : null) ?? Path.Combine(path, x);
+		return path;
 	}
 
 	void SendFile(HttpListenerContext c, string rel)
@@ -286,7 +290,7 @@ public partial class Backend
 			else
 			{
 				Directory.CreateDirectory(dir);
-				File.WriteAllBytes(Path.Combine(dir, fname), files["File"].data);
+				File.WriteAllBytes(BookcasePath(loc + "/" + fname), files["File"].data);
 				r = Ok();
 			}
 		}

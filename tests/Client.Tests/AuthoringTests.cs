@@ -211,7 +211,7 @@ public class AuthoringTests
 	}
 
 	/// <summary>The material's effect button, a tab of the effect editor, the values, then OK.</summary>
-	static void AddEffect(Harness h, MatNCommand mat, Action<FXEditor> tab, Action type)
+	internal static void AddEffect(Harness h, MatNCommand mat, Action<FXEditor> tab, Action type)
 	{
 		int before = mat.Commands.Count;
 		mat.EditorMat.CallFXEditor();
@@ -242,7 +242,7 @@ public class AuthoringTests
 	}
 
 	/// <summary>Waits until the viewer has loaded the previewed frame and played it to its end, watching it each frame.</summary>
-	static Viewer Played(Harness h, Action<Viewer> watch = null)
+	internal static Viewer Played(Harness h, Action<Viewer> watch = null)
 	{
 		Viewer viewer = Comic.comic.GetCurViewer();
 		h.Frames(0.1f);
@@ -251,7 +251,7 @@ public class AuthoringTests
 	}
 
 	/// <summary>What the editor holds: each frame's settings, materials and their commands, and the BGMs.</summary>
-	static string Snapshot(EditorCore ec)
+	internal static string Snapshot(EditorCore ec)
 	{
 		var lines = new List<string>();
 		foreach (EditorFrame f in ec.Frames)
@@ -300,7 +300,7 @@ public class AuthoringTests
 	}
 
 	/// <summary>An OGG of the given seconds as far as its headers say: the Vorbis rate and the last page's sample position.</summary>
-	static byte[] Ogg(int seconds)
+	internal static byte[] Ogg(int seconds)
 	{
 		var b = new List<byte>();
 		b.AddRange(System.Text.Encoding.ASCII.GetBytes("OggS"));

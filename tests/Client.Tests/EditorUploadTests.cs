@@ -38,6 +38,64 @@ public class EditorUploadTests
 	}
 
 	[Fact]
+	public void EpisodeWithEffectsAtTheirStartValuesACameraColourAndADescribedBGMIsPreviewedUploadedAndPlayed()
+	{
+		using (var h = new Harness("editor"))
+		{
+			EditorCore.TargetMaterial = null;
+			string pictures = Pictures(h);
+			File.Copy(Path.Combine(pictures, "a.png"), Path.Combine(pictures, "WAVE.PNG"));
+			File.WriteAllBytes(Path.Combine(pictures, "m.ogg"), AuthoringTests.Ogg(2));
+			File.WriteAllBytes(Path.Combine(pictures, "m.mp3"), new byte[] { 0xFF, 0xFB, 0x90 }.Concat(new byte[31997]).ToArray());
+			LogIn(h);
+			ProjectManager pm = ProjectManager.PM;
+			MakeEpisode(h, pictures, 3, "WAVE.PNG").EditEpisode();
+			EditorCore ec = EditorCore.EC;
+			h.Until(() => ec.Frames.Count == 3 && ec.Frames[2].Mats.Count == 1, "the episode reopened");
+
+			// Only the angle, the move's end and the fade's alpha typed; the other fields keep the values the panels start with.
+			AuthoringTests.AddEffect(h, ec.Frames[0].Mats[0], fx => fx.SetOptions_Rotation(), () => FX_RotateEditor.RotateEdit.InputRotation.text = "90");
+			AuthoringTests.AddEffect(h, ec.Frames[0].Mats[0], fx => fx.SetOptions_Rain(), () => { });
+			AuthoringTests.AddEffect(h, ec.Frames[1].Mats[0], fx => fx.SetOptions_Move(), () => FX_MoveEditor.MoveEdit.destinationX.text = "100");
+			AuthoringTests.AddEffect(h, ec.Frames[1].Mats[0], fx => fx.SetOptions_Fade(), () => FX_FadeEditor.FadeEdit.InputAlpha.text = "0.5");
+			ec.Frames[1].FadeIn.isOn = ec.Frames[1].FadeOut.isOn = ec.Frames[2].SetCameraColor.isOn = true;
+			ec.Frames[2].SetCameraBackgroundColor(new Color32(0, 255, 0, 255));
+			ec.OpenBGM_System();
+			Harness.Pick(h, ec.BGM_Editor.CallPictureFinder, pictures, "m.ogg");
+			BGM_Object bgm = ec.BGM_Editor.GetComponentInChildren<BGM_Object>();
+			bgm.Description.text = "storm theme";
+			bgm.RefreshData();
+			ec.CloseBGM_System();
+			ec.SaveProject();
+			string saved = AuthoringTests.Snapshot(ec);
+			Assert.Contains("<Name>SpeedOffset</Name><Val>0</Val>", saved);
+			ec.BackToEpisodeList();
+			pm.Episodes.Last().EditEpisode();
+			h.Until(() => ec.Frames.Count == 3 && ec.Frames.All(f => f.Mats.Count == 1) && ec.Frames[1].Mats[0].Commands.Count == 2, "the episode reopened");
+			Assert.Equal(saved, AuthoringTests.Snapshot(ec));
+			Assert.Equal("storm theme", ec.BGM_Editor._data[0].Description);
+
+			// Frame 1 previewed to its fade-out, then frame 2 takes its camera colour.
+			ec.Frames[1].PreviewThisFrame();
+			AuthoringTests.Played(h);
+			ec.PreviewNextPage();
+			h.Until(() => ec.CurPreviewFrameID == 2, "the next frame previewed");
+			Assert.Equal(new Color(0, 1, 0, 1), AuthoringTests.Played(h).CameraOnStage[0].camera.ScreenCamera.backgroundColor);
+			ec.EndPreview();
+			Assert.Empty(Engine.Exceptions);
+
+			ec.BackToEpisodeList();
+			EpisodeData ep = pm.Episodes.Last();
+			Upload(h, ep);
+			Publish(h, ep, pictures);
+			h.SwitchTo("reader");
+			Read(h, ep.StoryBelongs.SID);
+			h.Until(() => SoundSystem.Instance.BGM_AudioSourceWithVolume.Any(b => b.AudioSource.isPlaying), "the BGM playing");
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void UploadSendsOnlyChangedFramesCleansUpTheRestAndRefusesFilesOver5MB()
 	{
 		using (var h = new Harness("editor"))
@@ -196,7 +254,7 @@ public class EditorUploadTests
 	}
 
 	/// <summary>A new story and episode made on the server from the lists, frames with a picture each saved, back at the episode list.</summary>
-	static EpisodeData MakeEpisode(Harness h, string pictures, int frames = 1)
+	static EpisodeData MakeEpisode(Harness h, string pictures, int frames = 1, string picture = "a.png")
 	{
 		ProjectManager pm = ProjectManager.PM;
 		pm.NewStory();
@@ -219,7 +277,7 @@ public class EditorUploadTests
 		for (int i = 0; i < frames; i++)
 		{
 			if (i > 0) ec.AddFrame();
-			Harness.Pick(h, ec.Frames[i].CallPictureFinder, pictures, "a.png");
+			Harness.Pick(h, ec.Frames[i].CallPictureFinder, pictures, picture);
 		}
 		ec.SaveProject();
 		ec.BackToEpisodeList();
