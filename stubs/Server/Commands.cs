@@ -255,7 +255,7 @@ public partial class Backend
 	}
 
 	// ---- browsing ----
-	IEnumerable<JObject> Published => st.A("series").OfType<JObject>().Where(x => Int(x["Hide"]) == 0);
+	IEnumerable<JObject> Published => st.A("series").OfType<JObject>().Where(x => Int(x["Hide"]) == 0 && EpisodesOf((int)x["ID"]).Any(e => Int(e["Hide"]) == 0));
 	bool IsAuthor(JObject u) => S(u, "Information").Length >= 2;
 
 	JObject Search(JObject q)
@@ -314,7 +314,7 @@ public partial class Backend
 	JObject SeriesReply(JObject s) => new JObject
 	{
 		["ID"] = s["ID"], ["AID"] = s["AID"], ["Language"] = s["Language"], ["Title"] = s["Title"], ["Description"] = s["Description"],
-		["Tags"] = s["Tags"], ["Price"] = Int(s["Price"]), ["Hide"] = Int(s["Hide"]), ["Volumes"] = EpisodesOf((int)s["ID"]).Count(),
+		["Tags"] = s["Tags"], ["Price"] = Int(s["Price"]), ["Hide"] = Int(s["Hide"]), ["Volumes"] = EpisodesOf((int)s["ID"]).Count(e => Int(e["Hide"]) == 0),
 		["FileURL"] = BaseUrl + "/Bookcase/" + S(s, "AID") + "/" + S(s, "ID"),
 	};
 

@@ -86,6 +86,22 @@ public class ReaderHomeTests
 	}
 
 	[Fact]
+	public void HomeListsAndCountsPublishedEpisodesOnly()
+	{
+		using (var h = new Harness("reader"))
+		{
+			// The author's new series with no episode yet, and a hidden episode in series 1.
+			JObject me = h.Ask(new { Command = "SignIn", Username = Backend.SeedUser, Password = Backend.SeedPassword });
+			string uid = (string)me["UID"], key = (string)me["Key"], iv = (string)me["IV"];
+			Assert.Equal("Success", (string)h.Ask(new { Command = "SetSeriesInfo", UID = uid, Title = "Not Yet", Hide = "0" }, key, iv, uid)["Status"]);
+			Assert.Equal("Success", (string)h.Ask(new { Command = "SetEpisodeInfo", UID = uid, SID = "1", Description = "Draft", Hide = "1" }, key, iv, uid)["Status"]);
+			GetAnnouceInfoPage home = SignIn(h);
+			Assert.Equal(new[] { "1" }, home.HotList);
+			Assert.Equal("Volumes : 1", home.HotSeriesInfos[0].Text_Volume.text);
+		}
+	}
+
+	[Fact]
 	public void QuickReportOpensItsSeries()
 	{
 		using (var h = new Harness("reader"))
