@@ -24,9 +24,9 @@ public partial class Backend
 	static readonly HashSet<string> SessionCommands = new HashSet<string>
 	{
 		"SignOut", "SetUserInfo", "GetUserInfo", "SetAuthorInfo", "SetSeriesInfo", "DeleteSeries", "SetEpisodeInfo", "DeleteEpisode",
-		"CleanUp", "CleanUp_Episode", "SetFlag", "GetFlag", "GetFlagType", "GetRegistryData", "SetRegistryData", "CreateEvent",
+		"CleanUp", "SetFlag", "GetFlag", "GetRegistryData", "SetRegistryData", "CreateEvent",
 		"LinkEvent", "UnlinkEvent", "DeleteEvent", "SendMail", "ListMail", "RetrieveMail", "SetMailFlags", "DeleteMail",
-		"Subscribe", "Unsubscribe", "GetAddressFromIP",
+		"Subscribe", "GetAddressFromIP",
 	};
 
 	JObject Dispatch(string cmd, JObject q, JObject keyOwner)
@@ -60,9 +60,9 @@ public partial class Backend
 			case "SetEpisodeInfo": return SetEpisodeInfo(me, q);
 			case "GetEpisodeInfo": return GetEpisodeInfo(q);
 			case "DeleteEpisode": return DeleteEpisode(me, q);
-			case "CleanUp": case "CleanUp_Episode": return CleanUp(me, q);
+			case "CleanUp": return CleanUp(me, q);
 			case "SetFlag": return SetFlag(me, q);
-			case "GetFlag": case "GetFlagType": return GetFlag(me, q);
+			case "GetFlag": return GetFlag(me, q);
 			case "GetStatisticsData": return GetStatistics(q);
 			case "GetRegistryData":
 				var reg = Registry(me)[S(q, "Path")];
@@ -70,7 +70,7 @@ public partial class Backend
 			case "SetRegistryData":
 				Registry(me)[S(q, "Path")] = S(q, "Data");
 				return Ok();
-			case "GetUpdateInfo": case "GetVersionInfo_Editor": return Ok().With("Data", new JArray(st.A("updates")));
+			case "GetUpdateInfo": return Ok().With("Data", new JArray(st.A("updates")));
 			case "GetGateway":
 				string t = S(q, "Type");
 				if (t == "UploadData" || t == "UploadGateway") return Ok().With("URL", BaseUrl + "/upload");
@@ -84,7 +84,7 @@ public partial class Backend
 			case "ListMail": return ListMail(me, q);
 			case "RetrieveMail": return RetrieveMail(me, q);
 			case "SetMailFlags": case "DeleteMail": return EditMail(cmd, me, q);
-			case "Subscribe": case "Unsubscribe": return Subscribe(cmd, me, q);
+			case "Subscribe": return Subscribe(me, q);
 			default: return Fail("Error: Unknown command " + cmd);
 		}
 	}
@@ -685,11 +685,11 @@ public partial class Backend
 		return Ok();
 	}
 
-	JObject Subscribe(string cmd, JObject me, JObject q)
+	JObject Subscribe(JObject me, JObject q)
 	{
 		var devices = st.A("devices");
 		foreach (var d in devices.OfType<JObject>().Where(d => S(d, "UUID") == S(q, "UUID")).ToList()) d.Remove();
-		if (cmd == "Subscribe" && S(q, "DID") != "") devices.Add(new JObject { ["UID"] = S(me, "UID"), ["Type"] = S(q, "Type"), ["DID"] = S(q, "DID"), ["UUID"] = S(q, "UUID") });
+		if (S(q, "DID") != "") devices.Add(new JObject { ["UID"] = S(me, "UID"), ["Type"] = S(q, "Type"), ["DID"] = S(q, "DID"), ["UUID"] = S(q, "UUID") });
 		return Ok();
 	}
 }
