@@ -514,7 +514,6 @@ public class ProjectManager : MonoBehaviour
             return null;
         }
         XmlDocument Doc = new XmlDocument();
-        Doc.XmlResolver = null;
         Doc.Load(FilePath);
         return Doc;
     }

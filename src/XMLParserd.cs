@@ -49,7 +49,6 @@ public class XMLParserd
     {
         XMLNode root = new XMLNode();
         XmlDocument doc = new XmlDocument();
-        doc.XmlResolver = null;
         try
         {
             doc.LoadXml(content);
