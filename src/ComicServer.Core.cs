@@ -316,56 +316,12 @@ public partial class ComicServer : MonoBehaviour
         data["Command"] = "Forget";
         data["Username"] = Username;
         data["Email"] = Email;
-
-        WWWForm form = new WWWForm();
-        int P = CC.GetNextP();
+        string Key = CC.Key, IV = CC.IV;
         CC.Key = CC.DefaultKey;
         CC.IV = CC.DefaultIV;
-        form.AddField("e", CC.EncryptP(data.ToJson(), P));
-        form.AddField("p", P);
-        if (PrintLogs)
-        {
-            form.AddField("DebugFlags", ServerDebugFlag);
-        }
-        Debug.Log(data["Command"].ToString());
-
-        WWW www = new WWW(CurSocketURL, form);
-        yield return www;
-        if (!string.IsNullOrEmpty(www.error))
-        {
-            CurErrorData.Status = "Failed";
-            CurErrorData.Message = www.error;
-            ErrorJson = new JsonData();
-            ErrorJson["Status"] = "Failed";
-            ErrorJson["Message"] = www.error;
-            result(ErrorJson);
-        }
-        else
-        {
-            CryptographicException Exception = null;
-            try
-            {
-                Debug.Log(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
-            }
-            catch (CryptographicException e)
-            {
-                Debug.Log(e);
-                CurErrorData.Status = "Failed";
-                CurErrorData.Message = www.error;
-                ErrorJson = new JsonData();
-                ErrorJson["Status"] = "Failed";
-                ErrorJson["Message"] = "Dual Login";
-                result(ErrorJson);
-                Exception = e;
-            }
-            if (Exception == null)
-            {
-                JsonData OutputData = JsonMapper.ToObject(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
-                Debug.Log("Forget : " + OutputData["Status"].ToString());
-                result(OutputData);
-            }
-        }
-        www.Dispose();
+        yield return StartCoroutine(SendCommand(data, result, () => Forget(Username, Email, result)));
+        CC.Key = Key;
+        CC.IV = IV;
     }
 
     #endregion
