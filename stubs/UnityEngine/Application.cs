@@ -35,8 +35,6 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
 		public static float unscaledTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
-		public static float realtimeSinceStartup { get; private set; }
 		public static float timeSinceLevelLoad { get; private set; }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
@@ -45,17 +43,15 @@ namespace UnityEngine
 		internal static void Advance(float dt)
 		{
 			frameCount++;
-			unscaledDeltaTime = dt;
 			deltaTime = dt * timeScale;
 			time += deltaTime;
 			timeSinceLevelLoad += deltaTime;
 			unscaledTime += dt;
-			realtimeSinceStartup += dt;
 		}
 		internal static void LevelLoaded() { timeSinceLevelLoad = 0f; }
 		internal static void Reset()
 		{
-			time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = timeSinceLevelLoad = 0f;
+			time = deltaTime = unscaledTime = timeSinceLevelLoad = 0f;
 			frameCount = 0;
 			timeScale = 1f;
 		}
@@ -65,7 +61,6 @@ namespace UnityEngine
 	{
 		static void Write(string prefix, object message) { Console.Out.WriteLine(prefix + (message == null ? "Null" : message.ToString())); }
 		public static void Log(object message) { Write("", message); }
-		public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
 		public static void LogWarning(object message) { Write("Warning: ", message); }
 		public static void LogWarningFormat(string format, params object[] args) { Write("Warning: ", string.Format(format, args)); }
 		public static void LogError(object message) { Write("Error: ", message); }
@@ -78,7 +73,7 @@ namespace UnityEngine
 	}
 
 	public enum ScreenOrientation { Unknown = 0, Portrait = 1, Landscape = 3 }
-	public struct Resolution { public int width, height, refreshRate; }
+	public struct Resolution { public int width; }
 	public static class SleepTimeout { public const int NeverSleep = -1, SystemSetting = -2; }
 
 	public static class Screen
@@ -86,7 +81,7 @@ namespace UnityEngine
 		/// <summary>Fixed screen size; settable by the player (stand-in).</summary>
 		public static int width { get; set; } = 1080;
 		public static int height { get; set; } = 1920;
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+		public static Resolution currentResolution { get { return new Resolution { width = width }; } }
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 		public static bool autorotateToLandscapeLeft { get; set; } = true;

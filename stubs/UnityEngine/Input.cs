@@ -44,7 +44,7 @@ namespace UnityEngine
 	}
 
 	public enum LocationServiceStatus { Stopped = 0, Initializing = 1, Failed = 3 }
-	public struct LocationInfo { public float latitude, longitude, altitude, horizontalAccuracy; }
+	public struct LocationInfo { public float latitude, longitude; }
 
 	public class LocationService
 	{

@@ -9,21 +9,20 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		public int buildIndex { get; internal set; }
-		public string name { get; internal set; }
 	}
 
 	public static class SceneManager
 	{
 		/// <summary>Stand-in: builds scene n (set by the player).</summary>
 		public static Action<int> Loader;
-		/// <summary>Stand-in: the scene names by build index, for LoadScene(string) and Scene.name.</summary>
+		/// <summary>Stand-in: the scene names by build index, for LoadScene(string).</summary>
 		public static string[] SceneNames = new string[0];
 
 		static int s_Active, s_Pending = -1;
 
 		public static Scene GetActiveScene()
 		{
-			return new Scene { buildIndex = s_Active, name = s_Active < SceneNames.Length ? SceneNames[s_Active] : "" };
+			return new Scene { buildIndex = s_Active };
 		}
 
 		public static void LoadScene(string sceneName)

@@ -11,7 +11,7 @@ namespace DG.Tweening
 	{
 		internal object id, target;
 		internal float delay, duration, position, elapsedDelay, seqAt, seqTime = -1f;
-		internal int loops = 1, completedLoops;
+		internal int loops = 1;
 		internal LoopType loopType = LoopType.Restart;
 		internal Ease ease = DOTween.defaultEaseType;
 		internal bool relative, active = true, started, complete;
@@ -51,12 +51,11 @@ namespace DG.Tweening
 			to = end ? full : Math.Max(0f, to);
 			int loop;
 			float local;
-			if (end) { loop = loops - 1; local = duration; completedLoops = loops; }
+			if (end) { loop = loops - 1; local = duration; }
 			else
 			{
 				loop = duration > 0f ? (int)(to / duration) : 0;
 				local = to - loop * duration;
-				completedLoops = loop;
 			}
 			position = to;
 			bool backward = loopType == LoopType.Yoyo && (loop & 1) == 1;
@@ -166,27 +165,15 @@ namespace DG.Tweening
 
 	public class TweenParams
 	{
-		internal object id;
-		internal float delay;
-		internal int loops = 1;
-		internal LoopType loopType = LoopType.Restart;
-		internal Ease ease = DOTween.defaultEaseType;
-		internal bool autoKill = true;
+		public TweenParams SetEase(Ease ease) { return this; }
 
-		public TweenParams SetEase(Ease ease) { this.ease = ease; return this; }
+		public TweenParams SetAutoKill(bool autoKillOnCompletion = true) { return this; }
 
-		public TweenParams SetAutoKill(bool autoKillOnCompletion = true) { autoKill = autoKillOnCompletion; return this; }
+		public TweenParams SetDelay(float delay) { return this; }
 
-		public TweenParams SetDelay(float delay) { this.delay = delay; return this; }
+		public TweenParams SetLoops(int loops, LoopType? loopType = null) { return this; }
 
-		public TweenParams SetLoops(int loops, LoopType? loopType = null)
-		{
-			this.loops = loops < -1 ? -1 : loops == 0 ? 1 : loops;
-			if (loopType != null) this.loopType = loopType.Value;
-			return this;
-		}
-
-		public TweenParams SetId(object id) { this.id = id; return this; }
+		public TweenParams SetId(object id) { return this; }
 	}
 
 	static class Eases
