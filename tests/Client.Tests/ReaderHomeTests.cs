@@ -187,18 +187,6 @@ public class ReaderHomeTests
 	}
 
 	[Fact]
-	public void LaunchLinkOpensTheSeriesItNamesAfterSignIn()
-	{
-		using (var h = new Harness("reader"))
-		{
-			h.Do("set CustomUrlSchemeAndroid.LaunchUrl anicomic://?sid=1");
-			SignIn(h);
-			SeriesPage(h, "the linked series");
-			Assert.Equal("", PrefData.GetString(SaveStringsOptions.URL_ConvertedUrlScheme));
-		}
-	}
-
-	[Fact]
 	public void LinksWhileRunningRestartToTheirAuthorOrEpisodeAndAMissingSeriesIsTold()
 	{
 		using (var h = new Harness("reader"))

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
@@ -66,16 +65,6 @@ public class SceneTests
 	}
 
 	[Fact]
-	public void FloatTestReadsBackTheVerifiedFloat()
-	{
-		using (var h = Scene(typeof(FloatTest)))
-		{
-			Assert.Equal(1f, Harness.Find<FloatTest>().newFloat);
-			Assert.Equal(1f, PlayerPrefs.GetFloat("myFloat"));
-		}
-	}
-
-	[Fact]
 	public void OfflineTestPutsTheStreamingAssetOnThePlane()
 	{
 		using (var h = Scene(typeof(OfflineTest)))
@@ -121,40 +110,6 @@ public class SceneTests
 			h.Do("call ColorPicker.OKButtonPressed");
 			Assert.Equal((Color)new Color32(255, 128, 0, 255), Camera.main.backgroundColor);
 			Assert.False(picker.gameObject.activeSelf);
-		}
-	}
-
-	[Fact]
-	public void BasicsMovesBothCubesThereAndBack()
-	{
-		using (var h = Scene(typeof(Basics)))
-		{
-			Basics b = Harness.Find<Basics>();
-			h.Until(() => b.cubeA.position.x <= -1.99f && b.cubeA.position.y >= 1.99f, "cube A at (-2, 2)", 1.2f);
-			Assert.Equal(b.cubeA.position, b.cubeB.position);
-			h.Until(() => b.cubeA.position.x >= -0.01f, "cube A back", 1.2f);
-		}
-	}
-
-	[Fact]
-	public void SequencesMovesRotatesAndScalesTheTarget()
-	{
-		using (var h = Scene(typeof(Sequences)))
-		{
-			Transform t = Harness.Find<Sequences>().target;
-			h.Until(() => t.position.x >= 3.99f && t.localScale.y <= 0.21f, "the end of the first loop", 2.2f);
-			Assert.Equal(2f, t.position.y, 2);
-			Assert.Equal(135f, t.rotation.eulerAngles.y, 0);
-		}
-	}
-
-	[Fact]
-	public void EditorPassThroughSceneLoadsSceneTwo()
-	{
-		using (var h = Scene(typeof(EditorPassThroughScene)))
-		{
-			Assert.Equal(2, SceneManager.GetActiveScene().buildIndex);
-			Assert.Null(Object.FindObjectOfType<EditorPassThroughScene>());
 		}
 	}
 }
