@@ -117,6 +117,7 @@ public static class Scenes
 		s.None("TextureData.CollectionData"); // built at run time ("Atlas - <name>"), as the viewer lays out a frame
 		s.None("MatBase.MatBaseBelong"); // set on the copies a material makes
 		s.Set<EditorCore>(e => { e.topPlane.SpriteFromText.ForceBuild(); e.topPlane.textureData.CollectionData = e.topPlane.Sprite.Collection; }); // the top plane's own sprite
+		s.Set<EditorCore>(e => e.topPlane.TopPlane = true); // its inspector flag: a fade to clear keeps it (MatBase.OnFadeEnd)
 		s.Set<EditorCore>(e => e.AudioIcon = Icon()); // the picture a sound material shows
 		// The viewer plays the frames (the editor previews with it): Comic finds it by the name "ViewerPrefab".
 		s.Obj("Comic", typeof(Comic));
