@@ -138,6 +138,9 @@ public static class Scenes
 		s.Obj("ComicBrowser", typeof(ComicBrowser));
 		s.Set<ComicBrowser>(b => b.URL = b.baseicURL = s.Server + "/Bookcase/");
 		s.Set<ComicBrowser>(b => b.EndOptions = s.Find("/ViewerCanvas/Panels/EndOptionsPanel")); // the end-of-episode panel
+		// The preload buffers keep a retried picture; the viewer's frame-end hint watches the first one.
+		s.Set<ComicBrowser>(b => b.PreloadDataHandler1.isPreloader = b.PreloadDataHandler2.isPreloader = true);
+		s.Set<Viewer>(v => v.FrameEndedHintObject.Preload1 = s.Get<ComicBrowser>().PreloadDataHandler1);
 		s.Same("ComicBrowser.Kamera"); // HideVR_Camera reads the tk2dCamera of ComicBrowser's own object
 		s.Inactive("ComicBrowser.VR_Camera");
 		// The reader's camera as the viewer's camera 0 (the frames' CameraCommand ToColor targets it).

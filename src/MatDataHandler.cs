@@ -1134,6 +1134,7 @@ public class MatDataHandler : MonoBehaviour
 
 		MatData newImg = new MatData (URL);
 		newImg.ID = MatID;
+		newImg.textureData.name = FileName; // the file GetImg_Retry asks for; SetProperties renames it once loaded
 
 		// Load MatData RecycleMatData and link to existing Mat -> It's All About DataFlow! from disk/web
 		RecycleMatData nRecycleMatData = new RecycleMatData ();
@@ -1803,8 +1804,7 @@ public class MatDataHandler : MonoBehaviour
 		Resources.UnloadUnusedAssets ();
 		Debug.Log ("StartReLoading : " + retryMat.textureData.name);
 
-		// The path is built from textureData.name. It matches the stored file only if name holds
-		// the file name when the retry starts.
+		// The path is built from textureData.name, which GetImg sets to the file name.
 		string Location = ComicBrowser.Instance.UserPID + "/" + ComicBrowser.Instance.StoryPID + "/"
 		                              + ComicBrowser.Instance.EpisodePID + "/" + retryMat.textureData.name;
 		JsonData data = new JsonData ();

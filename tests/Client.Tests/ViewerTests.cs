@@ -115,6 +115,27 @@ public class ViewerTests
 	}
 
 	[Fact]
+	public void AnEpisodeWithAFadeInAndOutAndATinyPictureReachesItsEnd()
+	{
+		using (var h = new Harness("reader"))
+		{
+			// Frame 0 fades the top plane in and out; frame 2's second picture is a 69-byte PNG, so its preload asks again.
+			string ep = Path.Combine(h.Dir, "server", "Bookcase", "1", "1", "1"), xml = Path.Combine(ep, "EpisiodeData.xml");
+			File.WriteAllBytes(Path.Combine(ep, "2_1.png"), System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR42mP4z8AAAAMBAQD3A0FDAAAAAElFTkSuQmCC"));
+			string fade = "<Command><TargetObjID>-1</TargetObjID><CommandType>FadeTopPlaneOn{0}</CommandType><Param><Class>Color</Class><Name>color</Name><Val>(0.000, 0.000, 0.000, 1.000)</Val></Param><Param><Class>float</Class><Name>Time</Name><Val>1</Val></Param></Command>";
+			File.WriteAllText(xml, File.ReadAllText(xml).Replace("<FrameIndex>0</FrameIndex>", "<FrameIndex>0</FrameIndex>" + string.Format(fade, "In") + string.Format(fade, "Out")));
+			Viewer v = Open(h);
+			h.Until(() => ComicBrowser.Instance.curPage == 2 && v.isFrameEnded, "last frame played", 30f);
+			Assert.Equal(1, v.MatOnStage[1].textureData.tex.width);
+			Assert.True(TopPlane.Topplane != null);
+
+			Harness.Find<ViewerOptions>().Btn_Next_Info.onClick.Invoke();
+			Assert.True(PanelManager.Instance.EndOptionsPanel.gameObject.activeInHierarchy);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void AnEpisodeWithoutItsFileGoesBackToTheSeriesPage()
 	{
 		using (var h = new Harness("reader"))
