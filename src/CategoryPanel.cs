@@ -126,7 +126,9 @@ public class CategoryPanel : PanelBase
         }
         else
         {
-            // In offline mode this shares the list held by OfflineModeManager rather than a copy.
+            // In offline mode this shares the list held by OfflineModeManager rather than a copy,
+            // a frame later, once Start has made the pool.
+            yield return null;
             CategoryInfos = OfflineModeManager.Instance.CategoryInfos;
         }
 

@@ -517,11 +517,11 @@ public class SeriesInfo : MonoBehaviour
 	{
 		Resources.UnloadUnusedAssets();
 		string path = AID + "/" + SID + "/RotateCover.jpg";
-		if (string.IsNullOrEmpty(ComicServer.instance.CurDownloadGateWay))
+		if (string.IsNullOrEmpty(ComicServer.instance.CurDownloadGateWay) || ComicServer.instance.OfflineMode)
 		{
 			path = "/Bookcase/" + AID + "/" + SID + "/RotateCover.jpg?p=" + UnityEngine.Random.value;
 			Debug.Log(path);
-			WWW www = new WWW(ComicServer.instance.CurFileURL + path);
+			WWW www = new WWW(ComicServer.instance.OfflineMode ? FileURL + "/RotateCover.jpg" : ComicServer.instance.CurFileURL + path);
 			Debug.Log(www.url);
 			LoadingObj.StartLoading();
 			yield return www;

@@ -400,7 +400,7 @@ public class StoryInfoPage : PanelBase
                 Ep.SIDTitle = Title;
                 Ep.Volume = i + 1;
                 Ep.text_Volume.text = "EP."+(i + 1).ToString();//更新Vol.
-                Ep.text_Volume.text = Eps[i].Data.Description;//更新Vol.
+                Ep.Description = Eps[i].Data.Description;
                 Ep.ReleaseDate = Eps[i].Data.ReleaseDate;
                 Ep.Price = Eps[i].Data.Price.ToString();
                 Ep.Hide = Eps[i].Data.Hide.ToString();
@@ -423,6 +423,7 @@ public class StoryInfoPage : PanelBase
                 Ep.EpisodeEndInfo.Volume = i + 1;
                 Ep.EpisodeEndInfo.AuthorNote = Ep.AuthorNote;
                 Ep.EpisodeEndInfo.EpisodeTitle = Ep.Description;
+                Ep.EpisodeEndInfo.AuthorName = Ep.AuthorName;
 
                 int NowMaxVol = 0;
 
@@ -938,12 +939,12 @@ public class StoryInfoPage : PanelBase
     {
         string Location = FileURL + "/StoryCover.jpg";
 
-        if (string.IsNullOrEmpty(ComicServer.instance.CurDownloadGateWay))
+        if (string.IsNullOrEmpty(ComicServer.instance.CurDownloadGateWay) || ComicServer.instance.OfflineMode)
         {
             Location = "/Bookcase/" + AID + "/" + SID + "/StoryCover.jpg?p=" + UnityEngine.Random.value.ToString();
             Debug.Log(Location);
 
-            WWW www = new WWW(ComicServer.instance.CurFileURL + Location);
+            WWW www = new WWW(ComicServer.instance.OfflineMode ? FileURL + "/StoryCover.jpg" : ComicServer.instance.CurFileURL + Location);
             yield return www;
 
             if (!string.IsNullOrEmpty(www.error))

@@ -15,7 +15,7 @@ using Xunit;
 /// </summary>
 public class ReaderMiscTests
 {
-	// An ACProject folder as the editor leaves it: author 1 (AuthorData.json) with series 1 (StoryData.xml) holding
+	// An ACProject folder named by the server's IDs (README): author 1 (AuthorData.json) with series 1 (StoryData.xml) holding
 	// the backend's seeded episode twice; author 2 has no AuthorData.json, so the catalogue drops it.
 	static void WriteCatalogue(Harness h)
 	{
@@ -26,6 +26,7 @@ public class ReaderMiscTests
 		File.WriteAllText(Path.Combine(root, "1", "1", "StoryData.xml"), "<Story><StoryTitle>Local+Story</StoryTitle><Description>Kept+on+disk</Description>"
 			+ "<DescriptionShort>On+disk</DescriptionShort><Tag1>Comedy</Tag1><Tag2>Fantasy</Tag2><Language>en-us</Language><isHide>0</isHide><SID>1</SID></Story>");
 		File.Copy(Path.Combine(seeded, "1", "StoryCover.jpg"), Path.Combine(root, "1", "1", "StoryCover.jpg"));
+		File.Copy(Path.Combine(seeded, "1", "RotateCover.jpg"), Path.Combine(root, "1", "1", "RotateCover.jpg")); // a series of the week
 		for (int v = 1; v <= 2; v++)
 		{
 			string ep = Path.Combine(root, "1", "1", v.ToString());
@@ -120,8 +121,13 @@ public class ReaderMiscTests
 	{
 		using (var h = new Harness("reader"))
 		{
-			StartOffline(h);
+			// The week's banner comes from the folder, with no request.
 			GetAnnouceInfoPage home = Harness.Find<GetAnnouceInfoPage>();
+			string log = Log(() =>
+			{
+				StartOffline(h);
+				h.Until(() => Harness.Find<RensaiInfoPanel>().Contents[0].RensaiBtn.Cover.sprite != null && home.NewEpisodeInfos[0].EpisodeEndInfo.SIDTitle == "Local Story", "the week's banner and a new episode");
+			});
 			Assert.Equal(new[] { "1" }, home.HotList);
 			Assert.Equal(new[] { "1", "2" }, home.NewList.OrderBy(x => x));
 			Assert.Equal(1, home.HotSeriesInfos.Count(x => x.gameObject.activeSelf));
@@ -135,6 +141,11 @@ public class ReaderMiscTests
 			StoryInfoPage story = Harness.Find<StoryInfoPage>();
 			h.Until(() => story.gameObject.activeInHierarchy && story.Episodes.Count == 2, "the offline series page");
 			Assert.Contains("Kept on disk", Texts(story));
+			h.Until(() => story.Episodes[0].Cover.sprite != null, "the episode's cover");
+			EndOptions end = ReadToTheEnd(h);
+			Assert.Equal("1", ComicBrowser.Instance.UserPID);
+			Assert.Equal("EP.2 Chapter 2", end.Text_EID_Title.text);
+			Assert.Equal("Offline Author", end.Text_AuthorName.text);
 
 			h.Do("call StoryInfoPage.SearchAuthorAllSeries");
 			GetAuthorInfoPage author = Harness.Find<GetAuthorInfoPage>();
@@ -142,14 +153,25 @@ public class ReaderMiscTests
 			Assert.Contains("Offline Author", Texts(author));
 
 			h.Do("call PanelManager.ShowPanel CategoryPanel");
+			h.Frames(0.1f);
+			Assert.Equal(new[] { "Comedy\n(1)", "Fantasy\n(1)" }, Harness.Find<CategoryPanel>().CategoryBtns.Select(b => b.Txt.text));
 			h.Do("call CategoryPanel.SearchTag Fantasy");
 			SearchPanel search = PanelManager.Instance.SearchPanel;
 			h.Until(() => search.SIDs.Count == 1 && search.SIDs[0].Text_Title.text == "Local Story", "the series with the tag");
 			h.Do("call PanelManager.SearchPanel.SIDs.0.GetSeriesInfo");
 			h.Until(() => story.gameObject.activeInHierarchy && story.Episodes.Count == 2 && story.Episodes[0].Cover.sprite != null, "the series page again");
-			h.Do("call StoryInfoPage.Episodes.0.ReadEpisode");
-			h.Until(() => ComicBrowser.Instance.FrameXmls.Count == 3, "the episode read from the catalogue");
-			Assert.Equal("1", ComicBrowser.Instance.UserPID);
+
+			// From a new episode on the home screen, the series page's big cover comes from the folder too.
+			Texture2D cover = story.After;
+			log += Log(() =>
+			{
+				PanelManager.Instance.ShowPanel(home.gameObject);
+				h.Do("call GetAnnouceInfoPage.NewEpisodeInfos.0.GetSeriesInfo");
+				h.Until(() => story.After != cover, "the series page's cover");
+			});
+			Assert.DoesNotContain("[download]", log);
+			Assert.DoesNotContain("[file]", log);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
