@@ -114,7 +114,7 @@ public static class Scenes
 		s.Same("MatBase.SpriteFromText");
 		s.None("TextureData.CollectionData"); // built at run time ("Atlas - <name>"), as the viewer lays out a frame
 		s.None("MatBase.MatBaseBelong"); // set on the copies a material makes
-		s.Set<EditorCore>(e => e.topPlane.TopPlane = true); // marked as the top plane: a fade to clear does not destroy it
+		s.Set<EditorCore>(e => e.topPlane.TopPlane = true); // its inspector flag: a fade to clear keeps it (MatBase.OnFadeEnd)
 		s.Set<EditorCore>(e => e.AudioIcon = Icon()); // the picture a sound material shows
 		// The viewer plays the frames (the editor previews with it): Comic finds it by the name "ViewerPrefab".
 		s.Obj("Comic", typeof(Comic));
@@ -135,6 +135,9 @@ public static class Scenes
 		s.Obj("ComicBrowser", typeof(ComicBrowser));
 		s.Set<ComicBrowser>(b => b.URL = b.baseicURL = s.Server + "/Bookcase/");
 		s.Set<ComicBrowser>(b => b.EndOptions = s.Find("/ViewerCanvas/Panels/EndOptionsPanel")); // the end-of-episode panel
+		// The preload buffers keep a retried picture; the viewer's frame-end hint watches the first one.
+		s.Set<ComicBrowser>(b => b.PreloadDataHandler1.isPreloader = b.PreloadDataHandler2.isPreloader = true);
+		s.Set<Viewer>(v => v.FrameEndedHintObject.Preload1 = s.Get<ComicBrowser>().PreloadDataHandler1);
 		s.Same("ComicBrowser.Kamera"); // HideVR_Camera reads the tk2dCamera of ComicBrowser's own object
 		s.Inactive("ComicBrowser.VR_Camera");
 		// The reader's camera as the viewer's camera 0 (the frames' CameraCommand ToColor targets it).
