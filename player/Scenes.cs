@@ -134,6 +134,7 @@ public static class Scenes
 	static void Reader(Scene s)
 	{
 		Common(s, true);
+		s.Set<ComicServer>(c => c.FeatureMode = true); // the reader's e-mail sign-up, activation, password reset, social buttons and trial limits
 		s.Obj("ComicBrowser", typeof(ComicBrowser));
 		s.Set<ComicBrowser>(b => b.URL = b.baseicURL = s.Server + "/Bookcase/");
 		s.Set<ComicBrowser>(b => b.EndOptions = s.Find("/ViewerCanvas/Panels/EndOptionsPanel")); // the end-of-episode panel

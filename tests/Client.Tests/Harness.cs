@@ -142,6 +142,17 @@ public class Harness : IDisposable
 		return home;
 	}
 
+	/// <summary>The seeded account logging in from the first-use guide up to the home screen (a trial account may not favourite or follow).</summary>
+	public GetAnnouceInfoPage ReaderLogIn()
+	{
+		Frames(1f);
+		Do("call FirstUsingGuide.ShowLogin");
+		Do("set FirstUsingGuide.Input_Login_Username.text " + Backend.SeedUser);
+		Do("set FirstUsingGuide.Input_Login_Password.text " + Backend.SeedPassword);
+		Do("call FirstUsingGuide.Login");
+		return ReaderHome();
+	}
+
 	/// <summary>The trial account through the first-use guide ("Try it", then English) up to the home screen.</summary>
 	public GetAnnouceInfoPage TrialAccount()
 	{

@@ -44,49 +44,6 @@ public class ReaderAccountTests
 	}
 
 	[Fact]
-	public void TrialAccountThenSignUpFromTheSidePanelKeepsItsUid()
-	{
-		using (var h = new Harness("reader"))
-		{
-			FirstUsingGuide g = Guide(h);
-			h.Do("call FirstUsingGuide.NewUser");
-			h.Until(() => g.PageIndex == 3 && PrefData.GetString(SaveStringsOptions.User_Name) == "GUEST", "the trial account");
-			string trial = PrefData.GetString(SaveStringsOptions.User_Username), uid = ComicServer.s_UID;
-			Assert.Equal("TEMP", (string)h.User(trial)["Password"]);
-			Language(h, 0);
-			Home(h, "the trial account");
-
-			h.Do("call SidePanelManager.GotoSignUp");
-			Assert.True(g.SignUpPage.activeInHierarchy);
-			Fill(h, "FirstUsingGuide.Input_SignUp_Username", "reader0001", "FirstUsingGuide.Input_SignUp_Password", "secret999", "FirstUsingGuide.Input_SignUp_Name", "New Reader");
-			h.Do("call FirstUsingGuide.SignUp");
-			h.Until(() => PrefData.GetString(SaveStringsOptions.User_Password) == "secret999" && !g.SignUpPage.activeSelf, "the trial account registered");
-			Home(h, "registering");
-			JObject u = h.User("reader0001");
-			Assert.Equal(uid, (string)u["UID"]);
-			Assert.Equal("New Reader", (string)u["Fullname"]);
-			Assert.Null(h.User(trial));
-		}
-	}
-
-	[Fact]
-	public void SignUpThenLanguageOpensTheHomeScreen()
-	{
-		using (var h = new Harness("reader"))
-		{
-			FirstUsingGuide g = Guide(h);
-			h.Do("call FirstUsingGuide.ShowSignUp");
-			Fill(h, "FirstUsingGuide.Input_SignUp_Username", "reader0002", "FirstUsingGuide.Input_SignUp_Password", "secret999", "FirstUsingGuide.Input_SignUp_Name", "Reader");
-			h.Do("call FirstUsingGuide.SignUp");
-			h.Until(() => g.PageIndex == 3 && g.Pages[3].activeSelf && !g.SignUpPage.activeSelf, "the language page");
-			Language(h, 3);
-			Home(h, "signing up");
-			Assert.Equal("ja-jp", (string)h.User("reader0002")["Language"]);
-			Assert.Equal("ja-jp", PrefData.GetString(SaveStringsOptions.User_Language));
-		}
-	}
-
-	[Fact]
 	public void LogInOpensTheHomeScreen()
 	{
 		using (var h = new Harness("reader"))
@@ -134,7 +91,6 @@ public class ReaderAccountTests
 	{
 		using (var h = new Harness("reader"))
 		{
-			h.Do("set ComicServer.FeatureMode true");
 			FirstUsingGuide g = Guide(h);
 			h.Do("call FirstUsingGuide.ShowSignUp");
 			Fill(h, "FirstUsingGuide.Input_SignUp_Username", "reader0003", "FirstUsingGuide.Input_SignUp_Password", "secret999",
@@ -155,6 +111,10 @@ public class ReaderAccountTests
 			Assert.True((bool)h.User("reader0003")["Active"]);
 			Assert.Equal("reader3@example.com", (string)h.User("reader0003")["Email"]);
 			Assert.Equal(ComicServer.s_UID, (string)h.User("reader0003")["UID"]);
+			Language(h, 3);
+			Home(h, "signing up");
+			Assert.Equal("ja-jp", (string)h.User("reader0003")["Language"]);
+			Assert.Equal("ja-jp", PrefData.GetString(SaveStringsOptions.User_Language));
 		}
 	}
 
@@ -163,14 +123,15 @@ public class ReaderAccountTests
 	{
 		using (var h = new Harness("reader"))
 		{
-			h.Do("set ComicServer.FeatureMode true");
 			FirstUsingGuide g = Guide(h);
 			h.Do("call FirstUsingGuide.NewUser");
 			h.Until(() => g.PageIndex == 3 && PrefData.GetString(SaveStringsOptions.User_Name) == "GUEST", "the trial account");
-			string trial = PrefData.GetString(SaveStringsOptions.User_Username);
+			string trial = PrefData.GetString(SaveStringsOptions.User_Username), uid = ComicServer.s_UID;
+			Assert.Equal("TEMP", (string)h.User(trial)["Password"]);
 			Language(h, 0);
 			Home(h, "the trial account");
 			h.Do("call SidePanelManager.GotoSignUp");
+			Assert.True(g.SignUpPage.activeInHierarchy);
 			Fill(h, "FirstUsingGuide.Input_SignUp_Username", "reader0004", "FirstUsingGuide.Input_SignUp_Password", "secret999",
 				"FirstUsingGuide.Input_SignUp_Name", "Reader", "FirstUsingGuide.Input_SignUp_Email", "reader4@example.com");
 			h.Do("call FirstUsingGuide.SignUp");
@@ -184,7 +145,8 @@ public class ReaderAccountTests
 			JObject u = h.User("reader0004");
 			Assert.Equal("reader4@example.com", (string)u["Email"]);
 			Assert.Equal("secret999", (string)u["Password"]);
-			Assert.Equal(ComicServer.s_UID, (string)u["UID"]);
+			Assert.Equal(uid, (string)u["UID"]);
+			Assert.Null(h.User(trial));
 		}
 	}
 
@@ -193,7 +155,6 @@ public class ReaderAccountTests
 	{
 		using (var h = new Harness("reader"))
 		{
-			h.Do("set ComicServer.FeatureMode true");
 			FirstUsingGuide g = Guide(h);
 			h.Do("call FirstUsingGuide.ShowLogin");
 			h.Do("call FirstUsingGuide.GotoForgetPassword");
@@ -254,8 +215,8 @@ public class ReaderAccountTests
 
 			h.Do("call SidePanelManager.SignOut");
 			Assert.True(OpeningPanel.Instance.gameObject.activeSelf && g.Pages[2].activeSelf && !g.LoginPage.activeSelf);
-			h.Do("call SidePanelManager.GotoLogin");
-			Assert.True(g.LoginPage.activeSelf && !g.Pages[2].activeSelf);
+			h.Do("call SidePanelManager.GotoLogin"); // signs out as well (FeatureMode): the guide's third page stays
+			Assert.True(g.Pages[2].activeSelf && !g.LoginPage.activeSelf);
 			h.Do("call SidePanelManager.GotoSignUp");
 			Assert.True(g.SignUpPage.activeSelf && !g.LoginPage.activeSelf);
 			h.Do("call SidePanelManager.GotoLanguageSelect");
@@ -272,7 +233,6 @@ public class ReaderAccountTests
 	{
 		using (var h = new Harness("reader"))
 		{
-			h.Do("set ComicServer.FeatureMode true");
 			FirstUsingGuide g = Guide(h);
 			h.Do("call FirstUsingGuide.ShowLogin");
 			Fill(h, "FirstUsingGuide.Input_Login_Username", "author01", "FirstUsingGuide.Input_Login_Password", "wrongpass1");

@@ -11,23 +11,14 @@ using Xunit;
 /// </summary>
 public class ReaderBrowseTests
 {
-	// The first-use guide from the start: a trial account ("Try it"), or a new account when a name is given; then English.
-	static void SignIn(Harness h, string name = null)
+	// The first-use guide from the start: a trial account ("Try it"), then English.
+	static void SignIn(Harness h)
 	{
 		h.Frames(1f);
 		FirstUsingGuide g = Harness.Find<FirstUsingGuide>();
 		h.Do("call FirstUsingGuide.NextPage");
 		h.Do("call FirstUsingGuide.NextPage");
-		if (name == null)
-			h.Do("call FirstUsingGuide.NewUser");
-		else
-		{
-			h.Do("call FirstUsingGuide.ShowSignUp");
-			h.Do("set FirstUsingGuide.Input_SignUp_Username.text " + name);
-			h.Do("set FirstUsingGuide.Input_SignUp_Password.text secret999");
-			h.Do("set FirstUsingGuide.Input_SignUp_Name.text Reader");
-			h.Do("call FirstUsingGuide.SignUp");
-		}
+		h.Do("call FirstUsingGuide.NewUser");
 		h.Until(() => g.PageIndex == 3 && g.Pages[3].activeSelf, "the language page");
 		h.Do("call FirstUsingGuide.SetLanguage FirstUsingGuide.LanguageBtns.0");
 		h.Do("call FirstUsingGuide.SetUserInfo_Language");
@@ -70,7 +61,7 @@ public class ReaderBrowseTests
 	{
 		using (var h = new Harness("reader"))
 		{
-			SignIn(h, "reader0101");
+			h.ReaderLogIn();
 			h.Do("call PanelManager.SearchPanel.Search"); // an empty keyword searches nothing
 			Assert.Equal(new PanelBase[] { PanelManager.Instance.AnnouceInfoPanel }, PanelManager.Instance.PanelRecord);
 			SearchPanel search = Search(h, "Demo");
@@ -227,7 +218,7 @@ public class ReaderBrowseTests
 	{
 		using (var h = new Harness("reader"))
 		{
-			SignIn(h, "reader0102");
+			h.ReaderLogIn();
 			Search(h, "Sample");
 			StoryInfoPage story = Open(h, "PanelManager.SearchPanel.SIDs.0");
 			h.Do("call StoryInfoPage.FavoriteThisStory_Switch");
@@ -260,14 +251,7 @@ public class ReaderBrowseTests
 			PrefData.FollowAIDs = new List<string>();
 			SceneBuilder.Setup(Path.Combine(h.Dir, "client2"), h.Url, Path.Combine(h.Dir, "settings.json"));
 			SceneBuilder.Build("reader");
-			h.Frames(1f);
-			h.Do("call FirstUsingGuide.NextPage");
-			h.Do("call FirstUsingGuide.NextPage");
-			h.Do("call FirstUsingGuide.ShowLogin");
-			h.Do("set FirstUsingGuide.Input_Login_Username.text reader0102");
-			h.Do("set FirstUsingGuide.Input_Login_Password.text secret999");
-			h.Do("call FirstUsingGuide.Login");
-			h.ReaderHome();
+			h.ReaderLogIn();
 			Assert.Equal(uid, ComicServer.s_UID);
 			Assert.Equal(new[] { "1" }, PrefData.FavoriteSIDs);
 			Assert.Equal(new[] { "1" }, PrefData.SubscribeSIDs);

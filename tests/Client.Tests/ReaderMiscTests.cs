@@ -188,7 +188,8 @@ public class ReaderMiscTests
 		using (var h = new Harness("reader"))
 		{
 			string eventId = LinkEpisodeToAnEvent(h);
-			SignInAsTrial(h);
+			GetAnnouceInfoPage home = h.ReaderLogIn();
+			h.Until(() => home.HotSeriesInfos[0].Text_Title.text == "Sample Story", "the hot series");
 			OpenSeries(h);
 			EndOptions end = ReadToTheEnd(h);
 			h.Until(() => end.CoverState == EndOptions.EndOptionsAuthorCoverState.LOADED, "the author's portrait");
@@ -292,15 +293,15 @@ public class ReaderMiscTests
 			Assert.Equal("Success", (string)h.Ask(new { Command = "SignIn", Username = PrefData.GetString(SaveStringsOptions.User_Username), Password = "TEMP" })["Status"]);
 			PanelManager before = PanelManager.Instance;
 			// A reply under another key fails to decrypt almost always; a rare one that does not is tried again.
+			h.Do("set PanelManager.SearchPanel.KeywordInput.text Sample");
 			for (int i = 0; i < 3 && dialog.Message.text != "Dual Login"; i++)
 			{
-				h.Do("call StoryInfoPage.FavoriteThisStory_Switch");
+				h.Do("call PanelManager.SearchPanel.Search");
 				Engine.RunUntil(() => dialog.Message.text == "Dual Login", 5f);
 			}
 			Assert.Equal("Dual Login", dialog.Message.text);
 			Assert.True(dialog.BtnOK.gameObject.activeSelf);
 			Assert.False(dialog.Btn1.gameObject.activeSelf || dialog.BtnNO.gameObject.activeSelf);
-			Assert.False(Flag(h, "S", 1, "Favorite"));
 
 			h.Do("call ClientMessageManager.ClickConfimation true");
 			h.Frames(0.5f);
