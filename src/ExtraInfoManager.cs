@@ -123,7 +123,7 @@ public class ExtraInfoManager : MonoBehaviour
         if (SetEmailResult["Status"].ToString() == "Success")
         {
             yield return StartCoroutine(ComicServer.instance.SignIn_ForKey(PrefData.GetString(SaveStringsOptions.User_Username), PrefData.GetString(SaveStringsOptions.User_Password), (value) => { SetEmailResult = value; }));
-            yield return StartCoroutine(ComicServer.instance.SetUserInfo_Register(Input_Username.text, Input_Password.text, InputEmail.text, (value) => { SetEmailResult = value; }));
+            yield return StartCoroutine(ComicServer.instance.SetUserInfo_Register(Input_Username.text, Input_Password.text, RegisterName, (value) => { SetEmailResult = value; }));
             if (SetEmailResult["Status"].ToString() == "Success")
             {
                 Debug.Log("ChangeSuccess");

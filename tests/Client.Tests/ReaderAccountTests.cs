@@ -145,6 +145,7 @@ public class ReaderAccountTests
 			JObject u = h.User("reader0004");
 			Assert.Equal("reader4@example.com", (string)u["Email"]);
 			Assert.Equal("secret999", (string)u["Password"]);
+			Assert.Equal("Reader", (string)u["Fullname"]);
 			Assert.Equal(uid, (string)u["UID"]);
 			Assert.Null(h.User(trial));
 		}
