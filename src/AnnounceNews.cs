@@ -244,7 +244,7 @@ public class AnnounceNews : MonoBehaviour
         Info.AID = PanelManager.Instance.StoryInfoPanel.AID;
         Info.FileURL = Result3["FileURL"].ToString();
         Info.Available = true;
-        PanelManager.Instance.StoryInfoPanel.Text_Description.text = Info.Description;
+        PanelManager.Instance.StoryInfoPanel.Text_Description.text = PanelManager.Instance.StoryInfoPanel.Description;
         PanelManager.Instance.StoryInfoPanel.Text_AuthorName.text = Info.Name;
         PanelManager.Instance.StoryInfoPanel.CurAuthorInfoData = Info;
         PanelManager.Instance.ShowPanel(PanelManager.Instance.StoryInfoPanel.gameObject);

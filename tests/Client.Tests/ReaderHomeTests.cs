@@ -159,7 +159,7 @@ public class ReaderHomeTests
 			SignIn(h);
 			Assert.Equal("1", AnnounceNews.Instance.CurNewsInfoDatas[0].SID);
 			h.Do("call AnnounceNews.GoToLink");
-			SeriesPage(h, "the news item's series");
+			Assert.Equal("A short sample story with three frames.", SeriesPage(h, "the news item's series").Text_Description.text);
 			Assert.False(AnnounceNews.Instance.gameObject.activeSelf);
 		}
 	}
