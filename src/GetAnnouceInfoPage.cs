@@ -590,6 +590,7 @@ public class GetAnnouceInfoPage : PanelBase
         if (Result["Status"].ToString() == "Success")
         {
             Debug.LogWarning("Run_GetAnnouncement_News");
+            NewsInfoDatas.Clear();
             if (Result["News"].Count > 0)
             {
                 for (int i = 0; i < Result["News"].Count; i++)

@@ -165,6 +165,19 @@ public class ReaderHomeTests
 	}
 
 	[Fact]
+	public void SigningInAgainShowsTheNewsOnce()
+	{
+		using (var h = new Harness("reader"))
+		{
+			SignIn(h);
+			h.Do("call SidePanelManager.GotoLogin"); // signs the trial account out
+			h.ReaderLogIn();
+			h.Frames(3f); // its announcement
+			Assert.Equal("Welcome to the test server.", AnnounceNews.Instance.CurNewsInfoDatas.Single().Text);
+		}
+	}
+
+	[Fact]
 	public void AnOlderReaderIsToldOfTheUpdateAfterTheNews()
 	{
 		using (var h = new Harness("reader"))
