@@ -175,8 +175,21 @@ public class ReaderHomeTests
 			SignIn(h);
 			Assert.Equal("1", AnnounceNews.Instance.CurNewsInfoDatas[0].SID);
 			h.Do("call AnnounceNews.GoToLink");
-			SeriesPage(h, "the news item's series");
+			Assert.Equal("A short sample story with three frames.", SeriesPage(h, "the news item's series").Text_Description.text);
 			Assert.False(AnnounceNews.Instance.gameObject.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void SigningInAgainShowsTheNewsOnce()
+	{
+		using (var h = new Harness("reader"))
+		{
+			SignIn(h);
+			h.Do("call SidePanelManager.GotoLogin"); // signs the trial account out
+			h.ReaderLogIn();
+			h.Frames(3f); // its announcement
+			Assert.Equal("Welcome to the test server.", AnnounceNews.Instance.CurNewsInfoDatas.Single().Text);
 		}
 	}
 
