@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using LitJson;
+using System.Security.Cryptography;
 
 /// <summary>
 /// Holds the stored credentials and runs sign-in, including the random-account path and the
@@ -85,9 +86,8 @@ public class AccountManager : MonoBehaviour
             if (CreatNewAccount)
             {
                 Username = CreateRandomAcc();
-                // Password is the name from index 8 on: the last 9 digits of the reversed time
-                // string.
-                Password = Username.Substring(8);
+                // Password is random digits, as long as the name from index 8 on.
+                Password = CreateRandomPassword(Username.Length - 8);
             }
         }
         yield return StartCoroutine(ComicServer.instance.SignIn(Username, Password, value => Result = value));
@@ -150,6 +150,20 @@ public class AccountManager : MonoBehaviour
             LoadingObj_Client.Instance.EndLoading(1);
         }
         Debug.Log(Result.ToJson());
+    }
+    private static string CreateRandomPassword(int length)
+    {
+        byte[] bytes = new byte[length];
+        using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
+        {
+            rng.GetBytes(bytes);
+        }
+        char[] chars = new char[length];
+        for (int i = 0; i < length; i++)
+        {
+            chars[i] = (char)('0' + bytes[i] % 10);
+        }
+        return new string(chars);
     }
     IEnumerator CheckEmail()
     {
