@@ -26,7 +26,10 @@ public class AnnounceNews : MonoBehaviour
     public static AnnounceNews GetInstance()
     {
         // Looks the component up in the scene, so it works even before Start has set Instance.
-        Instance = GameObject.FindObjectOfType<AnnounceNews>();
+        if (Instance == null)
+        {
+            Instance = GameObject.FindObjectOfType<AnnounceNews>();
+        }
         return Instance;
     }
     // Update is called once per frame
@@ -209,7 +212,12 @@ public class AnnounceNews : MonoBehaviour
         yield return StartCoroutine(ComicServer.instance.GetSeriesInfo_Single(SID, (value => Result = value)));
         yield return StartCoroutine(ComicServer.instance.SetFlag_Open_SID(SID));
         JsonData Result2 = new JsonData();
-        // Reads List[0] before the status check, so a reply with an empty list throws here.
+        // A failed reply or an empty list ends loading here and leaves the popup as it is.
+        if (Result["Status"].ToString() != "Success" || Result["List"].Count == 0)
+        {
+            LoadingObj_Client.Instance.EndLoading();
+            yield break;
+        }
         yield return StartCoroutine(ComicServer.instance.GetEpisodeInfo(Result["List"][0]["AID"].ToString(), SID, value => Result2 = value));
         JsonData Result3 = new JsonData();
         yield return StartCoroutine(ComicServer.instance.GetSpecificAuthorInfo(Result["List"][0]["AID"].ToString(), value => Result3 = value));
