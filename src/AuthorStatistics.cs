@@ -89,6 +89,10 @@ public class AuthorStatistics : MonoBehaviour {
         {
             SingletonMonoBehaviour<MessageSystem>.Instance.ShowMessage("Error : " + Result["Message"].ToString(), true, 2.0f);
         }
+        if (LatestDT == DateTime.MinValue)
+        {
+            yield break;
+        }
         //昨日数据
         string[] Datecode = new string[] { 
             String.Format("{0:yyyyMMdd}", LatestDT.AddDays(-1))
@@ -104,8 +108,8 @@ public class AuthorStatistics : MonoBehaviour {
             if (Result["Data"].Count > 0)
             {
                 OldData = JsonConvert.DeserializeObject<AuthorStatisticsData>(Result["Data"][0].ToJson());
-                // If the earlier rank is 0, no comparison is made and no arrow is shown.
-                if(OldData.Rank != 0)
+                // If either rank is 0, no comparison is made and no arrow is shown.
+                if(OldData.Rank != 0 && NewData.Rank != 0)
                 {
                     // A smaller rank number is a better place. Going from 5 to 3 adds a blue up
                     // arrow, and 3 to 5 adds a red down arrow. Equal ranks keep the plain label.
