@@ -55,6 +55,8 @@ public class BGM_Object : EnhancedScrollerCellView {
     /// </summary>
     public void RefreshData() {
         int CurrIndex = GetIndex();
+        if (string.IsNullOrEmpty(StartFrame.text))
+            StartFrame.text = "1";
 
         if (CurrIndex > 0 && int.Parse(StartFrame.text) < EditorCore.EC.BGM_Editor._data[CurrIndex - 1].EndFrame)
         {
