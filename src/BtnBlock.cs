@@ -127,9 +127,9 @@ public class BtnBlock : MonoBehaviour
             EpisodeEndInfo.CoverURL = www.url;
             Texture2D T = new Texture2D(160, 160, TextureFormat.DXT1, false);
             www.LoadImageIntoTexture(T);
-            www.texture.Compress(true);
+            T.Compress(true);
             // The pivot is the sprite's centre. The cover then fades to white over half a second.
-            Cover.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), Vector2.one * 0.5f);
+            Cover.sprite = Sprite.Create(T, new Rect(0, 0, T.width, T.height), Vector2.one * 0.5f);
             Cover.DOColor(Color.white, 0.5f);
             SingletonMonoBehaviour<LoadingObj_Client>.Instance.EndLoading(1f);
         }
@@ -138,7 +138,8 @@ public class BtnBlock : MonoBehaviour
     IEnumerator RunGetEpisodeCover_PNG()
     {
         //向服务器请求封面
-        WWW www = new WWW(Json_EpisodeInfo.FileURL + @"/EpisodeCover.png?p=" + UnityEngine.Random.value); Debug.Log(www.url);
+        string PngPath = ComicServer.instance.OfflineMode ? FileIO.Path.Combine(Json_EpisodeInfo.FileURL, "EpisodeCover.png") : Json_EpisodeInfo.FileURL + @"/EpisodeCover.png?p=" + UnityEngine.Random.value;
+        WWW www = new WWW(PngPath); Debug.Log(www.url);
         yield return www;
         if (!string.IsNullOrEmpty(www.error))
         {
@@ -149,8 +150,9 @@ public class BtnBlock : MonoBehaviour
         else
         {
             EpisodeEndInfo.CoverURL = www.url;
-            www.texture.Compress(true);
-            Cover.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), Vector2.one * 0.5f);
+            Texture2D T = www.texture;
+            T.Compress(true);
+            Cover.sprite = Sprite.Create(T, new Rect(0, 0, T.width, T.height), Vector2.one * 0.5f);
             Cover.DOColor(Color.white, 0.5f);
             SingletonMonoBehaviour<LoadingObj_Client>.Instance.EndLoading(1f);
 
