@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Picks an RGB colour from a pad texture and sliders, shows it on a swatch, and keeps a row of
@@ -99,10 +100,10 @@ public class ColorPicker : MonoBehaviour {
         string[] colors = colorString.Split(',');
         Color c = new Color();
         if(colors.Length == 4) {
-            c = new Color(float.Parse(colors[0]), float.Parse(colors[1]), float.Parse(colors[2]), 1.0f);
+            c = new Color(float.Parse(colors[0], CultureInfo.InvariantCulture), float.Parse(colors[1], CultureInfo.InvariantCulture), float.Parse(colors[2], CultureInfo.InvariantCulture), 1.0f);
         }
         else {
-            c = new Color(float.Parse(colors[0]), float.Parse(colors[1]), float.Parse(colors[2]), 1.0f);
+            c = new Color(float.Parse(colors[0], CultureInfo.InvariantCulture), float.Parse(colors[1], CultureInfo.InvariantCulture), float.Parse(colors[2], CultureInfo.InvariantCulture), 1.0f);
         }
         
         
@@ -171,6 +172,7 @@ public class ColorPicker : MonoBehaviour {
 		// applied to it.
 		normalize ();
 		applyBrightness ();
+        selectedColor = (int)(0xFF000000 + lastRed * 0x10000 + lastGreen * 0x100 + lastBlue);
         updateGUI();
     }
 
