@@ -27,7 +27,7 @@ public class ColorPickerDemo : MonoBehaviour {
             // The picker starts from the clicked object's material colour, or else from the camera
             // background.
             picker.gameObject.SetActive(true);
-            if (hitObject != null) {
+            if (hitObject != null && hitObject.GetComponent<Renderer>()) {
                 picker.setup(hitObject.GetComponent<Renderer>().material.color);
             }
             else {
