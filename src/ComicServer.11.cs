@@ -148,7 +148,7 @@ public partial class ComicServer : MonoBehaviour {
           {
               Debug.Log(DataObj["Status"].ToString());
               // Only a message containing "not login" leads to a reconnect. If the reconnect
-              // fails, result is never invoked and the caller gets no callback.
+              // fails, result receives the failed server reply.
               if(DataObj["Message"].ToString().Contains("not login"))
               {
 
@@ -163,6 +163,8 @@ public partial class ComicServer : MonoBehaviour {
                       // for it to finish. The same reconnect path can run again during the retry.
                       if(isSuccess)
                           yield return StartCoroutine_Auto(SetSeriesInfo_Edit(SD, result));
+                      else
+                          result(DataObj);
 
               }
               else
@@ -431,6 +433,8 @@ public partial class ComicServer : MonoBehaviour {
 
                     if(isSuccess)
                         yield return StartCoroutine_Auto(SetEpisodeInfo_Edit(ED, result, Publish));
+                    else
+                        result(DataObj);
 
             }
             else
