@@ -434,9 +434,9 @@ public partial class ComicServer : MonoBehaviour
             // object.
             JsonData jdDec = JsonMapper.ToObject(WWW.UnEscapeURL(textValue));
 
-            // After the reconnect path, execution continues to the Status check below. Because
-            // jdDec then reads "Success", the callback also receives the synthetic object, in
-            // addition to whatever the retry delivered.
+            // After the reconnect path, the call ends without reaching the Status check below, so
+            // the synthetic object never reaches the callback. The retry, or the failed sign-in,
+            // delivers the result.
             if (isAlmostDone)
             {
                 bool isLogined = false;
@@ -448,11 +448,16 @@ public partial class ComicServer : MonoBehaviour
                 else
                 {
                     // If sign-in fails, the user sees the localized "upload completed" text
-                    // followed by a note that cleanup failed. The callback is not invoked on this
-                    // path.
+                    // followed by a note that cleanup failed, and the callback gets a failure.
                     string t_String = LanguageManager.Instance.GetLocalizedString_String("Editor_Info_UploadCompleted") + " : CleanUp Failed , Please try to upload again : Not Logged in";
                     MessageSystem.Instance.ShowMessage(t_String, true, 2f);
+                    ErrorJson = new JsonData();
+                    ErrorJson["Status"] = "Failed";
+                    ErrorJson["Message"] = "Not Logged in";
+                    result(ErrorJson);
                 }
+                www.Dispose();
+                yield break;
             }
 
             if (jdDec["Status"].ToString() == "Success")
@@ -480,6 +485,7 @@ public partial class ComicServer : MonoBehaviour
                     {
                         string t_String = LanguageManager.Instance.GetLocalizedString_String("Editor_Info_UploadCompleted") + " : CleanUp Failed , Please try to upload again : Not Logged in";
                         MessageSystem.Instance.ShowMessage(t_String, true, 2f);
+                        result(jdDec);
                     }
                 }
 
