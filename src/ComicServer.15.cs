@@ -102,7 +102,7 @@ public partial class ComicServer : MonoBehaviour
 								result.Invoke (test);
 						} else if (test ["Status"].ToString () != "Success") {
 								Debug.Log (test ["Status"].ToString ());
-					// If SignIn_Reconnect reports failure, result is never invoked on this path.
+					// If SignIn_Reconnect reports failure, result gets the failed reply.
 					if(test["Message"].ToString().Contains("not login")){
 						bool isLogin = false;
 						yield return StartCoroutine(SignIn_Reconnect(delegate(bool value){
@@ -112,6 +112,8 @@ public partial class ComicServer : MonoBehaviour
 							// The retry reuses the same callback, so the caller gets exactly one
 							// final answer from the nested call.
 							yield return StartCoroutine_Auto(SetMailFlags_Clear(MailIDs, result));		
+						}else{
+							result.Invoke (test);
 						}
 					}else{
 						Debug.Log (test ["Status"].ToString ());
@@ -195,6 +197,8 @@ public partial class ComicServer : MonoBehaviour
 							}));
 							if (isLogin) {
 								yield return StartCoroutine_Auto (SetMailFlags_Read (MailIDs, result));		
+							} else {
+								result.Invoke (test);
 							}
 						} else {
 							Debug.Log (test ["Status"].ToString ());
@@ -280,6 +284,8 @@ public partial class ComicServer : MonoBehaviour
 					}));
 					if (isLogin) {
 						yield return StartCoroutine_Auto (SetMailFlags_Reply (MailIDs, result));		
+					} else {
+						result.Invoke (test);
 					}
 				} else {
 					Debug.Log (test ["Status"].ToString ());
