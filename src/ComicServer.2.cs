@@ -403,6 +403,8 @@ public partial class ComicServer :MonoBehaviour
 						LoginSystem.Instance.RestartEditorConfimation);
 				}
 			}
+			if(Exception != null)
+				result.Invoke(false);
 			if(Exception == null)
 			{
 				JsonData OutputData = JsonMapper.ToObject(WWW.UnEscapeURL(CC.DecryptP(www.text,P_next)));
@@ -722,6 +724,10 @@ public partial class ComicServer :MonoBehaviour
 								SetUserInfo_Language(
 									newLanguage, result));
 						}
+						else
+						{
+							result.Invoke(OutputData);
+						}
 					}
 					else{
 						Debug.Log(OutputData["Status"].ToString());
@@ -882,6 +888,7 @@ public partial class ComicServer :MonoBehaviour
 			ErrorJson = new JsonData();
 			ErrorJson["Status"] = "Failed";
 			ErrorJson["Message"] = www.error;
+			result.Invoke(ErrorJson);
 			
 		}
 		else
@@ -915,6 +922,8 @@ public partial class ComicServer :MonoBehaviour
 						LoginSystem.Instance.RestartEditorConfimation);
 				}
 			}
+			if(Exception != null)
+				result.Invoke(ErrorJson);
 			if(Exception == null)
 			{
 				JsonData OutputData = JsonMapper.ToObject(WWW.UnEscapeURL(CC.DecryptP(www.text,P_next)));
