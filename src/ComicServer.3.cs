@@ -385,8 +385,8 @@ public partial class ComicServer : MonoBehaviour
 				{
 					Debug.Log(OutputData["Status"].ToString());
 					// A message containing "not login" means the session was lost. In that case
-					// the code signs in again and repeats the whole request, without calling
-					// result here.
+					// the code signs in again and, if that succeeds, repeats the whole request
+					// without calling result here.
 					if (OutputData["Message"].ToString().Contains("not login"))
 					{
 						bool reconnect = false;
@@ -394,13 +394,16 @@ public partial class ComicServer : MonoBehaviour
 						{
 							reconnect = value;
 						}));
-						// If the reconnect fails, result is never called on this path. Callers
-						// waiting on result get no reply.
+						// If the reconnect fails, the parsed reply is passed to result.
 						if (reconnect)
 						{
 							// The retry is a fresh call with the same arguments. It draws a new P
 							// and reports through the same result callback.
 							yield return StartCoroutine_Auto(SetUserInfo_Register_Email(newUsername, newPassword, newName, email, result));
+						}
+						else
+						{
+							result(OutputData);
 						}
 					}
 					else
