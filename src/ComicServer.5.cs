@@ -62,6 +62,28 @@ public partial class ComicServer : MonoBehaviour
             yield break;
         }
 
+        CryptographicException Exception = null;
+        try
+        {
+            Debug.Log(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
+        }
+        catch (CryptographicException e)
+        {
+            Debug.Log(e);
+            CurErrorData.Status = "Failed";
+            CurErrorData.Message = www.error;
+            ErrorJson = new JsonData();
+            ErrorJson["Status"] = "Failed";
+            ErrorJson["Message"] = "Dual Login";
+            result(ErrorJson);
+            Exception = e;
+        }
+        if (Exception != null)
+        {
+            www.Dispose();
+            yield break;
+        }
+
         // The reply is decrypted with this request's P, then URL-unescaped, then parsed. The order
         // is fixed: parsing before unescaping would read escaped text.
         JsonData OutputData = JsonMapper.ToObject(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
@@ -148,6 +170,28 @@ public partial class ComicServer : MonoBehaviour
             yield break;
         }
 
+        CryptographicException Exception = null;
+        try
+        {
+            Debug.Log(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
+        }
+        catch (CryptographicException e)
+        {
+            Debug.Log(e);
+            CurErrorData.Status = "Failed";
+            CurErrorData.Message = www.error;
+            ErrorJson = new JsonData();
+            ErrorJson["Status"] = "Failed";
+            ErrorJson["Message"] = "Dual Login";
+            result(ErrorJson);
+            Exception = e;
+        }
+        if (Exception != null)
+        {
+            www.Dispose();
+            yield break;
+        }
+
         JsonData OutputData = JsonMapper.ToObject(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
         if (OutputData["Status"].ToString() == "Success")
         {
@@ -179,7 +223,7 @@ public partial class ComicServer : MonoBehaviour
     }
 
     /// <summary>
-    /// Looks up one episode by EID only. The reply is parsed before the transport error is checked.
+    /// Looks up one episode by EID only. The reply is parsed after the transport error is checked.
     /// </summary>
     public IEnumerator GetEpisodeInfo_Single(string EID, Action<JsonData> result)
     {
@@ -210,7 +254,6 @@ public partial class ComicServer : MonoBehaviour
 
         yield return www;
 
-        JsonData OutputData = JsonMapper.ToObject(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
         if (!string.IsNullOrEmpty(www.error))
         {
             CurErrorData.Status = "Failed";
@@ -223,6 +266,7 @@ public partial class ComicServer : MonoBehaviour
             yield break;
         }
 
+        JsonData OutputData = JsonMapper.ToObject(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
         if (OutputData["Status"].ToString() == "Success")
         {
             result(OutputData);
@@ -328,11 +372,11 @@ public partial class ComicServer : MonoBehaviour
 
         JsonData OutputData = JsonMapper.ToObject(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
         
-        // This reads "List" before Status is checked, so a reply without "List" fails here even on
-        // the error path.
-        Debug.Log(OutputData["List"].ToJson());
+        // This reads "List" only after Status is "Success", so a failure reply without "List"
+        // still reaches the error path.
         if (OutputData["Status"].ToString() == "Success")
         {
+            Debug.Log(OutputData["List"].ToJson());
             result(OutputData);
         }
         else if (OutputData["Status"].ToString() != "Success")
