@@ -193,9 +193,41 @@ public partial class ComicServer : MonoBehaviour
         {
             // This logs the raw reply, still encrypted and only URL-unescaped.
             Debug.Log(WWW.UnEscapeURL(www.text));
-            // Unlike the other calls, decryption here is not wrapped in a CryptographicException
-            // handler, and no dual-login prompt is shown.
-            JsonData OutputData = JsonMapper.ToObject(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
+            // As in the other calls, a reply that fails to decrypt is read as the account having
+            // logged in elsewhere, and the dual-login prompt is shown.
+            string decrypted = null;
+            bool dualLogin = false;
+            try
+            {
+                decrypted = WWW.UnEscapeURL(CC.DecryptP(www.text, P));
+            }
+            catch (CryptographicException e)
+            {
+                Debug.Log(e);
+                CurErrorData.Status = "Failed";
+                CurErrorData.Message = www.error;
+                ErrorJson = new JsonData();
+                ErrorJson["Status"] = "Failed";
+                ErrorJson["Message"] = "Dual Login";
+
+                result(ErrorJson);
+
+                dualLogin = true;
+                //Dual Login
+                if (isClient)
+                    ClientMessageManager.Instance.SetTitleAndMessage(ErrorJson);
+                else
+                {
+                    MessageSystem.Instance.SetMessage("Dual Login");
+                    MessageSystem.Instance.ShowConfirmMessage(LoginSystem.Instance.RestartEditorConfimation);
+                }
+            }
+            if (dualLogin)
+            {
+                www.Dispose();
+                yield break;
+            }
+            JsonData OutputData = JsonMapper.ToObject(decrypted);
             if (OutputData["Status"].ToString() == "Success")
             {
                 result(OutputData);
