@@ -111,7 +111,7 @@ public partial class ComicServer : MonoBehaviour
 
         yield return www;
         Debug.Log(www.text);
-        JsonData OutputData = JsonMapper.ToObject(www.text);
+        JsonData OutputData = string.IsNullOrEmpty(www.error) ? JsonMapper.ToObject(www.text) : null;
         Debug.Log(CurUploadGateWay);
         Debug.Log(www.text);
 
@@ -201,7 +201,7 @@ public partial class ComicServer : MonoBehaviour
 
         yield return www;
         Debug.Log(www.text);
-        JsonData OutputData = JsonMapper.ToObject(www.text);
+        JsonData OutputData = string.IsNullOrEmpty(www.error) ? JsonMapper.ToObject(www.text) : null;
 
         if (!string.IsNullOrEmpty(www.error))
         {
@@ -326,7 +326,7 @@ public partial class ComicServer : MonoBehaviour
                 }
             }
             // An Information value shorter than two characters counts as having no author record.
-            if (OutputData["Information"].ToString().Length < 2)
+            else if (OutputData["Information"].ToString().Length < 2)
             {
                 IsAuthor(false);
                 Debug.Log("Not Author");
@@ -414,6 +414,8 @@ public partial class ComicServer : MonoBehaviour
             ErrorJson["Status"] = "Failed";
             ErrorJson["Message"] = www.error;
             result(ErrorJson);
+            www.Dispose();
+            yield break;
         }
 
 
@@ -531,6 +533,8 @@ public partial class ComicServer : MonoBehaviour
             ErrorJson["Status"] = "Failed";
             ErrorJson["Message"] = www.error;
             result(ErrorJson);
+            www.Dispose();
+            yield break;
 
             
         }
@@ -538,6 +542,7 @@ public partial class ComicServer : MonoBehaviour
         Exception cryptographicException = null;
         try
         {
+            Debug.Log(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
         }
         catch (CryptographicException e)
         {
@@ -641,6 +646,8 @@ public partial class ComicServer : MonoBehaviour
             ErrorJson["Status"] = "Failed";
             ErrorJson["Message"] = www.error;
             result(ErrorJson);
+            www.Dispose();
+            yield break;
 
             
         }
@@ -648,6 +655,7 @@ public partial class ComicServer : MonoBehaviour
         Exception cryptographicException = null;
         try
         {
+            Debug.Log(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
         }
         catch (CryptographicException e)
         {
