@@ -233,6 +233,7 @@ public partial class ComicServer : MonoBehaviour
             System.Security.Cryptography.CryptographicException Exception = null;
             try
             {
+                CC.DecryptP(www.text, P);
             }
             catch (System.Security.Cryptography.CryptographicException e)
             {
@@ -386,6 +387,7 @@ public partial class ComicServer : MonoBehaviour
             System.Security.Cryptography.CryptographicException Exception = null;
             try
             {
+                CC.DecryptP(www.text, P);
             }
             catch (System.Security.Cryptography.CryptographicException e)
             {
@@ -482,6 +484,7 @@ public partial class ComicServer : MonoBehaviour
             System.Security.Cryptography.CryptographicException Exception = null;
             try
             {
+                CC.DecryptP(www.text, P);
             }
             catch (System.Security.Cryptography.CryptographicException e)
             {
