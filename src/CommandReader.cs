@@ -46,8 +46,8 @@ public class CommandReader : SingletonMonoBehaviour<CommandReader> {
 			Debug.Log(ComNodes[i].CommandType);
 			Debug.Log(ComNodes[i].Params.Count);
 			Debug.Log(ComNodes[i].OuterXml);
-			ComNodes[i].DoCommand();
 		}	
+		ComNodes.Clear();
 	}
 	/// <summary>
 	/// Scene commands always run before camera commands, each group in insertion order.
