@@ -10,7 +10,7 @@ public class CustomInputField : InputField
 	TouchScreenKeyboard _openedKeyboard;
 	public void OnEndEdit()
 	{
-		if (TouchScreenKeyboard.isSupported)
+		if (TouchScreenKeyboard.isSupported && _openedKeyboard != null)
 		{
 			text = _openedKeyboard.text;
 		}
