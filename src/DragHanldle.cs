@@ -43,6 +43,7 @@ public class DragHanldle : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndD
 
         // We have clicked something that can be dragged.
         m_DraggingIcon = gameObject;
+        m_DraggingPlane = canvas.transform as RectTransform;
 
         SetDraggedPosition(eventData);
     }
