@@ -32,6 +32,7 @@ public class DragMe : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHa
 
         // We have clicked something that can be dragged.
         m_DraggingIcon = gameObject;
+        m_DraggingPlane = canvas.transform as RectTransform;
 
         SetDraggedPosition(eventData);
     }
