@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Xml;
 using System.IO;
+using System.Security;
 
 
 public class EditorFrame : MonoBehaviour
@@ -367,7 +368,7 @@ public class EditorFrame : MonoBehaviour
         Debug.Log("2");
 
         MatNCommand matNCommand = new MatNCommand(image, Mats.Count);
-        matNCommand.Mat = Mats[matID].Mat;
+        matNCommand.Mat = tempEM.Img;
         matNCommand.EditorMat = tempEM;
         matNCommand.EditorMat.FrameID = FrameID;
         matNCommand.EditorMat.MatID = Mats.Count;
@@ -441,7 +442,7 @@ public class EditorFrame : MonoBehaviour
         {
             XMLString += "<CameraCommand><TargetCameraIndex>" + 0 + "</TargetCameraIndex><CommandType>ToColor</CommandType>" + "<Param><Class>Color</Class><Name>color</Name><Val>" + CameraColor.color.ToString().Replace("RGBA", string.Empty) + "</Val></Param><Param><Class>float</Class><Name>Time</Name><Val>" + 0 + "</Val></Param><Param><Class>float</Class><Name>Delay</Name><Val>" + 0 + "</Val></Param></CameraCommand>";
         }
-        XMLString += "<Command><TargetObjID>" + -1 + "</TargetObjID><CommandType>AutoNext</CommandType>" + "<Param><Class>bool</Class><Name>havAutoNext</Name><Val>" + AutoNextToggle.isOn.ToString() + "</Val></Param><Param><Class>float</Class><Name>ExtraDelayTime</Name><Val>" + AutoNextExtraDelay.text + "</Val></Param></Command>";
+        XMLString += "<Command><TargetObjID>" + -1 + "</TargetObjID><CommandType>AutoNext</CommandType>" + "<Param><Class>bool</Class><Name>havAutoNext</Name><Val>" + AutoNextToggle.isOn.ToString() + "</Val></Param><Param><Class>float</Class><Name>ExtraDelayTime</Name><Val>" + SecurityElement.Escape(AutoNextExtraDelay.text) + "</Val></Param></Command>";
 
         //BGM
         XMLString += EditorCore.EC.BGM_Editor.GetCommand(FrameID);
@@ -460,7 +461,7 @@ public class EditorFrame : MonoBehaviour
         {
             Debug.Log(Mats[i].FilePath);
             //素材的路徑
-            string tempString = "<MaterialPath>" + Mats[i].FilePath + "</MaterialPath>";
+            string tempString = "<MaterialPath>" + SecurityElement.Escape(Mats[i].FilePath) + "</MaterialPath>";
             FileInfo fileInfo = new FileInfo(Mats[i].FilePath.Remove(0, 7));
             Debug.Log(fileInfo.FullName);
             Debug.Log(tempString);
@@ -964,8 +965,8 @@ public class EditorFrame : MonoBehaviour
                 float AccumulativeHigh = 0f;
                 for (int i = 0; i < Mats.Count; i++)
                 {
-                    AccumulativeHigh += Mats[Mats.Count - 1].EditorMat.ThisRect.anchoredPosition.y;
-                    AccumulativeHigh += Mats[Mats.Count - 1].EditorMat.ThisRect.sizeDelta.y;
+                    AccumulativeHigh += Mats[i].EditorMat.ThisRect.anchoredPosition.y;
+                    AccumulativeHigh += Mats[i].EditorMat.ThisRect.sizeDelta.y;
 
                     RectTrans.sizeDelta = new Vector2(0f, AccumulativeHigh + 145f);
                 }
