@@ -117,6 +117,8 @@ public class EpisodeImporter : SingletonMonoBehaviour<EpisodeImporter>
 	public void ImportEpisode()
 	{
 		Debug.Log("Start ImportEpisode ");
+		if (SelectedEpisode == null)
+			return;
 		Debug.Log("Cleaning Episode ");
 		DirectoryInfo CurProjectPath = new DirectoryInfo(Application.dataPath + "/ACProject/" + EditorCore.EC.CurAID + "/" + EditorCore.EC.CurStoryName + "/" + EditorCore.EC.CurProjectName);
 		if (System.IO.Directory.Exists(Application.dataPath + "/ACProject/" + EditorCore.EC.CurAID + "/" + EditorCore.EC.CurStoryName + "/" + EditorCore.EC.CurProjectName))
