@@ -155,8 +155,8 @@ public class EpisodeInfo : UIBehaviour {
 
 		ComicBrowser.Instance.CurEpisodeEndInfo = EpisodeEndInfo;
 
-		// Cover.sprite must be set by now, because its texture is read without a null check.
-		ComicBrowser.Instance.CurEpisodeEndInfo.CoverImg = this.Cover.sprite.texture;
+		// Cover.sprite may be null when the cover failed to load, so no texture is passed then.
+		ComicBrowser.Instance.CurEpisodeEndInfo.CoverImg = this.Cover.sprite != null ? this.Cover.sprite.texture : null;
 		ComicBrowser.Instance.CurEpisodeEndInfo.AuthorCoverSprite = PanelManager.Instance.StoryInfoPanel.CurAuthorInfoData.Portrait;
 	}
 
@@ -242,7 +242,7 @@ public class EpisodeInfo : UIBehaviour {
 		// Culled covers hand back their texture by showing the shared loading sprite, and unused
 		// assets are unloaded only on every 20th swap across all cards, because that unload is
 		// costly.
-		if (this.Cover.canvasRenderer.cull && this.isHidableCover) {
+		if (this.Cover.canvasRenderer.cull && this.isHidableCover && CoverBytes.Length > 1) {
 		
 			if (Cover.sprite != ComicServer.instance.LoadingImg || Cover.sprite == null) {
 
