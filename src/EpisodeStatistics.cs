@@ -14,6 +14,7 @@ public class EpisodeStatistics : MonoBehaviour
     }
     public void SetNewData(EpisodeStatisticsData nESS)
     {
+        NewData = nESS;
         Text_Opens.text = LanguageManager.Instance.GetLocalizedString_String("EpisodeData_Label_Total") + " : " + NewData.Opens.ToString();
         if (NewData.Opens > 0)
             Text_Likes.text = LanguageManager.Instance.GetLocalizedString_String("EpisodeData_Label_Likes") + " : " + string.Format("{0:F2}", (NewData.Likes * 100f / NewData.Opens)) + "%";
