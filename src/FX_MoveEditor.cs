@@ -224,14 +224,14 @@ public class FX_MoveEditor : MonoBehaviour
 			tempImg.transform.SetParent(PreviewContent.transform);
 			tempImg.sprite = tempSpr;
 			tempImg.color = CommonFunc.getColorWithAlphaChange(tempImg.color,0.5f);
-			tempImg.rectTransform.sizeDelta = new Vector2(tempTex.width, tempTex.height) * MinifyRate;
+			tempImg.rectTransform.sizeDelta = new Vector2(tempTex.width, tempTex.height) * MinifyRate / PreviewScale;
 			tempImg.rectTransform.anchoredPosition = Vector2.zero;
 			for (int j = 0; j < EF.Mats[i].Commands.Count; j++)
 			{
 				if (EF.Mats[i].Commands[j].CommandType == "SetPosition")
 				{
 					CommandNode EditorCommand = EF.Mats[i].Commands[j];
-					tempImg.rectTransform.anchoredPosition = EditorCommand.Params[0].ToVector2() * MinifyRate;
+					tempImg.rectTransform.anchoredPosition = EditorCommand.Params[0].ToVector2() * MinifyRate / PreviewScale;
 				}
 			}
 			// Sibling index 1 keeps the backgrounds above the first child and below the
@@ -287,7 +287,7 @@ public class FX_MoveEditor : MonoBehaviour
 		Image tempFootageImg = Instantiate(FootageTag);
 		Text tempFootageText = tempFootageImg.transform.GetChild(0).GetComponent<Text>();
 		tempFootageImg.transform.SetParent(PreviewContent.transform);
-		tempFootageImg.rectTransform.anchoredPosition = Pos *MinifyRate*PreviewScale;
+		tempFootageImg.rectTransform.anchoredPosition = Pos *MinifyRate/PreviewScale;
 		
 		Footages.Add(tempFootageImg);
 		// Tags are numbered in creation order. Alpha is then spread as (i+0.5)/n, so with 4 tags
