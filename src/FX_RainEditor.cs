@@ -380,6 +380,27 @@ public class FX_RainEditor : MonoBehaviour
             return false;
         }
 
+        if (!string.IsNullOrEmpty(SpeedOffset.text) && !float.TryParse(SpeedOffset.text, out res))
+        {
+            Debug.Log("Error : Can't Parse SpeedOffset");
+            SingletonMonoBehaviour<MessageSystem>.Instance.ShowMessage("Error : Can't Parse SpeedOffset", true, 2);
+            return false;
+        }
+
+        if (!float.TryParse(InputTargetRangeX.text, out res))
+        {
+            Debug.Log("Error : Can't Parse TargetRangeX");
+            SingletonMonoBehaviour<MessageSystem>.Instance.ShowMessage("Error : Can't Parse TargetRangeX", true, 2);
+            return false;
+        }
+
+        if (!float.TryParse(InputTargetRangeY.text, out res))
+        {
+            Debug.Log("Error : Can't Parse TargetRangeY");
+            SingletonMonoBehaviour<MessageSystem>.Instance.ShowMessage("Error : Can't Parse TargetRangeY", true, 2);
+            return false;
+        }
+
         // An empty amount here becomes 20, which differs from the default of 40.
         if (string.IsNullOrEmpty(InputAmount.text))
         {
