@@ -100,7 +100,7 @@ public class FX_SetPosEditor : MonoBehaviour {
         }
 
 
-        InputXToFloat();
+        InputXToFloat_Edit();
     }
 
     public void SetToRight()
@@ -115,8 +115,8 @@ public class FX_SetPosEditor : MonoBehaviour {
             destinationX.text = (640 + DragImg.sprite.texture.width * 0.5f).ToString();
         }
 
-        // This scales by PreviewScale like the _Edit handlers, whereas SetToLeft goes through
-        // InputXToFloat, which does not.
+        // This scales by PreviewScale like the _Edit handlers, as SetToLeft does through
+        // InputXToFloat_Edit.
         DragImg.rectTransform.anchoredPosition = new Vector2(float.Parse(destinationX.text) * MinifyRate / PreviewScale, DragImg.rectTransform.anchoredPosition.y);
     }
 
@@ -187,7 +187,7 @@ public class FX_SetPosEditor : MonoBehaviour {
 
     /// <summary>
     /// The current layer is sized at texture size divided by Minify times PreviewScale. The earlier
-    /// layers, built by LoadAllBG, use MinifyRate only.
+    /// layers, built by LoadAllBG, use the same scale.
     /// </summary>
     public void GetImage()
     {
@@ -236,7 +236,7 @@ public class FX_SetPosEditor : MonoBehaviour {
             BGImg.transform.SetParent(PreviewContent.transform);
             BGImg.sprite = T2S;
             BGImg.color = CommonFunc.getColorWithAlphaChange(BGImg.color, 0.5f);
-            BGImg.rectTransform.sizeDelta = new Vector2(curTexture.width, curTexture.height) * MinifyRate;
+            BGImg.rectTransform.sizeDelta = new Vector2(curTexture.width, curTexture.height) * MinifyRate / PreviewScale;
             BGImg.rectTransform.anchoredPosition = Vector2.zero;
 
             // If a material has several SetPosition commands, the last one wins. With none, the
@@ -244,7 +244,7 @@ public class FX_SetPosEditor : MonoBehaviour {
             for (int j = 0; j < EF.Mats[i].Commands.Count; ++j) {
                 if (EF.Mats[i].Commands[j].CommandType == "SetPosition") {
                     CommandNode cn = EF.Mats[i].Commands[j];
-                    BGImg.rectTransform.anchoredPosition = cn.Params[0].ToVector2() * MinifyRate;
+                    BGImg.rectTransform.anchoredPosition = cn.Params[0].ToVector2() * MinifyRate / PreviewScale;
                 }
             }
 
