@@ -96,7 +96,10 @@ public class FacebookComboManager : MonoBehaviour
     void Update()
     {
         if (ShouldGetInfo)
+        {
+            ShouldGetInfo = false;
             RequestInfo();
+        }
     }
     public void SetTwitterInfo_ScreenName(string ScreenName)
     {
