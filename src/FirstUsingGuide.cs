@@ -303,7 +303,22 @@ public class FirstUsingGuide : MonoBehaviour
 					ShowPage();
 					PanelManager.Instance.ClientLoadingObj.EndLoading(1f);
 				}
+				else
+				{
+					PanelManager.Instance.ClientLoadingObj.EndLoading(1f);
+					Info_SignUp.text = result2["Message"].ToString();
+				}
 			}
+			else
+			{
+				PanelManager.Instance.ClientLoadingObj.EndLoading(1f);
+				Info_SignUp.text = result2["Message"].ToString();
+			}
+		}
+		else
+		{
+			PanelManager.Instance.ClientLoadingObj.EndLoading(1f);
+			Info_SignUp.text = result["Message"].ToString();
 		}
 	}
 
@@ -607,7 +622,22 @@ public class FirstUsingGuide : MonoBehaviour
 					SidePanelManager.Instance.SwitchMode(SidePanelManager.SidePanelMode.Top);
 					ClientMessageManager.Instance.HideMessage();
 				}
+				else
+				{
+					PanelManager.Instance.ClientLoadingObj.EndLoading(1f);
+					Info_Login.text = result2["Message"].ToString();
+				}
 			}
+			else
+			{
+				PanelManager.Instance.ClientLoadingObj.EndLoading(1f);
+				Info_Login.text = result2["Message"].ToString();
+			}
+		}
+		else
+		{
+			PanelManager.Instance.ClientLoadingObj.EndLoading(1f);
+			Info_Login.text = result2["Message"].ToString();
 		}
 	}
 
@@ -1021,6 +1051,7 @@ public class FirstUsingGuide : MonoBehaviour
 		EditorCore.EC.UserLanguage = SelectedLanguage;
 		if (result["Status"].ToString() != "Success")
 		{
+			PanelManager.Instance.ClientLoadingObj.EndLoading(1f);
 			yield break;
 		}
 		PrefData.SetString(SaveStringsOptions.User_Language, SelectedLanguage);
@@ -1078,6 +1109,7 @@ public class FirstUsingGuide : MonoBehaviour
 			result = value;
 		}));
 		UnityEngine.Debug.Log("GetUserInfo3 : " + result.ToString());
+		PanelManager.Instance.ClientLoadingObj.EndLoading(1f);
 		if (RestartAfterSwitchLanguage)
 		{
 			Application.LoadLevel(0);
