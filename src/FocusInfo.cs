@@ -153,7 +153,7 @@ public class FocusInfo : MonoBehaviour
     private void TryAssignFocusInfo()
     {
         // Every available entry is assigned in turn, so slot 1 ends up on the last available one.
-        // Slot 2 still follows FocusIndex, not i.
+        // Slot 2 follows i, the entry shown in slot 1.
         for (int i = 0; i < AuthorInfoDataList.Count; i++)
         {
             if (AuthorInfoDataList[i].Available)
@@ -161,13 +161,13 @@ public class FocusInfo : MonoBehaviour
                 FocusBtn1.AID = AuthorInfoDataList[i].AID;
                 FocusBtn1.AssignFocusData(AuthorInfoDataList[i]);
 
-                FocusIndex2 = FocusIndex + 1;
+                FocusIndex2 = i + 1;
 
                 if (AuthorInfoDataList.Count > 1)
                 {
-                    // Wraps to the first entry: with 3 authors and FocusIndex 2, slot 2 shows
+                    // Wraps to the first entry: with 3 authors and i at 2, slot 2 shows
                     // index 0.
-                    if (FocusIndex == AuthorInfoDataList.Count -1)
+                    if (i == AuthorInfoDataList.Count -1)
                     {
                         FocusIndex2 = 0;
                     }
