@@ -24,6 +24,7 @@ public class FrameEndedHint : MonoBehaviour {
 
         if (Preload1.Phase == ViewerPhase.LOADED) {
             LoadingImg.color = Color.clear;
+            DOTween.Kill(LoadingImg);
             LoadingImg.transform.localRotation = Quaternion.identity;
             LoadingImg.transform.localScale = Vector3.one;
             if(!DOTween.IsTweening(gameObject)) {
@@ -34,7 +35,9 @@ public class FrameEndedHint : MonoBehaviour {
             mainImg.color = new Color(1f, 1f, 1f, 0f);
             LoadingImg.transform.localScale = Vector3.one;
             LoadingImg.color = Color.white;
-            LoadingImg.transform.DOLocalRotate(new Vector3(0f, 0f, -360f), 2f, RotateMode.FastBeyond360).SetId(gameObject).SetLoops(-1);
+            if(!DOTween.IsTweening(LoadingImg)) {
+                LoadingImg.transform.DOLocalRotate(new Vector3(0f, 0f, -360f), 2f, RotateMode.FastBeyond360).SetId(LoadingImg).SetLoops(-1);
+            }
         }
     }
 
