@@ -809,12 +809,13 @@ public class GetAnnouceInfoPage : PanelBase
                         else
                         {
                             Debug.LogWarning("123eds");
+                            int today = dayOfWeek;
                             // On other days without an entry, an earlier day from the list is
                             // used. If no entry is earlier, the block below falls back to the last
                             // entry.
                             for (int i = 0; i < RotateList.Count; i++)
                             {
-                                if (int.Parse(RotateList[i].Day) < dayOfWeek)
+                                if (int.Parse(RotateList[i].Day) < today)
                                 {
                                     dayOfWeek = int.Parse(RotateList[i].Day);
                                     TargetIndex = i;
