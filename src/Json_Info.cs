@@ -177,8 +177,8 @@ public class Json_StoryInfo
 
 
         Debug.Log(Tags);
-        // A JSON array of tags overrides the comma split; one with fewer than two items throws
-        // IndexOutOfRangeException, which this catch does not handle.
+        // A JSON array of tags overrides the comma split; one with fewer than two items leaves
+        // the tags as they are.
         if (Tags.Contains("]"))
         {
             //新增V4 檢查Tags是否有輸入 
@@ -186,8 +186,11 @@ public class Json_StoryInfo
             {
 
                 string[] de= Newtonsoft.Json.JsonConvert.DeserializeObject<string[]>(Tags);
-                Tag1 = de[0];
-                Tag2 = de[1];
+                if (de != null && de.Length > 1)
+                {
+                    Tag1 = de[0];
+                    Tag2 = de[1];
+                }
 
 
             }
