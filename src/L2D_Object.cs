@@ -87,10 +87,12 @@ public class L2D_Object : MonoBehaviour {
 
     motionMgr = new MotionQueueManager();
 
-    if (L2DData.MotionFilePath[motionIndex].Bytes.Length > 0) {
-      motion = Live2DMotion.loadMotion(L2DData.MotionFilePath[motionIndex].Bytes);
-    } else {
-      motion = Live2DMotion.loadMotion(L2DData.MotionFilePath[motionIndex].Text);
+    if (L2DData.MotionFilePath.Count > 0) {
+      if (L2DData.MotionFilePath[motionIndex].Bytes.Length > 0) {
+        motion = Live2DMotion.loadMotion(L2DData.MotionFilePath[motionIndex].Bytes);
+      } else {
+        motion = Live2DMotion.loadMotion(L2DData.MotionFilePath[motionIndex].Text);
+      }
     }
     isPause = false;
 
@@ -105,11 +107,11 @@ public class L2D_Object : MonoBehaviour {
     live2DModel.setLayer(LayerIndex);
   }
   void Update() {
-    if (_motionIndex < L2DData.MotionFilePath.Count && _motionIndex != motionIndex) {
+    if (motionIndex < L2DData.MotionFilePath.Count && _motionIndex != motionIndex) {
       motionMgr.stopAllMotions();
       motion = Live2DMotion.loadMotion(L2DData.MotionFilePath[motionIndex].Bytes);
       _motionIndex = motionIndex;
-    } else if (_motionIndex >= L2DData.MotionFilePath.Count) {
+    } else if (motionIndex >= L2DData.MotionFilePath.Count) {
       _motionIndex = 0;
       motionIndex = 0;
     }
@@ -123,7 +125,9 @@ public class L2D_Object : MonoBehaviour {
   }
 
   public void RefreshData() {
-    motion = Live2DMotion.loadMotion(L2DData.MotionFilePath[motionIndex].Bytes);
+    if (L2DData.MotionFilePath.Count > 0) {
+      motion = Live2DMotion.loadMotion(L2DData.MotionFilePath[motionIndex].Bytes);
+    }
     _motionIndex = motionIndex;
 
     PlayExpression(expressionIndex);
@@ -152,7 +156,9 @@ public class L2D_Object : MonoBehaviour {
   public void PlayMotion(int nMotionIndex) {
     motionIndex = nMotionIndex;
     motionMgr.stopAllMotions();
-    motion = Live2DMotion.loadMotion(L2DData.MotionFilePath[motionIndex].Bytes);
+    if (L2DData.MotionFilePath.Count > 0) {
+      motion = Live2DMotion.loadMotion(L2DData.MotionFilePath[motionIndex].Bytes);
+    }
     _motionIndex = motionIndex;
   }
 
@@ -170,7 +176,7 @@ public class L2D_Object : MonoBehaviour {
       return;
     }
 
-    if (motionMgr.isFinished() && Loop) {
+    if (motion != null && motionMgr.isFinished() && Loop) {
       motionMgr.startMotion(motion, false);
     }
 
@@ -180,6 +186,14 @@ public class L2D_Object : MonoBehaviour {
 
     if (expressionManager != null) {
       expressionManager.updateParam(live2DModel);
+    }
+
+    if (physics != null) {
+      physics.updateParam(live2DModel);
+    }
+
+    if (Pose != null) {
+      Pose.updateParam(live2DModel);
     }
 
     live2DModel.update();
