@@ -8,6 +8,7 @@ public class LoadingObj_Client : SingletonMonoBehaviour<LoadingObj_Client>
     public Image Img;
 	public bool isLoading = false;
 	public RectTransform Panel;
+	private Coroutine endLoadingRoutine;
 
     // Use this for initialization
     private void Start()
@@ -26,6 +27,10 @@ public class LoadingObj_Client : SingletonMonoBehaviour<LoadingObj_Client>
 
     public void StartLoading()
     {
+		if (endLoadingRoutine != null) {
+			StopCoroutine (endLoadingRoutine);
+			endLoadingRoutine = null;
+		}
 		isLoading = true;
 		ResizeImg ();
         gameObject.SetActive(true);
@@ -45,7 +50,7 @@ public class LoadingObj_Client : SingletonMonoBehaviour<LoadingObj_Client>
         
 			gameObject.SetActive (false);
 		} else if (gameObject.activeSelf) {
-			StartCoroutine (RunEndLoading (delay));
+			endLoadingRoutine = StartCoroutine (RunEndLoading (delay));
 
 		}
     }

@@ -73,6 +73,7 @@ namespace UnityEngine
 		// As in Unity, only the same enumerator stops a coroutine, and a name only stops coroutines started by name
 		// (StartCoroutine(string), which the code never calls).
 		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, c => c.m_Routine == routine); }
+		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, c => c == routine); }
 		public void StopCoroutine(string methodName) { }
 		public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
 
