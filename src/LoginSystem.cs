@@ -1054,7 +1054,7 @@ public class LoginSystem : SingletonMonoBehaviour<LoginSystem> {
         Debug.Log(sourceFile.Name);
         Debug.Log(sourceFile.Extension);
         Debug.Log(sourceFile.FullName);
-        FileInfo desFile = new FileInfo(Application.dataPath + "/ACProject/" + ComicServer.s_UID + "/" + Register_Username.text);
+        FileInfo desFile = new FileInfo(Application.dataPath + "/ACProject/" + ComicServer.s_UID + "/" + Register_Username.text + "_Portrait" + sourceFile.Extension);
         desFile.Directory.Create();
         File.Copy(SourceFilePath, desFile.FullName, true);
     }
