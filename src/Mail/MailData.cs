@@ -3,12 +3,14 @@ using System;
 namespace Mail
 {
 	
+	[Serializable]
 	public class From
 	{
 		public string id;
 		public string name;
 	}
 
+	[Serializable]
 	public class To
 	{
 		public string id;
