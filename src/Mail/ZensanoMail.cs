@@ -43,8 +43,8 @@ namespace Mail
 
             //Cell Open
             Button _btn = GetComponent<Button>();
-            // Listeners pile up on a recycled view, so after several SetData calls one tap calls
-            // OpenMail several times, each time for the current Data.
+            // The listener is removed first so a recycled view holds only one OpenMail listener.
+            _btn.onClick.RemoveListener(OpenMail);
             _btn.onClick.AddListener(OpenMail);
         }
 
@@ -328,12 +328,18 @@ namespace Mail
             List<int> single = new List<int>();
             single.Add(int.Parse(ID));
 
-            // The response is never checked and local lists are not updated, so the row stays
-            // until the next reload.
+            // On success the mail is removed from both local lists and the scroller reloads.
             yield return StartCoroutine(ComicServer.instance.DeleteMail(single, delegate (JsonData value)
             {
                 Result = value;
             }));
+
+            if (Result["Status"].ToString() == "Success")
+            {
+                _data_Inbox.RemoveAll(m => m.ID == ID);
+                _data_Outbox.RemoveAll(m => m.ID == ID);
+                scroller.ReloadData();
+            }
         }
 
         public void DeleteMail()
