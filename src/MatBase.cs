@@ -285,7 +285,6 @@ public class MatBase : UIBase
     Scale = Vector3.one;
     setRotation(0);
     Alpha = 1;
-    AnimateSpriteMatData.Clear();
     SplashCopies.Clear();
     EndDuplicate = false;
     basePos = Vector2.zero;
@@ -303,6 +302,7 @@ public class MatBase : UIBase
       curAnimationPlayTimes = 0;
       AnimateSpriteIndex = 0;
     }
+    AnimateSpriteMatData.Clear();
   }
   public void SetAnimateMat(int MatID)
   {
@@ -780,15 +780,15 @@ public class MatBase : UIBase
           }
           else if (param.groupMoveToPoint)
           {
-            // The lambdas capture the loop variable i. C# for loops share one variable across
-            // iterations, so these tweens read and write SplashCopies at the index left after the
-            // loop ends.
+            // The lambdas capture a per-iteration copy of the loop index, so each tween reads and
+            // writes its own copy.
+            int idx = i;
             DOTween.To(delegate()
             {
-              return SplashCopies[i].basePos;
+              return SplashCopies[idx].basePos;
             }, delegate(Vector2 x)
             {
-              SplashCopies[i].basePos = x;
+              SplashCopies[idx].basePos = x;
             }, param.mEndValue, (float)param.duration);
           }
         }
@@ -822,12 +822,13 @@ public class MatBase : UIBase
           }
           else if (param.groupMoveToPoint)
           {
+            int idx = i;
             DOTween.To(delegate()
             {
-              return SplashCopies[i].basePos;
+              return SplashCopies[idx].basePos;
             }, delegate(Vector2 x)
             {
-              SplashCopies[i].basePos = x;
+              SplashCopies[idx].basePos = x;
             }, param.mEndValue, (float)param.duration);
           }
         }
@@ -861,12 +862,13 @@ public class MatBase : UIBase
           }
           else if (param.groupMoveToPoint)
           {
+            int idx = i;
             DOTween.To(delegate()
             {
-              return SplashCopies[i].basePos;
+              return SplashCopies[idx].basePos;
             }, delegate(Vector2 x)
             {
-              SplashCopies[i].basePos = x;
+              SplashCopies[idx].basePos = x;
             }, param.mEndValue, (float)param.duration);
           }
         }
