@@ -109,9 +109,9 @@ public class MatDataHandler : MonoBehaviour
 
 	public void StopLoading ()
 	{
-		// StopCoroutine by name stops only coroutines started by that string name. Those started
-		// here with an IEnumerator are not stopped by it.
-		StopCoroutine ("GetImg");
+		// Every coroutine running on this handler is stopped, including those started with an
+		// IEnumerator.
+		StopAllCoroutines ();
 	}
 	#endregion
 	/////////////////////////
@@ -311,8 +311,8 @@ public class MatDataHandler : MonoBehaviour
 			string matName = MainMatNodes [i].InnerText;
 			string RecyledMat = string.Empty;
 			// PreservedMatData is read only when it is the element directly after FileName.
-			// NextSibling is null for the last child, and then this line throws.
-			if (MainMatNodes [i].NextSibling.LocalName == "PreservedMatData") {
+			// NextSibling is null for the last child, and then no preserved data is read.
+			if (MainMatNodes [i].NextSibling != null && MainMatNodes [i].NextSibling.LocalName == "PreservedMatData") {
 				RecyledMat = MainMatNodes [i].NextSibling.InnerText;
 			}
 			// Names containing "_BGM_" go to the BGM list rather than to MatToLoad, so they take
@@ -1375,6 +1375,12 @@ public class MatDataHandler : MonoBehaviour
 		if (!ComicBrowser.Instance.V.isFrameEnded)
 			Debug.Break ();
 
+		if (!string.IsNullOrEmpty (www.error)) {
+			Debug.Log (www.error);
+			BGMs.Remove (nBGM);
+			yield break;
+		}
+
 		nBGM.AudioSource = new AudioSource ();
 		// Use this to get ogg BGM
 		if (FileName.Contains (".ogg")) {
@@ -1547,6 +1553,11 @@ public class MatDataHandler : MonoBehaviour
 
 		yield return www;
 		
+		if (!string.IsNullOrEmpty (www.error) || www.bytes.Length == 0) {
+			Debug.Log (www.error);
+			yield break;
+		}
+
 		// && binds tighter than ||. A name containing "_Model" matches even if it contains
 		// "DS_Store"; the exclusion applies only to the "model.json" test. The same holds for
 		// every branch below.
@@ -1659,6 +1670,11 @@ public class MatDataHandler : MonoBehaviour
 		newImg.ID = MatID;
 
 		yield return www;
+
+		if (!string.IsNullOrEmpty (www.error)) {
+			Debug.Log (www.error);
+			yield break;
+		}
 
 		if (URL.Contains ("_Model") || URL.Contains ("model.json") && !URL.Contains("DS_Store")) {
 			for (int i = 0; i < ComicBrowser.Instance.PreloadDataHandler1.MatToLoad.Count; i++) {
@@ -1850,7 +1866,13 @@ public class MatDataHandler : MonoBehaviour
 					}
 					retryMat.textureData.SetProperties (retryMat.ID, retryMat.textureData.isAnimateMat);
 				} else {
-					StartCoroutine_Auto (GetImg_Retry (retryMat));
+					LoadMatFailedCount++;
+					if (LoadMatFailedCount > 3) {
+						Debug.Log ("show Failed Message");
+						Phase = ViewerPhase.FAILED;
+					} else {
+						StartCoroutine_Auto (GetImg_Retry (retryMat));
+					}
 				}
 			}
 		}
