@@ -137,6 +137,10 @@ public class Offline_SID
             {
                 Debug.Log(e.Message);
             }
+            catch (NullReferenceException e)
+            {
+                Debug.Log(e.Message);
+            }
 
             //Description
             try
@@ -147,6 +151,10 @@ public class Offline_SID
             {
                 Debug.Log(e.Message);
             }
+            catch (NullReferenceException e)
+            {
+                Debug.Log(e.Message);
+            }
 
             //Long Description
             try
@@ -154,6 +162,10 @@ public class Offline_SID
                 Data.Description = ComicServer.JsonUnEscapeStringValue(WWW.UnEscapeURL(xmlDoc_O.SelectSingleNode("descendant::Story/Description").InnerText));
             }
             catch (ArgumentOutOfRangeException e)
+            {
+                Debug.Log(e.ToString());
+            }
+            catch (NullReferenceException e)
             {
                 Debug.Log(e.ToString());
             }
@@ -253,6 +265,10 @@ public class Offline_EID
             {
                 Debug.Log(e.Message);
             }
+            catch (NullReferenceException e)
+            {
+                Debug.Log(e.Message);
+            }
 
             //TextInfo
             try
@@ -263,12 +279,16 @@ public class Offline_EID
             {
                 Debug.Log(e.Message);
             }
+            catch (NullReferenceException e)
+            {
+                Debug.Log(e.Message);
+            }
 
             //isHide
             if (xmlDoc_O.SelectSingleNode("descendant::Episode/Published") != null)
             {
-                // The Published value goes into isHide directly; bool.Parse throws on "0" or "1".
-                isHide = bool.Parse(xmlDoc_O.SelectSingleNode("descendant::Episode/Published").InnerText);
+                // The inverse of the Published value goes into isHide; bool.Parse throws on "0" or "1".
+                isHide = !bool.Parse(xmlDoc_O.SelectSingleNode("descendant::Episode/Published").InnerText);
             }
 
             //Volume
