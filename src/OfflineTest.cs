@@ -45,7 +45,7 @@ public class OfflineTest : MonoBehaviour {
 
     string GetStreamingAssetsPath(string ExtraPath)
     {
-        string path = "jar:file://" + System.IO.Path.Combine(Application.dataPath + "!/assets/",ExtraPath);
+        string path = "jar:file://" + System.IO.Path.Combine(Application.dataPath + "!/assets/",ExtraPath.TrimStart('/'));
         return path;
     }
 }
