@@ -11,7 +11,7 @@ public class PasswordHider : MonoBehaviour {
     
     /// <summary>
     /// Each call flips isOn. Off masks the text as a password and shows the Off sprite; on shows
-    /// plain alphanumeric text. ForceLabelUpdate redraws the label without waiting for new input.
+    /// plain text. ForceLabelUpdate redraws the label without waiting for new input.
     /// </summary>
     public void OnValueChanged()
     {
@@ -29,7 +29,7 @@ public class PasswordHider : MonoBehaviour {
         else
         {
              transform.GetChild(0).GetChild(0).GetComponent<Image>().sprite = On;
-             InputField.contentType = InputField.ContentType.Alphanumeric;
+             InputField.contentType = InputField.ContentType.Standard;
         }
 
         InputField.ForceLabelUpdate();
