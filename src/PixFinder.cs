@@ -148,9 +148,9 @@ public class PixFinder : MonoBehaviour
 
             if (GUI.Button(new Rect(20 + (columni * 100), 20 + (Layer * 40), 90, 30), DirNames[i]))
             {
-                // This reloads DirectoryString, not DirNames[i], so the listing does not move into
-                // the clicked folder.
-                LoadDir(DirectoryString);
+                // Moves into the clicked folder, keeping the trailing separator that preview paths
+                // rely on.
+                LoadDir(Path.Combine(DirectoryString, DirNames[i]) + Path.DirectorySeparatorChar);
             }
         }
         // Must match the guarded BeginScrollView above, since GUI begin/end calls have to pair.
@@ -160,7 +160,7 @@ public class PixFinder : MonoBehaviour
         }
         // Rows here are 140 units tall to fit a 90-unit thumbnail and a 25-unit caption; unloaded
         // entries are drawn with 100-unit spacing instead.
-        hSbarValuePix = GUI.BeginScrollView(new Rect(25, 228, 562, 300), hSbarValuePix, new Rect(0, 0, 545, ((FileNames.Count / 5) * 140) + 50));
+        hSbarValuePix = GUI.BeginScrollView(new Rect(25, 228, 562, 300), hSbarValuePix, new Rect(0, 0, 545, (((FileNames.Count + 4) / 5) * 140) + 50));
         columni = 0;
         for (int i = 0; i < FileNames.Count; i++)
         {
@@ -204,11 +204,26 @@ public class PixFinder : MonoBehaviour
     }
     private void LoadDir(string direction)
     {
+        DI = new DirectoryInfo(direction);
+        FileInfo[] finfo;
+        DirectoryInfo[] dinfo;
+        try
+        {
+            finfo = DI.GetFiles();
+            dinfo = DI.GetDirectories();
+        }
+        catch (IOException e)
+        {
+            Debug.Log(e.Message);
+            return;
+        }
+        catch (UnauthorizedAccessException e)
+        {
+            Debug.Log(e.Message);
+            return;
+        }
         DirectoryString = direction;
         UsedDir.Add(DirectoryString);
-        DI = new DirectoryInfo(DirectoryString);
-        FileInfo[] finfo = DI.GetFiles();
-        DirectoryInfo[] dinfo = DI.GetDirectories();
 
         DirNames.Clear();
         FileNames.Clear();
@@ -239,6 +254,7 @@ public class PixFinder : MonoBehaviour
             }
         }
         // Previews always start from the first file of the new listing.
+        StopAllCoroutines();
         LoadPreviewIndex = 0;
         if (FileNames.Count > 0)
         {

@@ -110,7 +110,7 @@ public class SceneTests
 	}
 
 	[Fact]
-	public void PixFinderListsTheTypedFolderFromItsWindowAndCancels()
+	public void PixFinderListsTheClickedFolderFromItsWindowAndCancels()
 	{
 		using (var h = Scene(typeof(PixFinder)))
 		{
@@ -118,8 +118,11 @@ public class SceneTests
 			h.Do("call GUI.Click /");
 			h.Frames(0.1f);
 			Assert.Equal(new[] { "/" }, f.UsedDir);
-			h.Do("set PixFinder.DirectoryString " + Path.Combine(h.Dir, "server", "Bookcase", "1") + "/");
-			h.Do("call GUI.Click \"" + f.DirNames[0] + "\""); // a folder button loads the folder typed in
+			foreach (string part in Path.Combine(h.Dir, "server", "Bookcase", "1").Split('/', System.StringSplitOptions.RemoveEmptyEntries))
+			{
+				h.Do("call GUI.Click \"" + part + "\""); // a folder button opens that folder
+				h.Frames(0.1f);
+			}
 			h.Until(() => f.PreviewPix.Count == 1 && f.PreviewPix[0].Loaded, "the folder's picture");
 			Assert.Equal(new[] { "Cover.jpg" }, f.FileNames);
 			h.Do("call GUI.Click Cancel");
