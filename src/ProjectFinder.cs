@@ -85,6 +85,7 @@ public class ProjectFinder : MonoBehaviour
     public void LoadDir(string path)
     {
         Debug.Log("Load Path " + path);
+        StopAllCoroutines();
         // Buttons are copied out and the list cleared before being destroyed, so folderBtns is
         // empty while new buttons are added.
         List<FolderBtn> DestroyList = new List<FolderBtn>();
@@ -107,6 +108,7 @@ public class ProjectFinder : MonoBehaviour
         }
 
         directoryInfo = new DirectoryInfo(path);
+        curPath = directoryInfo.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
         // A path equal to the last history entry is not pushed twice, which keeps Back from
         // stalling on a reload.
         if (UsedDir.Count > 0)
@@ -192,8 +194,8 @@ public class ProjectFinder : MonoBehaviour
 
         Resources.UnloadUnusedAssets();
         string loadImgUrl = string.Empty;
-        // The URL uses curPath rather than the folder just loaded, so curPath needs the same
-        // folder and a trailing separator.
+        // curPath holds the folder just loaded with a trailing separator, so the file name is
+        // appended directly.
         loadImgUrl = pathPrefix + curPath + FileNames[LoadPreviewIndex];
         WWW www = new WWW(loadImgUrl);
         yield return www;
