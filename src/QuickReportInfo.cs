@@ -76,6 +76,7 @@ public class QuickReportInfo : MonoBehaviour {
             if (!string.IsNullOrEmpty(www.error))
             {
                 Img.sprite = null;
+                this.LoadingObj.EndLoading();
             }
             else
             {
