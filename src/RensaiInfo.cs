@@ -141,7 +141,7 @@ public class RensaiInfo : MonoBehaviour {
                 nRD.StoryInfo.Title = Result["List"][0]["Title"].ToString();
                 nRD.StoryInfo.Description = Result["List"][0]["Description"].ToString();
 
-                nRD.StoryInfo.Tags = Result["List"][0]["ID"].ToString();
+                nRD.StoryInfo.Tags = Result["List"][0]["Tags"].ToString();
                 nRD.StoryInfo.Price = int.Parse(Result["List"][0]["Price"].ToString());
                 nRD.StoryInfo.Volumes = int.Parse(Result["List"][0]["Volumes"].ToString());
                 nRD.StoryInfo.FileURL = Result["List"][0]["FileURL"].ToString();
@@ -221,6 +221,7 @@ public class RensaiInfo : MonoBehaviour {
                 
         if(RensaiDatas[RensaiIndex].Cover == null)
         {
+            RensaiBtn.AID = RensaiDatas[RensaiIndex].StoryInfo.s_AID;
             RensaiBtn.Cover.sprite = null;
             RensaiBtn.GetRensaiCover();
         }
