@@ -67,19 +67,15 @@ public class RensaiInfoPanel : PanelBase
     /// </summary>
     void Resize()
     {
-        int ContentsCount = 0;
+        // Positions active cards in Contents order, skipping hidden ones.
+        int prev = -1;
         for (int i = 0; i < Contents.Count; i++)
         {
-            if (Contents[i].gameObject.activeSelf)
+            if (!Contents[i].gameObject.activeSelf)
             {
-                ContentsCount += 1;
+                continue;
             }
-        }
-        // Positions the first ContentsCount cards by index, so active cards are assumed to come
-        // before hidden ones in Contents.
-        for (int i = 0; i < ContentsCount; i++)
-        {
-            if (i == 0)
+            if (prev < 0)
             {
                 Contents[i].GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -640);
             }
@@ -87,11 +83,13 @@ public class RensaiInfoPanel : PanelBase
             {
                 // Each card starts 16 units after the previous card's right edge; for cards 400
                 // wide this gives x = 0, 416, 832.
-                Contents[i].GetComponent<RectTransform>().anchoredPosition = new Vector2(Contents[i - 1].GetComponent<RectTransform>().anchoredPosition.x + Contents[i - 1].GetComponent<RectTransform>().sizeDelta.x + 16, -640);
+                Contents[i].GetComponent<RectTransform>().anchoredPosition = new Vector2(Contents[prev].GetComponent<RectTransform>().anchoredPosition.x + Contents[prev].GetComponent<RectTransform>().sizeDelta.x + 16, -640);
             }
+            prev = i;
         }
-        // With no active cards ContentsCount is 0 and this index is -1, which throws.
-        ScrollContent.sizeDelta = new Vector2(Contents[ContentsCount - 1].GetComponent<RectTransform>().anchoredPosition.x + Contents[ContentsCount - 1].GetComponent<RectTransform>().sizeDelta.x + 16, 640);
+        // With no active cards the content width starts at 0 and is widened below.
+        float contentWidth = prev < 0 ? 0 : Contents[prev].GetComponent<RectTransform>().anchoredPosition.x + Contents[prev].GetComponent<RectTransform>().sizeDelta.x + 16;
+        ScrollContent.sizeDelta = new Vector2(contentWidth, 640);
         ScrollContent.GetComponentInParent<RectTransform>().anchoredPosition = new Vector2(16 + CanvasScalerVer2.Instance.ObjOnRightOffset * -0.5f, 0);
 
         // Content narrower than 1280 is widened so the view still fills the screen width.
