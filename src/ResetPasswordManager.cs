@@ -63,6 +63,10 @@ public class ResetPasswordManager : MonoBehaviour {
         {
             Info.text = Result["Message"].ToString();
         }
+        else
+        {
+            Info.text = Result["Message"].ToString();
+        }
 
     }
 }
