@@ -45,6 +45,11 @@ public class SimpleCellHttp : MonoBehaviour
             if (TestMain.MsgServer != null) {TestMain.MsgServer = "Error: Time out"; }
             Debug.LogError("Time out");
         }
+        else if (www.error != null)
+        {
+            if (TestMain.MsgServer != null) { TestMain.MsgServer = "Error: " + www.error; }
+            Debug.LogError(www.error);
+        }
         else
         {
             if (TestMain.MsgServer != null) { TestMain.MsgServer = "Result: "+ www.text; }
