@@ -43,7 +43,7 @@ public class SimpleModel : MonoBehaviour
             live2DModel.setTexture(i, textureFiles[i]);
         }
  
-        // Physics and pose are optional and applied once here.
+        // Physics and pose are optional; they are loaded here and applied every frame while playing.
         if (physicsFile != null)
         {
             physics = L2DPhysics.load(physicsFile.bytes);
@@ -93,6 +93,8 @@ public class SimpleModel : MonoBehaviour
             if (!isPause)
             {
                 motionMgr.updateParam(live2DModel);
+                if (physics != null) physics.updateParam(live2DModel);
+                if (Pose != null) Pose.updateParam(live2DModel);
             }
  
             live2DModel.update();
