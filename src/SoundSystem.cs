@@ -35,6 +35,8 @@ public class SoundSystem : MonoBehaviour
     /// </summary>
 	public List<BGM_Source> BGM_AudioSourceWithVolume = new List<BGM_Source>();
 
+    private Dictionary<BGM_Source, Coroutine> playChains = new Dictionary<BGM_Source, Coroutine>();
+
 
 
     public static List<AudioSource> AudioSourceWithVolume = new List<AudioSource>();
@@ -71,12 +73,17 @@ public class SoundSystem : MonoBehaviour
     }
     public void ResetBGMs()
     {
+        StopAllCoroutines();
+        playChains.Clear();
         for (int i = 0; i < transform.childCount; i++)
         {
             // Destroy is deferred to the end of the frame, so indexing the children stays valid
             // during this loop.
             if (transform.GetChild(i).name.Contains("BGM"))
+            {
+                DOTween.Kill(transform.GetChild(i).GetComponent<AudioSource>());
                 Destroy(transform.GetChild(i).gameObject);
+            }
         }
         BGM_AudioSourceWithVolume.Clear();
     }
@@ -129,7 +136,8 @@ public class SoundSystem : MonoBehaviour
             if (BGM_AudioSourceWithVolume[i].Data.FileName == BGMData.FileName)
             {
                 BGM_AudioSourceWithVolume[i].Data = BGMData;
-                StartCoroutine(IEPlayBGM(BGM_AudioSourceWithVolume[i]));
+                StopPlayChain(BGM_AudioSourceWithVolume[i]);
+                playChains[BGM_AudioSourceWithVolume[i]] = StartCoroutine(IEPlayBGM(BGM_AudioSourceWithVolume[i]));
                 bHad = true;
             }
         }
@@ -153,7 +161,7 @@ public class SoundSystem : MonoBehaviour
 
         Debug.Log(BGM_Source.AudioSource.clip.name);
         BGM_AudioSourceWithVolume.Add(BGM_Source);
-        StartCoroutine(IEPlayBGM(BGM_Source));
+        playChains[BGM_Source] = StartCoroutine(IEPlayBGM(BGM_Source));
     }
     IEnumerator IEPlayBGM(BGM_Source BGM_Source)
     {
@@ -177,7 +185,7 @@ public class SoundSystem : MonoBehaviour
                     DOTween.To(() => BGM_Source.AudioSource.volume,
                    x => BGM_Source.AudioSource.volume = x,
                    BGM_Source.Data.FadeIn_ToVolume,
-                   BGM_Source.Data.FadeInActionTime).SetEase(Ease.Linear).OnKill(() => CompleteFadeIn(BGM_Source));
+                   BGM_Source.Data.FadeInActionTime).SetEase(Ease.Linear).SetTarget(BGM_Source.AudioSource).OnKill(() => CompleteFadeIn(BGM_Source));
                 }
             }
             BGM_Source.AudioSource.Play();
@@ -185,8 +193,9 @@ public class SoundSystem : MonoBehaviour
             // length; the chain stops only when LoopTimes becomes 0.
             if (BGM_Source.Data.LoopTimes > 0)
             {
+                BGM_Source.Data.LoopTimes--;
                 BGM_Source.Data.StartDelay = BGM_Source.Data.Audio.length;
-                StartCoroutine_Auto(IEPlayBGM(BGM_Source));
+                playChains[BGM_Source] = StartCoroutine(IEPlayBGM(BGM_Source));
             }
         }
         
@@ -210,7 +219,7 @@ public class SoundSystem : MonoBehaviour
     }
     void CompleteFadeIn(BGM_Source BGM_Source)
     {
-        BGM_Source.AudioSource.volume = 1;
+        BGM_Source.AudioSource.volume = BGM_Source.Data.FadeIn_ToVolume;
     }
     /// <summary>
     /// 結束BGM
@@ -224,6 +233,7 @@ public class SoundSystem : MonoBehaviour
             BGM_Source.AudioSource.volume = 0;
             BGM_Source.AudioSource.Stop();
             BGM_Source.Data.LoopTimes = 0;
+            StopPlayChain(BGM_Source);
             BGM_Source.Data.Ended = true;
             return;
         }
@@ -245,7 +255,7 @@ public class SoundSystem : MonoBehaviour
         DOTween.To(() => BGM_Source.AudioSource.volume,
       x => BGM_Source.AudioSource.volume = x,
       0,
-      BGM_Source.Data.FadeOutActionTime).SetEase(Ease.Linear).OnComplete(() => OnFadeEnd(BGM_Source)).OnKill(() => IEStopBGM_Immidiatly(BGM_Source));
+      BGM_Source.Data.FadeOutActionTime).SetEase(Ease.Linear).SetTarget(BGM_Source.AudioSource).OnComplete(() => OnFadeEnd(BGM_Source)).OnKill(() => IEStopBGM_Immidiatly(BGM_Source));
     }
     /// <summary>
     /// Resets FirstPlaying so the next PlayBGM fades in again.
@@ -254,8 +264,16 @@ public class SoundSystem : MonoBehaviour
     {
             BGM_Source.AudioSource.volume = 0;
         BGM_Source.AudioSource.Stop();
+        StopPlayChain(BGM_Source);
         BGM_Source.Data.FirstPlaying = true;
         BGM_Source.Data.Ended = true;
+    }
+    private void StopPlayChain(BGM_Source BGM_Source)
+    {
+        Coroutine chain;
+        if (playChains.TryGetValue(BGM_Source, out chain) && chain != null)
+            StopCoroutine(chain);
+        playChains.Remove(BGM_Source);
     }
     void OnFadeEnd(BGM_Source BGM_Source)
     {

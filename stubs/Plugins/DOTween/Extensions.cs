@@ -30,6 +30,8 @@ namespace DG.Tweening
 
 		public static T SetId<T>(this T t, object objectId) where T : Tween { t.id = objectId; return t; }
 
+		public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
+
 		public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
 
 		public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
