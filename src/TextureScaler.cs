@@ -20,12 +20,14 @@ public class TextureScaler
         Rect texR = new Rect(0, 0, width, height);
         // _gpu_scale leaves its RenderTexture as the active target, and ReadPixels reads from it,
         // so nothing may change the target in between.
+        RenderTexture prev = RenderTexture.active;
         _gpu_scale(src, width, height, mode);
         // Get ready to read pixels,這是一張新圖
         Texture2D ScaledTexture = new Texture2D(width,height, TextureFormat.ARGB32, false);
         ScaledTexture.Resize(width, height);
         // No Apply here, so the pixels are on the CPU side until the caller applies them.
         ScaledTexture.ReadPixels(texR, 0, 0, false);
+        _release_target(prev);
         return ScaledTexture;
     }
     /// <summary>
@@ -38,11 +40,13 @@ public class TextureScaler
     public static void scale(Texture2D tex, int width, int height, FilterMode mode = FilterMode.Trilinear)
     {
         Rect texR = new Rect(0, 0, width, height);
+        RenderTexture prev = RenderTexture.active;
         _gpu_scale(tex, width, height, mode);
 
         // Update new texture
         tex.Resize(width, height);
         tex.ReadPixels(texR, 0, 0, false);
+        _release_target(prev);
         // Uploads the new pixels and regenerates mipmaps.
         tex.Apply(true);
     }
@@ -55,7 +59,7 @@ public class TextureScaler
         src.Apply(true);
 
         //Using RTT for best quality and performance. Thanks, Unity 5
-        RenderTexture rtt = new RenderTexture(width, height, 32);
+        RenderTexture rtt = RenderTexture.GetTemporary(width, height, 32);
 
         //Set the RTT in order to render to it
         Graphics.SetRenderTarget(rtt);
@@ -66,6 +70,13 @@ public class TextureScaler
         // Clears to transparent black, so transparent areas of the source stay transparent.
         GL.Clear(true, true, new Color(0, 0, 0, 0));
         Graphics.DrawTexture(new Rect(0, 0, 1, 1), src);
+    }
+
+    static void _release_target(RenderTexture prev)
+    {
+        RenderTexture rtt = RenderTexture.active;
+        RenderTexture.active = prev;
+        RenderTexture.ReleaseTemporary(rtt);
     }
 
 }

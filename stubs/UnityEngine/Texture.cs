@@ -119,7 +119,11 @@ namespace UnityEngine
 
 	public class RenderTexture : Texture
 	{
+		public static RenderTexture active { get; set; }
+
 		public RenderTexture(int width, int height, int depth) { w = width; h = height; }
+		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
+		public static void ReleaseTemporary(RenderTexture temp) { }
 	}
 
 	public class Sprite : Object
@@ -154,7 +158,7 @@ namespace UnityEngine
 
 	public class Graphics
 	{
-		public static void SetRenderTarget(RenderTexture rt) { }
+		public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
 		public static void DrawTexture(Rect screenRect, Texture texture) { }
 	}
 
