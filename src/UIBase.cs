@@ -61,7 +61,7 @@ public class UIBase : MonoBehaviour {
     public void shake(Vector3 offset, float speed, float time)
     {
         if (!shaking) {
-            oriPosition = transform.position;
+            oriPosition = transform.localPosition;
         }
         shaking = true;
         shakeOffset = offset;
@@ -141,7 +141,7 @@ public class UIBase : MonoBehaviour {
 
     public void smoothTransfer(Vector3 target, float time)
     {
-        smoothTransfer(transform.position, target, time);
+        smoothTransfer(transform.localPosition, target, time);
     }
 
     /// <summary>
@@ -437,8 +437,7 @@ public class UIBase : MonoBehaviour {
     }
 
     /// <summary>
-    /// Writes localPosition while smoothTransfer's one-argument overload reads world position, so
-    /// the two agree only when the parent has no offset.
+    /// Writes localPosition, the same space that smoothTransfer's one-argument overload reads.
     /// </summary>
     public void setPosition(Vector3 target)
     {
