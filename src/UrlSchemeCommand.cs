@@ -28,7 +28,7 @@ public class UrlSchemeCommand
         
         // Split on every '=', so "aid=5=x" still takes "5"; only the first pair is read, so extra
         // parameters are ignored.
-        string[] s_command = EdittedString.Split('=');
+        string[] s_command = EdittedString.Split('&')[ 0 ].Split('=');
         // With no '=' all three ids stay null.
         if( s_command.Length < 2 )
         {
