@@ -128,8 +128,8 @@ public class Viewer : MonoBehaviour
                     string RecycleMatPath = string.Empty;
                     // A FileName node followed directly by a PreservedMatData sibling carries the
                     // recycle descriptor for that material; NextSibling is null for the last
-                    // child, which makes LocalName throw.
-                    if(MaterialNodes[i].NextSibling.LocalName == "PreservedMatData")
+                    // child, which then has no descriptor.
+                    if(MaterialNodes[i].NextSibling != null && MaterialNodes[i].NextSibling.LocalName == "PreservedMatData")
                     {
                         RecycleMatPath = MaterialNodes[i].NextSibling.InnerText;
                     }
@@ -2137,7 +2137,7 @@ public class Viewer : MonoBehaviour
 
                     for (int i = 0; i < Count; i++)
                     {
-                        if(materials[i].NextSibling.LocalName == "PreservedMatData")
+                        if(materials[i].NextSibling != null && materials[i].NextSibling.LocalName == "PreservedMatData")
                         {
                             string RecycleMatPath = materials[i].NextSibling.InnerText;
                             Debug.LogWarning(RecycleMatPath);
