@@ -174,7 +174,9 @@ public class ViewerOptions : PanelBase {
 		Btn_Quit.interactable = false;
 		Show = false;
 		PageSliderValueChanged = false;
-		PageSlider.gameObject.SetActive (false);
+		if (PageSlider != null) {
+			PageSlider.gameObject.SetActive (false);
+		}
 		Btn_Jumper.gameObject.SetActive (false);
 	}
 
