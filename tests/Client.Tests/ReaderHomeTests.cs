@@ -181,6 +181,19 @@ public class ReaderHomeTests
 	}
 
 	[Fact]
+	public void NewsNamingASeriesThatIsGoneEndsTheLoading()
+	{
+		using (var h = new Harness("reader"))
+		{
+			SignIn(h);
+			h.Do("set AnnounceNews.CurNewsInfoDatas.0.SID 99");
+			h.Do("call AnnounceNews.GoToLink");
+			Assert.True(LoadingObj_Client.Instance.isLoading);
+			h.Until(() => !LoadingObj_Client.Instance.isLoading, "the end of the loading");
+		}
+	}
+
+	[Fact]
 	public void SigningInAgainShowsTheNewsOnce()
 	{
 		using (var h = new Harness("reader"))
