@@ -187,6 +187,24 @@ public class AuthoringTests
 		}
 	}
 
+	[Fact]
+	public void SecondBGMWithAnEmptyStartFrameKeepsItsEdits()
+	{
+		using (var h = Editor())
+		{
+			string pictures = Pictures(h);
+			EditorCore ec = EnterNewEpisode(h);
+			ec.OpenBGM_System();
+			Harness.Pick(h, ec.BGM_Editor.CallPictureFinder, pictures, "m.ogg");
+			Harness.Pick(h, ec.BGM_Editor.CallPictureFinder, pictures, "s.ogg");
+			BGM_Object second = ec.BGM_Editor.GetComponentsInChildren<BGM_Object>().Single(b => b.Data == ec.BGM_Editor._data[1]);
+			second.StartFrame.text = "";
+			second.Description.text = "rain";
+			second.RefreshData();
+			Assert.Equal("rain", ec.BGM_Editor._data[1].Description);
+		}
+	}
+
 	// ---- the author's steps ----
 
 	/// <summary>The editor's scene; no material is being edited yet (EditorCore's static outlives a test's scene).</summary>
