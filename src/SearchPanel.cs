@@ -502,8 +502,9 @@ public class SeriesInfo : MonoBehaviour
 		}
 		else
 		{
-			www.texture.Compress(highQuality: true);
-			Cover.sprite = Sprite.Create(www.texture, new Rect(0f, 0f, www.texture.width, www.texture.height), Vector2.one * 0.5f);
+			Texture2D tex = www.texture;
+			tex.Compress(highQuality: true);
+			Cover.sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), Vector2.one * 0.5f);
 			CoverURL = www.url;
 			LoadingObj.EndLoading();
 		}
@@ -536,8 +537,7 @@ public class SeriesInfo : MonoBehaviour
 				Texture2D tex = new Texture2D(2, 2, TextureFormat.RGB24, mipmap: false);
 				www.LoadImageIntoTexture(tex);
 				tex.Compress(highQuality: true);
-				www.texture.Compress(highQuality: true);
-				Cover.sprite = Sprite.Create(www.texture, new Rect(0f, 0f, www.texture.width, www.texture.height), Vector2.one * 0.5f);
+				Cover.sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), Vector2.one * 0.5f);
 				Cover.color = Color.white;
 				CoverURL = www.url;
 				LoadingObj.EndLoading();
