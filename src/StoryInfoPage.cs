@@ -1022,7 +1022,8 @@ public class StoryInfoPage : PanelBase
         else
         {
             CoverURL = www.url;
-            Cover.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), Vector2.one * 0.5f);
+            Texture2D T = www.texture;
+            Cover.sprite = Sprite.Create(T, new Rect(0, 0, T.width, T.height), Vector2.one * 0.5f);
 
             Cover.color = Color.white;
         }
