@@ -493,10 +493,9 @@ public partial class ComicServer : MonoBehaviour
         {
             CryptographicException Exception = null;
 
-            // The try block is empty, so the catch can never run. Any decrypt failure surfaces
-            // unhandled from the parse below instead of being reported as "Dual Login".
             try
             {
+                Debug.Log(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
             }
             catch (CryptographicException e)
             {
@@ -838,9 +837,9 @@ public partial class ComicServer : MonoBehaviour
         {
             CryptographicException Exception = null;
 
-            // This try block is also empty, so the "Dual Login" path is unreachable for this call.
             try
             {
+                Debug.Log(WWW.UnEscapeURL(CC.DecryptP(www.text, P)));
             }
             catch (CryptographicException e)
             {
