@@ -133,6 +133,22 @@ public class ReaderBrowseTests
 	}
 
 	[Fact]
+	public void ASeriesTileItsAuthorDeletedMeanwhileEndsTheLoadingAndStaysTappable()
+	{
+		using (var h = new Harness("reader"))
+		{
+			SignIn(h);
+			SeriesInfo tile = Search(h, "Sample").SIDs[0];
+			JObject me = h.Ask(new { Command = "SignIn", Username = Backend.SeedUser, Password = Backend.SeedPassword });
+			Assert.Equal("Success", (string)h.Ask(new { Command = "DeleteSeries", UID = (string)me["UID"], SID = "1" }, (string)me["Key"], (string)me["IV"], (string)me["UID"])["Status"]);
+			h.Do("call PanelManager.SearchPanel.SIDs.0.GetSeriesInfo");
+			h.Until(() => tile.Available && !LoadingObj_Client.Instance.isLoading, "the tile tappable again");
+			Assert.False(PanelManager.Instance.StoryInfoPanel.gameObject.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void NewEpisodeTileOpensItsSeriesPageAndTheEpisode()
 	{
 		using (var h = new Harness("reader"))
