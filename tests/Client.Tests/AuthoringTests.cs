@@ -205,6 +205,22 @@ public class AuthoringTests
 		}
 	}
 
+	[Fact]
+	public void APictureWithAnAmpersandInItsNameIsPreviewed()
+	{
+		using (var h = Editor())
+		{
+			string pictures = Pictures(h);
+			File.Copy(Path.Combine(pictures, "b.png"), Path.Combine(pictures, "b&w.png"));
+			EditorCore ec = EnterNewEpisode(h);
+			Harness.Pick(h, ec.Frames[0].CallPictureFinder, pictures, "b&w.png");
+			ec.Frames[0].PreviewThisFrame();
+			Assert.Single(Played(h).MatOnStage);
+			ec.EndPreview();
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// ---- the author's steps ----
 
 	/// <summary>The editor's scene; no material is being edited yet (EditorCore's static outlives a test's scene).</summary>
