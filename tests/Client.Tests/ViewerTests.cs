@@ -149,4 +149,23 @@ public class ViewerTests
 			Assert.Empty(v.MatOnStage);
 		}
 	}
+
+	[Fact]
+	public void AnEpisodeTappedBeforeItsCoverShowsOpens()
+	{
+		using (var h = new Harness("reader"))
+		{
+			h.Frames(1f);
+			h.Do("call FirstUsingGuide.NewUser");
+			h.Until(() => PrefData.GetString(SaveStringsOptions.User_Name) == "GUEST", "trial sign-in");
+			h.Do("call GetAnnouceInfoPage.RunGoto_SID 1");
+			StoryInfoPage story = PanelManager.Instance.StoryInfoPanel;
+			h.Until(() => story.Episodes.Count == 1, "the series page's episode");
+			EpisodeInfo ep = story.Episodes[0];
+			Assert.Null(ep.Cover.sprite);
+			ep.ReadEpisode();
+			Assert.Same(ep.EpisodeEndInfo, ComicBrowser.Instance.CurEpisodeEndInfo);
+			h.Until(() => ComicBrowser.Instance.FrameXmls.Count == 3, "the episode");
+		}
+	}
 }
