@@ -221,6 +221,36 @@ public class AuthoringTests
 		}
 	}
 
+	[Fact]
+	public void ZoomedMoveEditorMarksAnEarlierPositionWhereItsImageWouldBe()
+	{
+		using (var h = Editor())
+		{
+			string pictures = Pictures(h);
+			EditorCore ec = EnterNewEpisode(h);
+			Harness.Pick(h, ec.Frames[0].CallPictureFinder, pictures, "a.png");
+			MatNCommand picture = ec.Frames[0].Mats[0];
+			AddEffect(h, picture, fx => fx.SetOptions_SetPos(), () => { FX_SetPosEditor.SetPosEdit.destinationX.text = "-100"; FX_SetPosEditor.SetPosEdit.destinationY.text = "50"; });
+
+			// The move editor zoomed in once, closed and opened again: its tag for the SetPosition.
+			picture.EditorMat.CallFXEditor();
+			h.Frames(0.1f);
+			FXEditor.Instance.SetOptions_Move();
+			h.Frames(0.1f);
+			FX_MoveEditor move = FX_MoveEditor.MoveEdit;
+			move.PreviewScale_Add();
+			FXEditor.Instance.Cancle();
+			picture.EditorMat.CallFXEditor();
+			h.Frames(0.1f);
+			FXEditor.Instance.SetOptions_Move();
+			h.Frames(0.1f);
+			Fields(move, ("destinationX", "-100"), ("destinationY", "50"));
+			move.InputXToFloat_Edit();
+			move.InputYToFloat_Edit();
+			Assert.Equal(move.DragImg.rectTransform.anchoredPosition, move.Footages.Single().rectTransform.anchoredPosition);
+		}
+	}
+
 	// ---- the author's steps ----
 
 	/// <summary>The editor's scene; no material is being edited yet (EditorCore's static outlives a test's scene).</summary>
