@@ -157,6 +157,22 @@ public class AuthoringTests
 	}
 
 	[Fact]
+	public void ALive2DCharacterWithoutMotionsIsPreviewed()
+	{
+		using (var h = Editor())
+		{
+			string live2D = Live2D(h);
+			Directory.Delete(Path.Combine(live2D, "motions"), true);
+			EditorCore ec = EnterNewEpisode(h, "S");
+			Harness.Pick(h, ec.Frames[0].CallL2DCharaFinder, live2D, "chara.moc");
+			ec.Frames[0].PreviewThisFrame();
+			Assert.Empty(Played(h).MatOnStage[0].textureData.L2D.MotionFilePath);
+			ec.EndPreview();
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void EditorRefusesAPictureOver5MBAndAnEffectValueItCannotRead()
 	{
 		using (var h = Editor())
