@@ -65,6 +65,18 @@ public class ReaderHomeTests
 	}
 
 	[Fact]
+	public void TheWeeksSeriesWithASingleTagIsShown()
+	{
+		using (var h = new Harness("reader"))
+		{
+			JObject me = h.Ask(new { Command = "SignIn", Username = Backend.SeedUser, Password = Backend.SeedPassword });
+			string uid = (string)me["UID"], key = (string)me["Key"], iv = (string)me["IV"];
+			Assert.Equal("Success", (string)h.Ask(new { Command = "SetSeriesInfo", UID = uid, SID = "1", Tags = "[\"Comedy\"]" }, key, iv, uid)["Status"]);
+			SignIn(h);
+		}
+	}
+
+	[Fact]
 	public void ReturningHomeShowsAnEpisodePublishedMeanwhile()
 	{
 		using (var h = new Harness("reader"))
