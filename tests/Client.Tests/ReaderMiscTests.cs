@@ -41,9 +41,10 @@ public class ReaderMiscTests
 
 	// The reader in offline mode: the scene's OfflineModeManager reads the catalogue on its first frame, then the
 	// home screen is shown and filled as a successful sign-in would do it.
-	static void StartOffline(Harness h)
+	static void StartOffline(Harness h, Action change = null)
 	{
 		WriteCatalogue(h);
+		change?.Invoke();
 		h.Do("set ComicServer.OfflineMode true");
 		h.Frames(0.2f);
 		h.Do("call PanelManager.ShowPanel AnnouceInfoPanel");
@@ -172,6 +173,21 @@ public class ReaderMiscTests
 			Assert.DoesNotContain("[download]", log);
 			Assert.DoesNotContain("[file]", log);
 			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void OfflineCatalogueTakesASeriesAndAnEpisodeSavedWithoutTheirTexts()
+	{
+		using (var h = new Harness("reader"))
+		{
+			string story = Path.Combine(Application.dataPath, "ACProject", "1", "1");
+			StartOffline(h, () =>
+			{
+				File.WriteAllText(Path.Combine(story, "StoryData.xml"), "<Story><StoryTitle>Local+Story</StoryTitle><Tag1>Comedy</Tag1><Tag2>Fantasy</Tag2><isHide>0</isHide></Story>");
+				File.WriteAllText(Path.Combine(story, "1", "EpData.xml"), "<Episode><EpisodeName>Chapter+1</EpisodeName><Volume>1</Volume><Published>True</Published></Episode>");
+			});
+			Assert.Equal(new[] { "1", "2" }, Harness.Find<GetAnnouceInfoPage>().NewList.OrderBy(x => x));
 		}
 	}
 
