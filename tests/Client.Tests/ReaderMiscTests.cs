@@ -192,6 +192,19 @@ public class ReaderMiscTests
 	}
 
 	[Fact]
+	public void OfflineWeekPanelWithoutWeeklySeriesOpensEmpty()
+	{
+		using (var h = new Harness("reader"))
+		{
+			StartOffline(h, () => File.Delete(Path.Combine(Application.dataPath, "ACProject", "1", "1", "RotateCover.jpg")));
+			h.Do("call GetAnnouceInfoPage.ShowRensaiPanel");
+			RensaiInfoPanel week = Harness.Find<RensaiInfoPanel>();
+			Assert.True(week.gameObject.activeInHierarchy && week.Contents.All(d => !d.gameObject.activeSelf));
+			Assert.Equal(1280 + CanvasScalerVer2.Instance.ObjOnRightOffset, week.ScrollContent.sizeDelta.x);
+		}
+	}
+
+	[Fact]
 	public void SharingRecordsForwardsOfTheSeriesTheEpisodeAndTheAuthor()
 	{
 		using (var h = new Harness("reader"))
