@@ -245,6 +245,31 @@ public class EditorUploadTests
 	}
 
 	[Fact]
+	public void ADeletedMailLeavesTheListAtOnce()
+	{
+		using (var h = new Harness("editor"))
+		{
+			LogIn(h);
+			Mail.MailSystem mail = ProjectManager.PM.MailSys;
+			mail.OpenMailSystem();
+			mail.OpenMailSender();
+			mail.Input_SendMail_Subject.text = "Only";
+			mail.Input_SendMail_Body.text = "Only body";
+			mail.SendMail();
+			h.Until(() => Message == "Success" && mail._data_Outbox.Count(m => m.Body != null) == 1, "the mail sent and listed");
+			mail.CloseMailSender();
+			mail.Toggle_ShowInbox.isOn = false;
+			mail.InOutBoxSwitch();
+			h.Frames(0.1f);
+			Assert.Single(mail.scroller.GetComponentsInChildren<Mail.MailObject>()).Delete();
+			h.Until(() => Mails(h).Count == 0, "the mail deleted on the server");
+			h.Frames(0.1f);
+			Assert.Empty(mail._data_Outbox);
+			Assert.Empty(mail.scroller.GetComponentsInChildren<Mail.MailObject>());
+		}
+	}
+
+	[Fact]
 	public void TheInboxListsTheMailToTheAuthorAtLogIn()
 	{
 		using (var h = new Harness("editor"))
