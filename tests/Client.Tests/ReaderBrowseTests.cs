@@ -277,4 +277,24 @@ public class ReaderBrowseTests
 			Assert.True(story.IsFavorite && story.IsSubscribe);
 		}
 	}
+
+	[Fact]
+	public void LoadingStartedAgainBeforeTheLastEndIsShownUntilItEnds()
+	{
+		using (var h = new Harness("reader"))
+		{
+			SignIn(h);
+			h.Frames(1.5f); // the home screen's own loading ended
+			PanelManager pm = PanelManager.Instance;
+			pm.ShowLoading();
+			pm.EndLoading(1f);
+			h.Frames(0.5f);
+			pm.ShowLoading();
+			h.Frames(1f);
+			Assert.True(pm.ClientLoadingObj.isLoading && pm.ClientLoadingObj.gameObject.activeSelf);
+			pm.EndLoading(1f);
+			h.Frames(1.1f);
+			Assert.False(pm.ClientLoadingObj.isLoading || pm.ClientLoadingObj.gameObject.activeSelf);
+		}
+	}
 }
