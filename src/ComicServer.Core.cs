@@ -458,84 +458,84 @@ public partial class ComicServer : MonoBehaviour
 }
 
 // Request bodies, serialized by Newtonsoft.Json: the property names are the JSON keys the server reads.
-public class qj<T1, T2, T3, T4>
+public class AuthorStatisticsQuery<T1, T2, T3, T4>
 {
     public T1 Command { get; set; }
     public T2 UID { get; set; }
     public T3 AID { get; set; }
     public T4 Datecode { get; set; }
-    public qj(T1 command, T2 uid, T3 aid, T4 datecode) { Command = command; UID = uid; AID = aid; Datecode = datecode; }
+    public AuthorStatisticsQuery(T1 command, T2 uid, T3 aid, T4 datecode) { Command = command; UID = uid; AID = aid; Datecode = datecode; }
 }
 
-public class qk<T1, T2, T3, T4>
+public class SeriesStatisticsQuery<T1, T2, T3, T4>
 {
     public T1 Command { get; set; }
     public T2 UID { get; set; }
     public T3 SID { get; set; }
     public T4 Datecode { get; set; }
-    public qk(T1 command, T2 uid, T3 sid, T4 datecode) { Command = command; UID = uid; SID = sid; Datecode = datecode; }
+    public SeriesStatisticsQuery(T1 command, T2 uid, T3 sid, T4 datecode) { Command = command; UID = uid; SID = sid; Datecode = datecode; }
 }
 
-public class ql<T1, T2, T3, T4>
+public class EpisodeStatisticsQuery<T1, T2, T3, T4>
 {
     public T1 Command { get; set; }
     public T2 UID { get; set; }
     public T3 EID { get; set; }
     public T4 Datecode { get; set; }
-    public ql(T1 command, T2 uid, T3 eid, T4 datecode) { Command = command; UID = uid; EID = eid; Datecode = datecode; }
+    public EpisodeStatisticsQuery(T1 command, T2 uid, T3 eid, T4 datecode) { Command = command; UID = uid; EID = eid; Datecode = datecode; }
 }
 
 // CleanUp: the server keeps only FileNames in the episode folder.
-public class qm<T1, T2, T3, T4>
+public class CleanUpQuery<T1, T2, T3, T4>
 {
     public T1 Command { get; set; }
     public T2 UID { get; set; }
     public T3 EID { get; set; }
     public T4 FileNames { get; set; }
-    public qm(T1 command, T2 uid, T3 eid, T4 fileNames) { Command = command; UID = uid; EID = eid; FileNames = fileNames; }
+    public CleanUpQuery(T1 command, T2 uid, T3 eid, T4 fileNames) { Command = command; UID = uid; EID = eid; FileNames = fileNames; }
 }
 
-public class qn<T1>
+public class StatusReply<T1>
 {
     public T1 Status { get; set; }
-    public qn(T1 status) { Status = status; }
+    public StatusReply(T1 status) { Status = status; }
 }
 
 // SetRegistryData: Data stored under the registry Path.
-public class qo<T1, T2, T3, T4>
+public class SetRegistryQuery<T1, T2, T3, T4>
 {
     public T1 Command { get; set; }
     public T2 UID { get; set; }
     public T3 Path { get; set; }
     public T4 Data { get; set; }
-    public qo(T1 command, T2 uid, T3 path, T4 data) { Command = command; UID = uid; Path = path; Data = data; }
+    public SetRegistryQuery(T1 command, T2 uid, T3 path, T4 data) { Command = command; UID = uid; Path = path; Data = data; }
 }
 
 // GetRegistryData: the reply's Data holds what is stored under Path.
-public class qp<T1, T2, T3>
+public class GetRegistryQuery<T1, T2, T3>
 {
     public T1 Command { get; set; }
     public T2 UID { get; set; }
     public T3 Path { get; set; }
-    public qp(T1 command, T2 uid, T3 path) { Command = command; UID = uid; Path = path; }
+    public GetRegistryQuery(T1 command, T2 uid, T3 path) { Command = command; UID = uid; Path = path; }
 }
 
-public class qq<T1, T2, T3>
+public class UpdateInfoQuery<T1, T2, T3>
 {
     public T1 Command { get; set; }
     public T2 UID { get; set; }
     public T3 Version { get; set; }
-    public qq(T1 command, T2 uid, T3 version) { Command = command; UID = uid; Version = version; }
+    public UpdateInfoQuery(T1 command, T2 uid, T3 version) { Command = command; UID = uid; Version = version; }
 }
 
 // DeleteMail: the mail IDs and a flag.
-public class qs<T1, T2, T3, T4>
+public class DeleteMailQuery<T1, T2, T3, T4>
 {
     public T1 Command { get; set; }
     public T2 UID { get; set; }
     public T3 ID { get; set; }
     public T4 Flags { get; set; }
-    public qs(T1 command, T2 uid, T3 id, T4 flags) { Command = command; UID = uid; ID = id; Flags = flags; }
+    public DeleteMailQuery(T1 command, T2 uid, T3 id, T4 flags) { Command = command; UID = uid; ID = id; Flags = flags; }
 }
 
 // SetMailFlags: the mail IDs and the flag to set.

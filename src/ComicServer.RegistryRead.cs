@@ -16,7 +16,7 @@ public partial class ComicServer : MonoBehaviour
     public IEnumerator GetRegistryData_EID_CommentCount(EpisodeData ED, System.Action<JsonData> result)
     {
         #region Packaging data
-        qp<string, string, string> param = new qp<string, string, string>("GetRegistryData", s_UID, "UserData/" + s_UID + "/" + ED.StoryBelongs.SID + "/" + ED.EID + "/CommentCount");
+        GetRegistryQuery<string, string, string> param = new GetRegistryQuery<string, string, string>("GetRegistryData", s_UID, "UserData/" + s_UID + "/" + ED.StoryBelongs.SID + "/" + ED.EID + "/CommentCount");
         
         WWWForm form = new WWWForm();
         // The same P both encrypts this request and decrypts its reply, and it is sent as "p" so
@@ -145,7 +145,7 @@ public partial class ComicServer : MonoBehaviour
     public IEnumerator GetRegistryData_City(System.Action<JsonData> result)
     {
         #region Packaging data
-        qp<string, string, string> param = new qp<string, string, string>("GetRegistryData", s_UID, "UserData/Location/City");
+        GetRegistryQuery<string, string, string> param = new GetRegistryQuery<string, string, string>("GetRegistryData", s_UID, "UserData/Location/City");
 
         WWWForm form = new WWWForm();
         int P = CC.GetNextP();
@@ -251,7 +251,7 @@ public partial class ComicServer : MonoBehaviour
     public IEnumerator GetRegistryData_Email(System.Action<JsonData> result)
     {
         #region Packaging data
-        qp<string, string, string> param = new qp<string, string, string>("GetRegistryData", s_UID, "UserData/Email");
+        GetRegistryQuery<string, string, string> param = new GetRegistryQuery<string, string, string>("GetRegistryData", s_UID, "UserData/Email");
 
         WWWForm form = new WWWForm();
         int P = CC.GetNextP();
@@ -363,7 +363,7 @@ public partial class ComicServer : MonoBehaviour
         // example, "1.2.3" becomes "10203" and then "0x010203".
         version = version.Replace(".", "0");
         string AN = "0x0" + version;
-        qq<string, string, string> param = new qq<string, string, string>("GetUpdateInfo", s_UID, AN);
+        UpdateInfoQuery<string, string, string> param = new UpdateInfoQuery<string, string, string>("GetUpdateInfo", s_UID, AN);
 
         WWWForm form = new WWWForm();
         int P = CC.GetNextP();
@@ -472,7 +472,7 @@ public partial class ComicServer : MonoBehaviour
     public IEnumerator DeleteMail(List<int> MailIDs, System.Action<JsonData> result)
     {
         #region Packaging data
-        qs<string, string, List<int>, int> param = new qs<string, string, List<int>, int>("DeleteMail", s_UID, MailIDs, 1);
+        DeleteMailQuery<string, string, List<int>, int> param = new DeleteMailQuery<string, string, List<int>, int>("DeleteMail", s_UID, MailIDs, 1);
 
         WWWForm form = new WWWForm();
         int P = CC.GetNextP();

@@ -20,7 +20,7 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 
 		// The request is serialized to JSON and then encrypted, so the server sees only the "e"
 		// field as its payload.
-		qp<string, string, string> account = new qp<string, string, string> ("GetRegistryData", ComicServer.s_UID, "Platform/Android/" + SystemInfo.deviceUniqueIdentifier);
+		GetRegistryQuery<string, string, string> account = new GetRegistryQuery<string, string, string> ("GetRegistryData", ComicServer.s_UID, "Platform/Android/" + SystemInfo.deviceUniqueIdentifier);
 
 		WWWForm w = new WWWForm ();
 		//***** Comment below if testing offline ********************************
@@ -170,7 +170,7 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 	{
 		// The count is taken when the request is built; comments added while it is in flight are
 		// not included.
-		qo<string, string, string, int> account = new qo<string, string, string, int> ("SetRegistryData", ComicServer.s_UID, "UserData/" + ComicServer.s_UID + "/" + nED.StoryBelongs.SID + "/" + nED.EID + "/CommentCount", nED.curCommentData.Comments.Count);
+		SetRegistryQuery<string, string, string, int> account = new SetRegistryQuery<string, string, string, int> ("SetRegistryData", ComicServer.s_UID, "UserData/" + ComicServer.s_UID + "/" + nED.StoryBelongs.SID + "/" + nED.EID + "/CommentCount", nED.curCommentData.Comments.Count);
 
 		WWWForm w = new WWWForm ();
 		//***** Comment below if testing offline ********************************
@@ -292,7 +292,7 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 	/// </summary>
 	public IEnumerator SetRegistryData_User_City(string city, System.Action<JsonData> result)
 	{
-		qo<string, string, string, string> account = new qo<string, string, string, string> ("SetRegistryData", ComicServer.s_UID, "UserData/Location/City", city);
+		SetRegistryQuery<string, string, string, string> account = new SetRegistryQuery<string, string, string, string> ("SetRegistryData", ComicServer.s_UID, "UserData/Location/City", city);
 
 		WWWForm w = new WWWForm ();
 
@@ -413,7 +413,7 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 	/// </summary>
 	public IEnumerator SetRegistryData_User_RegistryError(string error, System.Action<JsonData> result = null)
 	{
-		qo<string, string, string, string> account = new qo<string, string, string, string> ("SetRegistryData", ComicServer.s_UID, "UserData/Err", error);
+		SetRegistryQuery<string, string, string, string> account = new SetRegistryQuery<string, string, string, string> ("SetRegistryData", ComicServer.s_UID, "UserData/Err", error);
 
 		WWWForm w = new WWWForm ();
 
@@ -525,7 +525,7 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 	/// </summary>
 	public IEnumerator SetRegistryData_User_Email(string Email, System.Action<JsonData> result)
 	{
-		qo<string, string, string, string> account = new qo<string, string, string, string> ("SetRegistryData", ComicServer.s_UID, "UserData/Email", Email);
+		SetRegistryQuery<string, string, string, string> account = new SetRegistryQuery<string, string, string, string> ("SetRegistryData", ComicServer.s_UID, "UserData/Email", Email);
 
 		WWWForm w = new WWWForm ();
 
@@ -645,7 +645,7 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 	/// </summary>
 	IEnumerator SetRegistryData_User_Gender(string Gender, System.Action<JsonData> result)
 	{
-		qo<string, string, string, string> account = new qo<string, string, string, string> ("SetRegistryData", ComicServer.s_UID, "UserData/Gender", Gender);
+		SetRegistryQuery<string, string, string, string> account = new SetRegistryQuery<string, string, string, string> ("SetRegistryData", ComicServer.s_UID, "UserData/Gender", Gender);
 
 		WWWForm w = new WWWForm ();
 

@@ -17,7 +17,7 @@ public partial class ComicServer : MonoBehaviour
     /// </summary>
     public IEnumerator GetStatisticsData_Author_DateArray(string mAID, string[] Datecodes, Action<JsonData> result)
     {
-        qj<string, string, string, string[]> object_Param = new qj<string, string, string, string[]>("GetStatisticsData", s_UID, mAID, Datecodes);
+        AuthorStatisticsQuery<string, string, string, string[]> object_Param = new AuthorStatisticsQuery<string, string, string, string[]>("GetStatisticsData", s_UID, mAID, Datecodes);
 
 
         WWWForm form = new WWWForm();
@@ -142,7 +142,7 @@ public partial class ComicServer : MonoBehaviour
     /// </summary>
     public IEnumerator GetStatisticsData_Series_DateArray(string SID, string[] Datecodes, Action<JsonData> result)
     {
-        qk<string, string, string, string[]> object_Param = new qk<string, string, string, string[]>("GetStatisticsData", s_UID, SID, Datecodes);
+        SeriesStatisticsQuery<string, string, string, string[]> object_Param = new SeriesStatisticsQuery<string, string, string, string[]>("GetStatisticsData", s_UID, SID, Datecodes);
 
 
         WWWForm form = new WWWForm();
@@ -259,7 +259,7 @@ public partial class ComicServer : MonoBehaviour
     /// </summary>
     public IEnumerator GetStatisticsData_Episode_DateArray(string EID, string[] Datecodes, Action<JsonData> result)
     {
-        ql<string, string, string, string[]> object_Param = new ql<string, string, string, string[]>("GetStatisticsData", s_UID, EID, Datecodes);
+        EpisodeStatisticsQuery<string, string, string, string[]> object_Param = new EpisodeStatisticsQuery<string, string, string, string[]>("GetStatisticsData", s_UID, EID, Datecodes);
 
 
         WWWForm form = new WWWForm();
@@ -375,7 +375,7 @@ public partial class ComicServer : MonoBehaviour
     /// </summary>
     public IEnumerator CleanUp_Episode(string t_EID, List<string> FileNames, Action<JsonData> result)
     {
-        qm<string, string, string, List<string>> object_Param = new qm<string, string, string, List<string>>("CleanUp", s_UID, t_EID, FileNames);
+        CleanUpQuery<string, string, string, List<string>> object_Param = new CleanUpQuery<string, string, string, List<string>>("CleanUp", s_UID, t_EID, FileNames);
 
 
         WWWForm form = new WWWForm();
@@ -426,7 +426,7 @@ public partial class ComicServer : MonoBehaviour
             catch (CryptographicException ex)
             {
                 UnityEngine.Debug.Log(ex);
-                var sw = new qn<string>("Success");
+                var sw = new StatusReply<string>("Success");
                 textValue = JsonConvert.SerializeObject(sw);
                 isAlmostDone = true;
             }
@@ -508,7 +508,7 @@ public partial class ComicServer : MonoBehaviour
     /// </summary>
     public IEnumerator SetRegistryData(string RegistrationID, Action<JsonData> result)
     {
-        qo<string, string, string, string> object_Param = new qo<string, string, string, string>("SetRegistryData", s_UID, "Platform/Android/" + SystemInfo.deviceUniqueIdentifier + "/Device", RegistrationID);
+        SetRegistryQuery<string, string, string, string> object_Param = new SetRegistryQuery<string, string, string, string>("SetRegistryData", s_UID, "Platform/Android/" + SystemInfo.deviceUniqueIdentifier + "/Device", RegistrationID);
 
 
         WWWForm form = new WWWForm();
@@ -618,7 +618,7 @@ public partial class ComicServer : MonoBehaviour
     /// </summary>
     public IEnumerator SetRegistryData(string RegistrationID)
     {
-        qo<string, string, string, string> object_Param = new qo<string, string, string, string>("SetRegistryData", s_UID, "Platform/Android/" + SystemInfo.deviceUniqueIdentifier + "/Device", RegistrationID);
+        SetRegistryQuery<string, string, string, string> object_Param = new SetRegistryQuery<string, string, string, string>("SetRegistryData", s_UID, "Platform/Android/" + SystemInfo.deviceUniqueIdentifier + "/Device", RegistrationID);
 
 
         WWWForm form = new WWWForm();
