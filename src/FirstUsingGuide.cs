@@ -1088,13 +1088,13 @@ public class FirstUsingGuide : MonoBehaviour
 			EditorCore.Language = "CHS";
 		}
 		PrefData.SetString(SaveStringsOptions.Editor_Language, EditorCore.Language);
-		LocalizationText[] array = UnityEngine.Object.FindObjectsOfType<LocalizationText>();
-		foreach (LocalizationText LT in array)
+		LocalizationText[] LTs = UnityEngine.Object.FindObjectsOfType<LocalizationText>();
+		foreach (LocalizationText LT in LTs)
 		{
 			LT.ApplyLanguage();
 		}
-		LocalizationSprite[] array2 = UnityEngine.Object.FindObjectsOfType<LocalizationSprite>();
-		foreach (LocalizationSprite LS in array2)
+		LocalizationSprite[] LSs = UnityEngine.Object.FindObjectsOfType<LocalizationSprite>();
+		foreach (LocalizationSprite LS in LSs)
 		{
 			LS.ApplyLanguage();
 		}
