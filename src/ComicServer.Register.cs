@@ -47,7 +47,7 @@ public partial class ComicServer : MonoBehaviour
 		Debug.Log(data["Command"].ToString());
 		WWW www = new WWW(CurSocketURL, form);
 		// Waits until the request has finished before reading error or text.
-		yield return (object)www;
+		yield return www;
 		// A transport error is reported to result with the raw error text as Message. Decryption
 		// is never attempted in that case.
 		if (!string.IsNullOrEmpty(www.error))
@@ -146,7 +146,7 @@ public partial class ComicServer : MonoBehaviour
 		}
 		Debug.Log(data.ToJson());
 		WWW www = new WWW(CurSocketURL, form);
-		yield return (object)www;
+		yield return www;
 		if (!string.IsNullOrEmpty(www.error))
 		{
 			CurErrorData.Status = "Failed";
@@ -240,7 +240,7 @@ public partial class ComicServer : MonoBehaviour
 		}
 		Debug.Log(data["Command"].ToString());
 		WWW www = new WWW(CurSocketURL, form);
-		yield return (object)www;
+		yield return www;
 		if (!string.IsNullOrEmpty(www.error))
 		{
 			CurErrorData.Status = "Failed";
@@ -336,7 +336,7 @@ public partial class ComicServer : MonoBehaviour
 		}
 		Debug.Log(data["Command"].ToString());
 		WWW www = new WWW(CurSocketURL, form);
-		yield return (object)www;
+		yield return www;
 		if (!string.IsNullOrEmpty(www.error))
 		{
 			CurErrorData.Status = "Failed";
@@ -455,7 +455,7 @@ public partial class ComicServer : MonoBehaviour
 		}
 		Debug.Log(data["Command"].ToString());
 		WWW www = new WWW(CurSocketURL, form);
-		yield return (object)www;
+		yield return www;
 		// Unlike the other requests, a failure here is recorded without notifying anyone.
 		if (!string.IsNullOrEmpty(www.error))
 		{
@@ -531,7 +531,7 @@ public partial class ComicServer : MonoBehaviour
 		}
 		Debug.Log(data.ToJson());
 		WWW www = new WWW(CurSocketURL, form);
-		yield return (object)www;
+		yield return www;
 		if (!string.IsNullOrEmpty(www.error))
 		{
 			CurErrorData.Status = "Failed";
@@ -659,7 +659,7 @@ public partial class ComicServer : MonoBehaviour
 		}
 		Debug.Log(data["Command"].ToString());
 		WWW www = new WWW(CurSocketURL, form);
-		yield return (object)www;
+		yield return www;
 		if (!string.IsNullOrEmpty(www.error))
 		{
 			CurErrorData.Status = "Failed";
@@ -760,7 +760,7 @@ public partial class ComicServer : MonoBehaviour
 		}
 		Debug.Log(data.ToJson());
 		WWW www = new WWW(CurSocketURL, form);
-		yield return (object)www;
+		yield return www;
 		if (!string.IsNullOrEmpty(www.error))
 		{
 			CurErrorData.Status = "Failed";
@@ -858,7 +858,7 @@ public partial class ComicServer : MonoBehaviour
 			form.AddField("DebugFlags", ServerDebugFlag);
 		}
 		WWW www = new WWW(CurSocketURL, form);
-		yield return (object)www;
+		yield return www;
 		if (!string.IsNullOrEmpty(www.error))
 		{
 			CurErrorData.Status = "Failed";

@@ -789,7 +789,7 @@ public class MatBase : UIBase
             }, delegate(Vector2 x)
             {
               SplashCopies[idx].basePos = x;
-            }, param.mEndValue, (float)param.duration);
+            }, param.mEndValue, param.duration);
           }
         }
       }
@@ -829,7 +829,7 @@ public class MatBase : UIBase
             }, delegate(Vector2 x)
             {
               SplashCopies[idx].basePos = x;
-            }, param.mEndValue, (float)param.duration);
+            }, param.mEndValue, param.duration);
           }
         }
       }
@@ -869,7 +869,7 @@ public class MatBase : UIBase
             }, delegate(Vector2 x)
             {
               SplashCopies[idx].basePos = x;
-            }, param.mEndValue, (float)param.duration);
+            }, param.mEndValue, param.duration);
           }
         }
       }
@@ -945,8 +945,8 @@ public class MatBase : UIBase
     {
       Vector3 Range = new Vector3(param.mEndValue.x,param.mEndValue.y);
       Range = new Vector3(
-            Range.x = UnityEngine.Random.Range(-1 * param.mEndValue.x, (float)param.mEndValue.x),
-            Range.y = UnityEngine.Random.Range(-1 * param.mEndValue.y, (float)param.mEndValue.y)
+            Range.x = UnityEngine.Random.Range(-1 * param.mEndValue.x, param.mEndValue.x),
+            Range.y = UnityEngine.Random.Range(-1 * param.mEndValue.y, param.mEndValue.y)
           );
       // On the last step, looping shakes restart after the full duration. Otherwise the last step
       // returns the position to zero.

@@ -65,7 +65,7 @@ public class QuickReportInfo : MonoBehaviour {
         }
         else
         {
-            Path = Path = System.IO.Path.Combine(FileURL, "StoryCover.jpg");
+            Path = System.IO.Path.Combine(FileURL, "StoryCover.jpg");
             WWW www = new WWW(Path);
 
             this.LoadingObj.StartLoading();

@@ -673,7 +673,7 @@ public class SeriesInfo : MonoBehaviour
 		Hide = Offline_SID.Data.Hide;
 		FileURL = Offline_SID.Data.FileURL;
 		Volumes = Offline_SID.GetEIDs().Count;
-		if ((bool)Text_Volume)
+		if (Text_Volume)
 		{
 			Text_Volume.text = "Volumes : " + Volumes;
 		}
@@ -688,7 +688,7 @@ public class SeriesInfo : MonoBehaviour
 			Description = ComicServer.JsonUnEscapeStringValue(jsonData["Description"].ToString());
 			DescriptionShort = ComicServer.JsonUnEscapeStringValue(jsonData["ShortDescription"].ToString());
 		}
-		if ((bool)Text_AuthorName)
+		if (Text_AuthorName)
 		{
 			GetAuthorInfo();
 		}
@@ -731,7 +731,7 @@ public class SeriesInfo : MonoBehaviour
 			Hide = Result["List"][0]["Hide"].ToString();
 			FileURL = Result["List"][0]["FileURL"].ToString();
 			Volumes = int.Parse(Result["List"][0]["Volumes"].ToString());
-			if ((bool)Text_Volume)
+			if (Text_Volume)
 			{
 				Text_Volume.text = "Volumes : " + Volumes;
 			}
@@ -746,7 +746,7 @@ public class SeriesInfo : MonoBehaviour
 				Description = ComicServer.JsonUnEscapeStringValue(jsonData["Description"].ToString());
 				DescriptionShort = ComicServer.JsonUnEscapeStringValue(jsonData["ShortDescription"].ToString());
 			}
-			if ((bool)Text_AuthorName)
+			if (Text_AuthorName)
 			{
 				GetAuthorInfo();
 			}
@@ -790,11 +790,11 @@ public class SeriesInfo : MonoBehaviour
 		}
 		else
 		{
-			if ((bool)Text_Mark)
+			if (Text_Mark)
 			{
 				Text_Mark.text = "N/A";
 			}
-			if ((bool)Text_View)
+			if (Text_View)
 			{
 				Text_View.text = "N/A";
 			}
@@ -820,11 +820,11 @@ public class SeriesInfo : MonoBehaviour
 					{
 						try
 						{
-							if ((bool)Text_View)
+							if (Text_View)
 							{
 								Text_View.text = Result["Data"][0]["Opens"].ToString();
 							}
-							if ((bool)Text_Mark)
+							if (Text_Mark)
 							{
 								Text_Mark.text = Result["Data"][0]["Favorites"].ToString();
 							}
@@ -840,11 +840,11 @@ public class SeriesInfo : MonoBehaviour
 					}
 					else
 					{
-						if ((bool)Text_Mark)
+						if (Text_Mark)
 						{
 							Text_Mark.text = string.Empty;
 						}
-						if ((bool)Text_View)
+						if (Text_View)
 						{
 							Text_View.text = string.Empty;
 						}
@@ -852,11 +852,11 @@ public class SeriesInfo : MonoBehaviour
 				}
 				else
 				{
-					if ((bool)Text_Mark)
+					if (Text_Mark)
 					{
 						Text_Mark.text = string.Empty;
 					}
-					if ((bool)Text_View)
+					if (Text_View)
 					{
 						Text_View.text = string.Empty;
 					}
@@ -864,11 +864,11 @@ public class SeriesInfo : MonoBehaviour
 			}
 			else
 			{
-				if ((bool)Text_Mark)
+				if (Text_Mark)
 				{
 					Text_Mark.text = string.Empty;
 				}
-				if ((bool)Text_View)
+				if (Text_View)
 				{
 					Text_View.text = string.Empty;
 				}
@@ -878,11 +878,11 @@ public class SeriesInfo : MonoBehaviour
 		{
 			// Offline there are no statistics, so "N/A" is shown after a short wait.
 			yield return new WaitForSeconds(0.1f);
-			if ((bool)Text_Mark)
+			if (Text_Mark)
 			{
 				Text_Mark.text = "N/A";
 			}
-			if ((bool)Text_View)
+			if (Text_View)
 			{
 				Text_View.text = "N/A";
 			}
