@@ -420,6 +420,8 @@ public partial class ComicServer : MonoBehaviour
                     {
                         yield return StartCoroutine_Auto(Retry());
                     }
+                    else
+                        result(OutputData);
                 }
                 else
                 {

@@ -301,7 +301,7 @@ public partial class ComicServer : MonoBehaviour
                 Debug.Log(OutputData["Status"].ToString());
                 // An expired session is recognised by "not login" appearing in the server message.
                 // The client signs in again and then reruns the whole request, which draws a fresh
-                // P. If the sign-in fails, IsAuthor is not called from this branch.
+                // P. If the sign-in fails, IsAuthor gets false.
                 if (OutputData["Message"].ToString().Contains("not login"))
                 {
                     bool reconnect = false;
@@ -318,6 +318,8 @@ public partial class ComicServer : MonoBehaviour
                         })
                     );
                     }
+                    else
+                        IsAuthor(false);
                 }
                 else
                 {
@@ -479,6 +481,8 @@ public partial class ComicServer : MonoBehaviour
                         })
                     );
                     }
+                    else
+                        result(OutputData);
                 }
                 else
                 {
@@ -594,6 +598,8 @@ public partial class ComicServer : MonoBehaviour
                         })
                     );
                     }
+                    else
+                        result(OutputData);
                 }
                 else
                 {
@@ -708,6 +714,8 @@ public partial class ComicServer : MonoBehaviour
                         })
                     );
                     }
+                    else
+                        result(OutputData);
                 }
                 else
                 {
@@ -831,6 +839,8 @@ public partial class ComicServer : MonoBehaviour
                             })
                         );
                         }
+                        else
+                            result(OutputData);
                     }
                     else
                     {
@@ -939,6 +949,8 @@ public partial class ComicServer : MonoBehaviour
                             })
                         );
                         }
+                        else
+                            result(OutputData);
                     }
                     else
                     {

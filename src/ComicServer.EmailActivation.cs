@@ -100,6 +100,8 @@ public partial class ComicServer : MonoBehaviour
 						{
 							yield return StartCoroutine_Auto(Subscribe(RegistrationID,result));
 						}
+						else
+							result(OutputData);
 					}
 					else
 					{
@@ -205,6 +207,8 @@ public partial class ComicServer : MonoBehaviour
 						{
 							yield return StartCoroutine_Auto(Unsubscribe(RegistrationID,result));
 						}
+						else
+							result(OutputData);
 					}
 					else
 					{
@@ -308,6 +312,8 @@ public partial class ComicServer : MonoBehaviour
 						{
 							yield return StartCoroutine_Auto(ConfirmEmail(UID,Email,Code,result));
 						}
+						else
+							result(OutputData);
 					}
 					else
 					{
@@ -406,6 +412,8 @@ public partial class ComicServer : MonoBehaviour
 						{
 							yield return StartCoroutine(SendEmailToExistedAccount(Username, Password, Email,result));
 						}
+						else
+							result(OutputData);
 					}
 					else
 					{
@@ -504,6 +512,8 @@ public partial class ComicServer : MonoBehaviour
 						{
 							yield return StartCoroutine(ActivateExistedAccount(Username, Email, Code,result));
 						}
+						else
+							result(OutputData);
 					}
 					else
 					{
@@ -781,6 +791,8 @@ public partial class ComicServer : MonoBehaviour
 						{
 							yield return StartCoroutine_Auto(CreateEvent(Title, Description, result));
 						}
+						else
+							result(OutputData);
 					}
 					else
 					{

@@ -9,8 +9,8 @@ using System.Reflection.Emit;
 public partial class ComicServer : MonoBehaviour {
 
 	/// <summary>
-	/// Posts SetFlag with Favorite set for series mSID. The reply goes to result, except when
-	/// sign-in is lost and the reconnect fails; then result is never called.
+	/// Posts SetFlag with Favorite set for series mSID. The reply goes to result, also when
+	/// sign-in is lost and the reconnect fails.
 	/// </summary>
 	public IEnumerator SetFlag_Series_Favorite(string mSID,Action<JsonData> result)
 	{
@@ -102,6 +102,8 @@ public partial class ComicServer : MonoBehaviour {
 							// login", it reconnects and calls itself again.
 							yield 	return StartCoroutine_Auto(SetFlag_Series_Favorite(mSID,result));
 						}
+						else
+							result(OutputData);
 					}else{
 						Debug.Log(OutputData["Status"].ToString());
 						result(OutputData);
@@ -268,6 +270,8 @@ public partial class ComicServer : MonoBehaviour {
 						if (reconnect){
 							yield 	return StartCoroutine_Auto(SetFlag_Series_Forward(mSID,result));
 						}
+						else
+							result(OutputData);
 					}else{
 						Debug.Log(OutputData["Status"].ToString());
 						result		(OutputData);
@@ -350,6 +354,8 @@ public partial class ComicServer : MonoBehaviour {
 						if (reconnect){
 							yield 	return StartCoroutine_Auto(SetFlag_Series_Subscribe(mSID,result));
 						}
+						else
+							result(OutputData);
 					}else{
 						Debug.Log(OutputData["Status"].ToString());
 						result(OutputData);
@@ -433,6 +439,8 @@ public partial class ComicServer : MonoBehaviour {
 							// The retry re-enters this method, not SetFlag_Series_Subscribe.
 							yield 	return StartCoroutine_Auto(SetFlag_Series_DisSubscribe(mSID,result));
 						}
+						else
+							result(OutputData);
 					}else{
 						Debug.Log(OutputData["Status"].ToString());
 						result(OutputData);
@@ -514,6 +522,8 @@ public partial class ComicServer : MonoBehaviour {
 						if (reconnect){
 							yield 	return StartCoroutine_Auto(SetFlag_Episode_Forward(mEID,result));
 						}
+						else
+							result(OutputData);
 					}else{
 						Debug.Log(OutputData["Status"].ToString());
 						result(OutputData);
@@ -765,6 +775,8 @@ public partial class ComicServer : MonoBehaviour {
 							// the first attempt.
 							yield 	return StartCoroutine_Auto(SetFlag_Episode_Comment(mEID,message,result));
 						}
+						else
+							result(OutputData);
 					}else{
 						Debug.Log(OutputData["Status"].ToString());
 						result(OutputData);

@@ -98,14 +98,15 @@ public partial class ComicServer : MonoBehaviour {
 						yield return StartCoroutine (SignIn_Reconnect ((value) => {
 							reconnect = value;
 						}));
-						// If the sign-in fails, result is never called on this path, so callers
-						// must not wait for exactly one callback.
+						// If the sign-in fails, result gets the failed reply.
 						if (reconnect == true) {
 							// The retry is a fresh call with a new P. If the session expires
 							// again, it signs in and recurses again.
 							yield return StartCoroutine (GetFlag (result));
 
 						}
+						else
+							result (OutputData);
 					} else {
 						Debug.Log (OutputData ["Status"].ToString ());
 						result (OutputData);
@@ -199,6 +200,8 @@ public partial class ComicServer : MonoBehaviour {
 							yield return StartCoroutine (GetFlag_SID(TargetSID,result));
 							
 						}
+						else
+							result (OutputData);
 					} else {
 						Debug.Log (OutputData ["Status"].ToString ());
 						result (OutputData);
@@ -283,6 +286,8 @@ public partial class ComicServer : MonoBehaviour {
 							yield return StartCoroutine (GetFlagType_Author (result));
 							
 						}
+						else
+							result (OutputData);
 					} else {
 						Debug.Log (OutputData ["Status"].ToString ());
 						result (OutputData);
@@ -365,6 +370,8 @@ public partial class ComicServer : MonoBehaviour {
 							yield return StartCoroutine (GetFlagType_Series (result));
 							
 						}
+						else
+							result (OutputData);
 					} else {
 						Debug.Log (OutputData ["Status"].ToString ());
 						result (OutputData);
@@ -455,6 +462,8 @@ public partial class ComicServer : MonoBehaviour {
 							yield return StartCoroutine (GetFlagType_Comment (targetEID,result));
 							
 						}
+						else
+							result (OutputData);
 					} else {
 						Debug.Log (OutputData ["Status"].ToString ());
 						result (OutputData);
@@ -536,6 +545,8 @@ public partial class ComicServer : MonoBehaviour {
 							yield return StartCoroutine (GetFlagType_Episode (result));
 							
 						}
+						else
+							result (OutputData);
 					} else {
 						Debug.Log (OutputData ["Status"].ToString ());
 						result (OutputData);

@@ -13,8 +13,8 @@ public partial class ComicServer : MonoBehaviour
     /// <summary>
     /// Marks the author mAID as followed. The result callback gets the server's JSON on success or
     /// on a non-login failure, or a local object with Status "Failed" on a network or decryption
-    /// error. If the session has expired and SignIn_Reconnect reports failure, result is never
-    /// called.
+    /// error. If the session has expired and SignIn_Reconnect reports failure, result gets the
+    /// failed reply.
     /// </summary>
     public IEnumerator SetFlag_AID_Follow(string mAID , Action<JsonData> result)
     {
@@ -132,6 +132,8 @@ public partial class ComicServer : MonoBehaviour
                             // reconnect and one more nested attempt.
                             yield return StartCoroutine(SetFlag_AID_Follow(mAID, result));
                         }
+                        else
+                            result(OutputData);
                     }
                     else
                     {
@@ -246,6 +248,8 @@ public partial class ComicServer : MonoBehaviour
                         // This retries with the same callback after a successful reconnect.
                         yield return StartCoroutine(SetFlag_AID_FollowCancle(mAID, result));
                     }
+                    else
+                        result(OutputData);
                 }
                 else
                 {
@@ -350,6 +354,8 @@ public partial class ComicServer : MonoBehaviour
                             // reconnect.
                             yield return StartCoroutine(SetFlag_Open(mEID, result));
                         }
+                        else
+                            result(OutputData);
                     }
                     else
                     {
@@ -459,6 +465,8 @@ public partial class ComicServer : MonoBehaviour
                             // reconnect.
                             yield return StartCoroutine(SetFlag_Done(mEID, result));
                         }
+                        else
+                            result(OutputData);
                     }
                     else
                     {
@@ -577,6 +585,8 @@ public partial class ComicServer : MonoBehaviour
                             // reconnect.
                             yield return StartCoroutine(SetFlag_Like_EID(mEID, result));
                         }
+                        else
+                            result(OutputData);
                     }
                     else
                     {
@@ -695,6 +705,8 @@ public partial class ComicServer : MonoBehaviour
                             // reconnect.
                             yield return StartCoroutine(SetFlag_RemoveLike_EID(mEID, result));
                         }
+                        else
+                            result(OutputData);
                     }
                     else
                     {
@@ -794,6 +806,8 @@ public partial class ComicServer : MonoBehaviour
                             // successful reconnect.
                             yield return StartCoroutine(SetFlag_Open_SID(mSID, result));
                         }
+                        else
+                            result(OutputData);
                     }
                     else
                     {
@@ -986,6 +1000,8 @@ public partial class ComicServer : MonoBehaviour
                             // successful reconnect.
                             yield return StartCoroutine(SetFlag_Series_UnFavorite(mSID, result));
                         }
+                        else
+                            result(OutputData);
                     }
                     else
                     {

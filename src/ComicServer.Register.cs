@@ -590,6 +590,8 @@ public partial class ComicServer : MonoBehaviour
 						{
 							yield return StartCoroutine_Auto(SetUserInfo_TrailSetEmail(email, result));
 						}
+						else
+							result(OutputData);
 					}
 					else
 					{
@@ -721,6 +723,8 @@ public partial class ComicServer : MonoBehaviour
 							// are.
 							yield return StartCoroutine_Auto(SetUserInfo_Register(newUsername, newPassword, newName, newLanguage, newCountry, result));
 						}
+						else
+							result(OutputData);
 					}
 					else
 					{
@@ -819,6 +823,8 @@ public partial class ComicServer : MonoBehaviour
 						{
 							yield return StartCoroutine_Auto(GetUserInfo(result));
 						}
+						else
+							result(OutputData);
 					}
 					else
 					{
@@ -918,6 +924,8 @@ public partial class ComicServer : MonoBehaviour
 							// The retry keeps the same AID and callback.
 							yield return StartCoroutine_Auto(GetSpecificAuthorInfo(AID, result));
 						}
+						else
+							result(OutputData);
 					}
 					else
 					{

@@ -103,7 +103,7 @@ public partial class ComicServer : MonoBehaviour
                     Debug.Log(Data["Status"].ToString());
                     // A "not login" message means the session expired. The user is signed in again
                     // and the same request is sent anew with a fresh P. If sign-in fails, result
-                    // is never called, so callers must not wait only on it.
+                    // gets the failed reply.
                     if (Data["Message"].ToString().Contains("not login"))
                     {
                         bool isSuccess = false;
@@ -114,6 +114,8 @@ public partial class ComicServer : MonoBehaviour
                             // request has called result.
                             yield return StartCoroutine_Auto(GetRegistryData_EID_CommentCount(ED, result));
                         }
+                        else
+                            result(Data);
                     }
                     else
                     {
@@ -223,6 +225,8 @@ public partial class ComicServer : MonoBehaviour
                         {
                             yield return StartCoroutine_Auto(GetRegistryData_City(result));
                         }
+                        else
+                            result(Data);
                     }
                     else
                     {
@@ -329,6 +333,8 @@ public partial class ComicServer : MonoBehaviour
                         {
                             yield return StartCoroutine_Auto(GetRegistryData_Email(result));
                         }
+                        else
+                            result(Data);
                     }
                     else
                     {
@@ -442,6 +448,8 @@ public partial class ComicServer : MonoBehaviour
                         {
                             yield return StartCoroutine_Auto(GetUpdateInfo_Editor(version, result));
                         }
+                        else
+                            result(Data);
                     }
                     else
                     {
@@ -556,6 +564,8 @@ public partial class ComicServer : MonoBehaviour
                             // After signing in again, the delete is retried with the same callback.
                             yield return StartCoroutine_Auto(DeleteMail(MailIDs, result));
                         }
+                        else
+                            result(Data);
                     }
                     else
                     {

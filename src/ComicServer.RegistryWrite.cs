@@ -13,8 +13,8 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 
 	/// <summary>
 	/// Reads the stored profile data under the "Platform/Android/&lt;device id&gt;" key for the
-	/// current player. The result callback is not called if a lapsed session cannot be signed in
-	/// again.
+	/// current player. The result callback gets the failed reply if a lapsed session cannot be
+	/// signed in again.
 	/// </summary>
 	private IEnumerator GetRegistryData(System.Action<JsonData> result) {
 
@@ -135,14 +135,15 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
                         bSenceChange = value;
                     }));
 
-                    // When sign-in fails, result is never called, so callers must not rely on
-                    // getting a callback.
+                    // When sign-in fails, result gets the failed reply.
                     if (bSenceChange)
                     {
                         // The retry reuses the same callback, so the caller sees only the retried
                         // outcome.
                         yield return StartCoroutine_Auto(GetRegistryData(result));
                     }
+                    else
+                        result(data);
 
                     //*****  Reconnect  *****//
                 }
@@ -274,6 +275,8 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 						// at retry time.
 						yield return StartCoroutine_Auto(SetRegistryData_EID_CommentCount(nED, result));
 					}
+					else
+						result(data);
 					//*****  Reconnect  *****//
 				}
                 else
@@ -395,6 +398,8 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 					{
 						yield return StartCoroutine_Auto(SetRegistryData_User_City(city, result));
 					}
+					else
+						result(data);
 					//*****  Reconnect  *****//
 				}
                 else
@@ -628,6 +633,8 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 					{
 						yield return StartCoroutine_Auto(SetRegistryData_User_Email(Email, result));
 					}
+					else
+						result(data);
 					//*****  Reconnect  *****//
 				}
                 else
@@ -748,6 +755,8 @@ public partial class ComicServer : UnityEngine.MonoBehaviour {
 					{
 						yield return StartCoroutine_Auto(SetRegistryData_User_Gender(Gender, result));
 					}
+					else
+						result(data);
 					//*****  Reconnect  *****//
 				}
                 else

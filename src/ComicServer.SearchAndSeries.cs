@@ -110,8 +110,8 @@ public partial class ComicServer : MonoBehaviour
                 {
                     Debug.Log(OutputData["Status"].ToString());
                     // A "not login" message starts one sign-in attempt and then reruns this whole
-                    // request with a freshly built form and a new P. If sign-in fails, result is
-                    // never called for this request, so callers must not wait on it forever.
+                    // request with a freshly built form and a new P. If sign-in fails, result gets
+                    // the failed reply.
                     if (OutputData["Message"].ToString().Contains("not login"))
                     {
                         bool reconnect = false;
@@ -123,6 +123,8 @@ public partial class ComicServer : MonoBehaviour
                         // reporting false.
                         if (reconnect)
                             yield return StartCoroutine_Auto(GetAuthorInfo(result));
+                        else
+                            result(OutputData);
                     }
                     else
                     {
@@ -230,6 +232,8 @@ public partial class ComicServer : MonoBehaviour
 
                         if (reconnect)
                             yield return StartCoroutine_Auto(Search(Keyword, result));
+                        else
+                            result(OutputData);
 
                     }
                     else
@@ -340,6 +344,8 @@ public partial class ComicServer : MonoBehaviour
 
                         if (reconnect)
                             yield return StartCoroutine_Auto(Search_tag(Keyword, result));
+                        else
+                            result(OutputData);
 
                     }
                     else
@@ -434,6 +440,8 @@ public partial class ComicServer : MonoBehaviour
 
                         if (reconnect)
                             yield return StartCoroutine_Auto(GetAnnouncement(result));
+                        else
+                            result(OutputData);
                     }
                     else
                     {
@@ -543,6 +551,8 @@ public partial class ComicServer : MonoBehaviour
 
                         if (reconnect)
                             yield return StartCoroutine_Auto(GetAnnouncement(maxHotCount, maxNewCount, result));
+                        else
+                            result(OutputData);
                     }
                     else
                     {
@@ -660,6 +670,8 @@ public partial class ComicServer : MonoBehaviour
 
                         if (reconnect)
                             yield return StartCoroutine_Auto(SetSeriesInfo_NewCreate(result));
+                        else
+                            result(OutputData);
                     }
                     else
                     {
@@ -778,6 +790,8 @@ public partial class ComicServer : MonoBehaviour
 
                         if (reconnect)
                             yield return StartCoroutine_Auto(SetSeriesInfo_Create(SD, result));
+                        else
+                            result(OutputData);
                     }
                     else
                     {
@@ -876,6 +890,8 @@ public partial class ComicServer : MonoBehaviour
 
                         if (reconnect)
                             yield return StartCoroutine_Auto(GetAuthorOwnSeriesInfo_OwnAll(result));
+                        else
+                            result(OutputData);
                     }
                     else
                     {
@@ -952,6 +968,8 @@ public partial class ComicServer : MonoBehaviour
 
                     if (reconnect)
                         yield return StartCoroutine_Auto(GetAuthorOwnSeriesInfo_All(AID, result));
+                    else
+                        result(OutputData);
 
                 }
                 else

@@ -295,6 +295,8 @@ public partial class ComicServer : MonoBehaviour {
 
                     if(isSuccess)
                         yield return StartCoroutine_Auto(SetEpisodeInfo_Edit_Hide(ED, result));
+                    else
+                        result(DataObj);
 
             }
             else
@@ -566,6 +568,8 @@ public partial class ComicServer : MonoBehaviour {
 
                     if(isSuccess)
                         yield return StartCoroutine_Auto(SetEpisodeInfo_Create(ED, result));
+                    else
+                        result(DataObj);
 
             }
             else

@@ -106,12 +106,14 @@ public partial class ComicServer : MonoBehaviour
                     reconnect = value;
                 }));
                 // The retry re-runs the whole coroutine, which builds a fresh request with a new
-                // P, and it hands over the same result callback. If sign-in fails, result is not
-                // called on this path. Each retry that again meets "not login" signs in once more.
+                // P, and it hands over the same result callback. If sign-in fails, result gets the
+                // failed reply. Each retry that again meets "not login" signs in once more.
                 if (reconnect)
                 {
                     yield return StartCoroutine_Auto(GetSeriesInfo(AID, SID, result));
                 }
+                else
+                    result(OutputData);
             }
             else
             {
@@ -211,6 +213,8 @@ public partial class ComicServer : MonoBehaviour
                 {
                     yield return StartCoroutine_Auto(GetSeriesInfo_Single(SID, result));
                 }
+                else
+                    result(OutputData);
             }
             else
             {
@@ -285,6 +289,8 @@ public partial class ComicServer : MonoBehaviour
                 {
                     yield return StartCoroutine_Auto(GetEpisodeInfo_Single(EID, result));
                 }
+                else
+                    result(OutputData);
             }
             else
             {
@@ -393,6 +399,8 @@ public partial class ComicServer : MonoBehaviour
                 {
                     yield return StartCoroutine_Auto(GetEpisodeInfo(AID, SID, result));
                 }
+                else
+                    result(OutputData);
             }
             else
             {
@@ -504,6 +512,8 @@ public partial class ComicServer : MonoBehaviour
                 {
                     yield return StartCoroutine_Auto(DeleteSeries(SD, result));
                 }
+                else
+                    result(OutputData);
             }
             else
             {
@@ -611,6 +621,8 @@ public partial class ComicServer : MonoBehaviour
                 {
                     yield return StartCoroutine_Auto(DeleteEpisode(ED, result));
                 }
+                else
+                    result(OutputData);
             }
             else
             {
@@ -730,6 +742,8 @@ public partial class ComicServer : MonoBehaviour
                 {
                     yield return StartCoroutine_Auto(SetFlag(result));
                 }
+                else
+                    result(OutputData);
             }
             else
             {
@@ -842,6 +856,8 @@ public partial class ComicServer : MonoBehaviour
                 {
                     yield return StartCoroutine_Auto(SetFlag_AID_Forward(mAID, result));
                 }
+                else
+                    result(OutputData);
             }
             else
             {

@@ -118,9 +118,11 @@ public partial class ComicServer : MonoBehaviour
                     if (isLogined)
                     {
                         // The retry starts its own request with a new CurP and invokes the same
-                        // callback. If sign-in fails, the callback is never called.
+                        // callback. If sign-in fails, the callback gets the failed reply.
                         yield return StartCoroutine_Auto(GetStatisticsData_Author_DateArray(mAID, Datecodes, result));
                     }
+                    else
+                        result(jdDec);
                 }
                 else
                 {
@@ -237,6 +239,8 @@ public partial class ComicServer : MonoBehaviour
                     {
                         yield return StartCoroutine_Auto(GetStatisticsData_Series_DateArray(SID, Datecodes, result));
                     }
+                    else
+                        result(jdDec);
 
                 }
                 else
@@ -354,6 +358,8 @@ public partial class ComicServer : MonoBehaviour
                     {
                         yield return StartCoroutine_Auto(GetStatisticsData_Episode_DateArray(EID, Datecodes, result));
                     }
+                    else
+                        result(jdDec);
                 }
                 else
                 {
@@ -600,6 +606,8 @@ public partial class ComicServer : MonoBehaviour
                         {
                             yield return StartCoroutine_Auto(SetRegistryData(RegistrationID, result));
                         }
+                        else
+                            result(jdDec);
                     }
                     else
                     {

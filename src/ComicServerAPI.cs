@@ -141,10 +141,11 @@ public partial class ComicServer : MonoBehaviour
                             {
                                 // The retry runs as a nested coroutine and this method waits for
                                 // it. result is called by the retry, never here. If
-                                // SignIn_Reconnect reports false, result is not called at all, and
-                                // the caller gets no reply for this request.
+                                // SignIn_Reconnect reports false, result gets the failed reply.
                                 yield return StartCoroutine_Auto(DeleteEvent(EventID, result));
                             }
+                            else
+                                result(OutputData);
                         }
                         else
                         {
@@ -285,6 +286,8 @@ public partial class ComicServer : MonoBehaviour
                                 // repeated request differs only in its new P.
                                 yield return StartCoroutine_Auto(GetEventInfo(EventID, Mode, Page, Limit, result));
                             }
+                            else
+                                result(OutputData);
                         }
                         else
                         {
@@ -415,6 +418,8 @@ public partial class ComicServer : MonoBehaviour
                                 // Limit stay absent on the repeated request as well.
                                 yield return StartCoroutine_Auto(GetEventInfo(EventID, Mode, result));
                             }
+                            else
+                                result(OutputData);
                         }
                         else
                         {
@@ -549,6 +554,8 @@ public partial class ComicServer : MonoBehaviour
                                 // the key when Data is empty.
                                 yield return StartCoroutine_Auto(LinkEvent(EventID, Data, result));
                             }
+                            else
+                                result(OutputData);
                         }
                         else
                         {
@@ -677,6 +684,8 @@ public partial class ComicServer : MonoBehaviour
                                 // The retry resends the same EventID with a fresh P.
                                 yield return StartCoroutine_Auto(UnlinkEvent(EventID, result));
                             }
+                            else
+                                result(OutputData);
                         }
                         else
                         {
@@ -812,6 +821,8 @@ public partial class ComicServer : MonoBehaviour
                                 // The retry rebuilds the same fixed subject and body.
                                 yield return StartCoroutine_Auto(DemoSendMail(result));
                             }
+                            else
+                                result(OutputData);
                         }
                         else
                         {
@@ -952,6 +963,8 @@ public partial class ComicServer : MonoBehaviour
                                 // retry.
                                 yield return StartCoroutine_Auto(SendMail(AuthorName, Subject, Body, result));
                             }
+                            else
+                                result(OutputData);
                         }
                         else
                         {
@@ -1085,6 +1098,8 @@ public partial class ComicServer : MonoBehaviour
                                 // the list during the reconnect are sent.
                                 yield return StartCoroutine_Auto(RetrieveMail(MailIDs, result));
                             }
+                            else
+                                result(OutputData);
                         }
                         else
                         {
@@ -1214,6 +1229,8 @@ public partial class ComicServer : MonoBehaviour
                                 // during reconnect, the new value is used in both fields.
                                 yield return StartCoroutine_Auto(ListMail(result));
                             }
+                            else
+                                result(OutputData);
                         }
                         else
                         {
