@@ -541,20 +541,21 @@ public class DeleteMailQuery<T1, T2, T3, T4>
 }
 
 // SetMailFlags: the mail IDs and the flag to set.
-public class queryStructT2<T1, T2, T3, T4>
+public class SetMailFlagsQuery<T1, T2, T3, T4>
 {
     public T1 Command { get; set; }
     public T2 UID { get; set; }
     public T3 ID { get; set; }
     public T4 Flags { get; set; }
-    public queryStructT2(T1 command, T2 uid, T3 id, T4 flags) { Command = command; UID = uid; ID = id; Flags = flags; }
+    public SetMailFlagsQuery(T1 command, T2 uid, T3 id, T4 flags) { Command = command; UID = uid; ID = id; Flags = flags; }
 }
 
-public class queryStructT3<T1, T2, T3, T4>
+// SetMailFlags_Clear: the same shape, sent with the ListMail command and flag 0.
+public class ClearMailFlagsQuery<T1, T2, T3, T4>
 {
     public T1 Command { get; set; }
     public T2 UID { get; set; }
     public T3 ID { get; set; }
     public T4 Flags { get; set; }
-    public queryStructT3(T1 command, T2 uid, T3 id, T4 flags) { Command = command; UID = uid; ID = id; Flags = flags; }
+    public ClearMailFlagsQuery(T1 command, T2 uid, T3 id, T4 flags) { Command = command; UID = uid; ID = id; Flags = flags; }
 }

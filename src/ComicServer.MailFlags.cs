@@ -31,11 +31,11 @@ public partial class ComicServer : MonoBehaviour
 	/// login" reply if SignIn_Reconnect succeeds.
 	/// </summary>
 	public IEnumerator SetMailFlags_Clear(List<int> MailIDs, System.Action<JsonData> result) {
-		queryStructT3<string,
+		ClearMailFlagsQuery<string,
 		string,
 		List<int>,
 		int> querySet = new 
-			queryStructT3<string,
+			ClearMailFlagsQuery<string,
 		string,
 		List<int>,
 		int>("ListMail",s_UID,MailIDs,0);
@@ -131,11 +131,11 @@ public partial class ComicServer : MonoBehaviour
 	public IEnumerator SetMailFlags_Read(List<int> MailIDs, System.Action<JsonData> result) {
 			// The last argument selects which mail flag is set: 1 here, and 0 in
 			// SetMailFlags_Reply.
-			queryStructT2<string,
+			SetMailFlagsQuery<string,
 		string,
 		List<int>,
 		int> querySet = new 
-			queryStructT2<string,
+			SetMailFlagsQuery<string,
 		string,
 		List<int>,
 		int>("SetMailFlags",s_UID,MailIDs,1);
@@ -215,11 +215,11 @@ public partial class ComicServer : MonoBehaviour
 	/// Same flow as SetMailFlags_Read, except the flag argument is 0.
 	/// </summary>
 	public IEnumerator SetMailFlags_Reply(List<int> MailIDs, System.Action<JsonData> result) {
-		queryStructT2<string,
+		SetMailFlagsQuery<string,
 		string,
 		List<int>,
 		int> querySet = new 
-			queryStructT2<string,
+			SetMailFlagsQuery<string,
 		string,
 		List<int>,
 		int>("SetMailFlags",s_UID,MailIDs,0);
