@@ -530,32 +530,12 @@ public class UpdateInfoQuery<T1, T2, T3>
     public UpdateInfoQuery(T1 command, T2 uid, T3 version) { Command = command; UID = uid; Version = version; }
 }
 
-// DeleteMail: the mail IDs and a flag.
-public class DeleteMailQuery<T1, T2, T3, T4>
+// DeleteMail, SetMailFlags_Read/_Reply and SetMailFlags_Clear: the mail IDs and a flag.
+public class MailFlagsQuery<T1, T2, T3, T4>
 {
     public T1 Command { get; set; }
     public T2 UID { get; set; }
     public T3 ID { get; set; }
     public T4 Flags { get; set; }
-    public DeleteMailQuery(T1 command, T2 uid, T3 id, T4 flags) { Command = command; UID = uid; ID = id; Flags = flags; }
-}
-
-// SetMailFlags: the mail IDs and the flag to set.
-public class SetMailFlagsQuery<T1, T2, T3, T4>
-{
-    public T1 Command { get; set; }
-    public T2 UID { get; set; }
-    public T3 ID { get; set; }
-    public T4 Flags { get; set; }
-    public SetMailFlagsQuery(T1 command, T2 uid, T3 id, T4 flags) { Command = command; UID = uid; ID = id; Flags = flags; }
-}
-
-// SetMailFlags_Clear: the same shape, sent with the ListMail command and flag 0.
-public class ClearMailFlagsQuery<T1, T2, T3, T4>
-{
-    public T1 Command { get; set; }
-    public T2 UID { get; set; }
-    public T3 ID { get; set; }
-    public T4 Flags { get; set; }
-    public ClearMailFlagsQuery(T1 command, T2 uid, T3 id, T4 flags) { Command = command; UID = uid; ID = id; Flags = flags; }
+    public MailFlagsQuery(T1 command, T2 uid, T3 id, T4 flags) { Command = command; UID = uid; ID = id; Flags = flags; }
 }

@@ -31,11 +31,11 @@ public partial class ComicServer : MonoBehaviour
 	/// login" reply if SignIn_Reconnect succeeds.
 	/// </summary>
 	public IEnumerator SetMailFlags_Clear(List<int> MailIDs, System.Action<JsonData> result) {
-		ClearMailFlagsQuery<string,
+		MailFlagsQuery<string,
 		string,
 		List<int>,
 		int> querySet = new 
-			ClearMailFlagsQuery<string,
+			MailFlagsQuery<string,
 		string,
 		List<int>,
 		int>("ListMail",s_UID,MailIDs,0);
@@ -131,11 +131,11 @@ public partial class ComicServer : MonoBehaviour
 	public IEnumerator SetMailFlags_Read(List<int> MailIDs, System.Action<JsonData> result) {
 			// The last argument selects which mail flag is set: 1 here, and 0 in
 			// SetMailFlags_Reply.
-			SetMailFlagsQuery<string,
+			MailFlagsQuery<string,
 		string,
 		List<int>,
 		int> querySet = new 
-			SetMailFlagsQuery<string,
+			MailFlagsQuery<string,
 		string,
 		List<int>,
 		int>("SetMailFlags",s_UID,MailIDs,1);
@@ -215,11 +215,11 @@ public partial class ComicServer : MonoBehaviour
 	/// Same flow as SetMailFlags_Read, except the flag argument is 0.
 	/// </summary>
 	public IEnumerator SetMailFlags_Reply(List<int> MailIDs, System.Action<JsonData> result) {
-		SetMailFlagsQuery<string,
+		MailFlagsQuery<string,
 		string,
 		List<int>,
 		int> querySet = new 
-			SetMailFlagsQuery<string,
+			MailFlagsQuery<string,
 		string,
 		List<int>,
 		int>("SetMailFlags",s_UID,MailIDs,0);

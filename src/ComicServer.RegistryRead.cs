@@ -480,7 +480,7 @@ public partial class ComicServer : MonoBehaviour
     public IEnumerator DeleteMail(List<int> MailIDs, System.Action<JsonData> result)
     {
         #region Packaging data
-        DeleteMailQuery<string, string, List<int>, int> param = new DeleteMailQuery<string, string, List<int>, int>("DeleteMail", s_UID, MailIDs, 1);
+        MailFlagsQuery<string, string, List<int>, int> param = new MailFlagsQuery<string, string, List<int>, int>("DeleteMail", s_UID, MailIDs, 1);
 
         WWWForm form = new WWWForm();
         int P = CC.GetNextP();
