@@ -233,17 +233,13 @@ public class UploadManager : SingletonMonoBehaviour<UploadManager>
             {
                 // A file name's first underscore-separated part is matched against changed frame
                 // indices. For example, "3_Character_A.png" is uploaded only when "3" is in
-                // FramesToUpload. Names with no underscore are always uploaded.
-                if (Files[i].Name.Contains("_"))
+                // FramesToUpload. BGM files and names with no underscore are always uploaded, once.
+                if (Files[i].Name.Contains("_") && !Files[i].Name.Contains("_BGM_"))
                 {
                     string[] SplitedName = Files[i].Name.Split('_');
                     for (int j = 0; j < FramesToUpload.Count; j++)
                     {
                         if (SplitedName[0] == FramesToUpload[j])
-                        {
-                            UploadList.Add(new UploadData(Files[i]));
-                        }
-                        else if (Files[i].Name.Contains("_BGM_"))
                         {
                             UploadList.Add(new UploadData(Files[i]));
                         }
@@ -313,7 +309,7 @@ public class UploadManager : SingletonMonoBehaviour<UploadManager>
         }
         else {
             // This keeps coroutines running while the editor window is unfocused. UploadMat sets
-            // it back to false once cleanup has returned.
+            // it back to false once cleanup has returned, or when a file cannot be read.
             Application.runInBackground = true;
             StartCoroutine(UploadMat());
         }
@@ -340,6 +336,8 @@ public class UploadManager : SingletonMonoBehaviour<UploadManager>
         {
             Debug.Log("Open file error: " + localFile.error);
             UploadList[UploadIndex].isUploaded = true;
+            Application.runInBackground = false;
+            MessageSystem.Instance.ShowMessage("Upload Failed : " + localFile.error, true);
             yield break;
         }
 

@@ -87,6 +87,7 @@ public class EditorUploadTests
 			ec.BackToEpisodeList();
 			EpisodeData ep = pm.Episodes.Last();
 			Upload(h, ep);
+			Assert.Single(Harness.Find<UploadManager>().UploadList, u => u.Info.Name == "0_0_BGM_0.ogg");
 			Publish(h, ep, pictures);
 			h.SwitchTo("reader");
 			Read(h, ep.StoryBelongs.SID);
