@@ -645,12 +645,6 @@ public class EditorCore : MonoBehaviour {
             }
         }
         SingletonMonoBehaviour<MessageSystem>.Instance.ShowMessage("ReplaceEpisodeFolderWithTemp5", false, 2);
-        // The episode folder is deleted before the temp folder is moved, because Directory.Move
-        // requires that the destination does not exist.
-        if (Directory.Exists(Application.dataPath + "/ACProject/" + CurAID + "/" + CurStoryName + "/"+CurProjectName) == true)
-        {
-            DeleteDirectory(Application.dataPath + "/ACProject/" + CurAID + "/" + CurStoryName + "/" + CurProjectName);
-        }
         FileInfo DirFile = new FileInfo(Application.dataPath + "/ACProject/" + CurAID + "/" + CurStoryName + "/Temp/DIR.TXT");
         SingletonMonoBehaviour<MessageSystem>.Instance.ShowMessage("ReplaceEpisodeFolderWithTemp6", false, 2);
         Debug.Log(EpisodeFiles.Length);
@@ -706,8 +700,8 @@ public class EditorCore : MonoBehaviour {
                 StreamWriter Writer = One.CreateText();
                 Writer.Write(TempEpisodeFiles[i].Name + "::" + OMG.ToString());
                 Writer.Close();
-                // Returning here leaves DIRWriter open and the temp folder unmoved. The episode
-                // folder was already deleted above, so the previous save is no longer on disk.
+                // Returning here leaves DIRWriter open and the temp folder unmoved; the episode
+                // folder still holds the previous save.
                 return;
             }
         }
@@ -726,6 +720,12 @@ public class EditorCore : MonoBehaviour {
             // The move runs only after DIR.TXT has been closed, so the file list inside the temp
             // folder is complete by the time that folder becomes the episode folder. Any exception
             // from here on is written to OMG.TXT and the move is skipped.
+            // The episode folder is deleted only now, because Directory.Move requires that the
+            // destination does not exist.
+            if (Directory.Exists(Application.dataPath + "/ACProject/" + CurAID + "/" + CurStoryName + "/"+CurProjectName) == true)
+            {
+                DeleteDirectory(Application.dataPath + "/ACProject/" + CurAID + "/" + CurStoryName + "/" + CurProjectName);
+            }
             Directory.Move(TempPath, episodePath);
             SingletonMonoBehaviour<MessageSystem>.Instance.ShowMessage("Episode Saved", true, 2);
         }
