@@ -289,6 +289,7 @@ public class Offline_EID
             {
                 // The inverse of the Published value goes into isHide; bool.Parse throws on "0" or "1".
                 isHide = !bool.Parse(xmlDoc_O.SelectSingleNode("descendant::Episode/Published").InnerText);
+                Data.Hide = isHide ? 1 : 0;
             }
 
             //Volume

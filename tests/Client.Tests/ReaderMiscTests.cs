@@ -177,7 +177,7 @@ public class ReaderMiscTests
 	}
 
 	[Fact]
-	public void OfflineCatalogueTakesASeriesAndAnEpisodeSavedWithoutTheirTexts()
+	public void OfflineCatalogueTakesASeriesAndAnEpisodeSavedWithoutTheirTextsAndLeavesOutAHiddenEpisode()
 	{
 		using (var h = new Harness("reader"))
 		{
@@ -186,8 +186,9 @@ public class ReaderMiscTests
 			{
 				File.WriteAllText(Path.Combine(story, "StoryData.xml"), "<Story><StoryTitle>Local+Story</StoryTitle><Tag1>Comedy</Tag1><Tag2>Fantasy</Tag2><isHide>0</isHide></Story>");
 				File.WriteAllText(Path.Combine(story, "1", "EpData.xml"), "<Episode><EpisodeName>Chapter+1</EpisodeName><Volume>1</Volume><Published>True</Published></Episode>");
+				File.WriteAllText(Path.Combine(story, "2", "EpData.xml"), "<Episode><EpisodeName>Chapter+2</EpisodeName><Volume>2</Volume><Published>False</Published></Episode>");
 			});
-			Assert.Equal(new[] { "1", "2" }, Harness.Find<GetAnnouceInfoPage>().NewList.OrderBy(x => x));
+			Assert.Equal(new[] { "1" }, Harness.Find<GetAnnouceInfoPage>().NewList);
 		}
 	}
 
