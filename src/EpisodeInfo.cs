@@ -409,17 +409,17 @@ public class EpisodeInfo : UIBehaviour {
 				Price = Result ["List"] [0] ["Price"].ToString ();
 				Hide = Result ["List"] [0] ["Hide"].ToString ();
 
-				// ToJson keeps the value as a quoted JSON string; it is URL-unescaped and then
-				// wrapped in a one-key object so that LitJSON decodes the JSON escapes back into
-				// plain text.
-				AuthorNote = Result ["List"] [0] ["AuthorNote"].ToJson ();
-				AuthorNote = WWW.UnEscapeURL (AuthorNote);
+				// The value is URL-unescaped first and then written as a quoted JSON string, so an
+				// unescaped quote or backslash stays escaped in the one-key object that LitJSON
+				// reads back.
+				AuthorNote = Result ["List"] [0] ["AuthorNote"].ToString ();
+				AuthorNote = new JsonData (WWW.UnEscapeURL (AuthorNote)).ToJson ();
 				string AuthorNoteDataString = "{\n	            	\"Description\"  : " + AuthorNote + "\n	          	}";
 				JsonData JAuthorNote = JsonMapper.ToObject (AuthorNoteDataString);
 				AuthorNote = JAuthorNote ["Description"].ToString ();
 
-				Description = Result ["List"] [0] ["Description"].ToJson ();
-				Description = WWW.UnEscapeURL (Description);
+				Description = Result ["List"] [0] ["Description"].ToString ();
+				Description = new JsonData (WWW.UnEscapeURL (Description)).ToJson ();
 				string DescriptionDataString = "{\n	            	\"Description\"  : " + Description + "\n	          	}";
 				JsonData JDescription = JsonMapper.ToObject (DescriptionDataString);
 				Description = JDescription ["Description"].ToString ();

@@ -174,17 +174,15 @@ public class StoryInfoPage : PanelBase
                     Ep.Price = EpDatas[i]["Price"].ToString();
                     Ep.Hide = EpDatas[i]["Hide"].ToString();
 
-                    Ep.AuthorNote = EpDatas[i]["AuthorNote"].ToJson();
-                    Ep.AuthorNote = WWW.UnEscapeURL(Ep.AuthorNote);
-
-                    Ep.AuthorNote = ComicServer.JsonUnEscapeStringValue(Ep.AuthorNote);
+                    Ep.AuthorNote = EpDatas[i]["AuthorNote"].ToString();
+                    Ep.AuthorNote = new JsonData(WWW.UnEscapeURL(Ep.AuthorNote)).ToJson();
 
                     string Fix = "{\n                \"Description\"  : " + Ep.AuthorNote + "\n              }";
                     JsonData SortedData = JsonMapper.ToObject(Fix);
-                    Ep.AuthorNote = SortedData["Description"].ToString();
+                    Ep.AuthorNote = ComicServer.JsonUnEscapeStringValue(SortedData["Description"].ToString());
 
-                    Ep.Description = EpDatas[i]["Description"].ToJson();
-                    Ep.Description = WWW.UnEscapeURL(Ep.Description);
+                    Ep.Description = EpDatas[i]["Description"].ToString();
+                    Ep.Description = new JsonData(WWW.UnEscapeURL(Ep.Description)).ToJson();
 
                     string Fix2 = "{\n                \"Description\"  : " + Ep.Description + "\n              }";
                     JsonData SortedData2 = JsonMapper.ToObject(Fix2);
@@ -254,8 +252,8 @@ public class StoryInfoPage : PanelBase
                 Ep.Price = EpDatas[i]["Price"].ToString();
                 Ep.Hide = EpDatas[i]["Hide"].ToString();
 
-                Ep.AuthorNote = EpDatas[i]["AuthorNote"].ToJson();
-                Ep.AuthorNote = WWW.UnEscapeURL(Ep.AuthorNote);
+                Ep.AuthorNote = EpDatas[i]["AuthorNote"].ToString();
+                Ep.AuthorNote = new JsonData(WWW.UnEscapeURL(Ep.AuthorNote)).ToJson();
 
                 string Fix = "{\n                \"Description\"  : " + Ep.AuthorNote + "\n              }";
                 JsonData SortedData = JsonMapper.ToObject(Fix);
@@ -263,8 +261,8 @@ public class StoryInfoPage : PanelBase
 
 
 
-                Ep.Description = EpDatas[i]["Description"].ToJson();
-                Ep.Description = WWW.UnEscapeURL(Ep.Description);
+                Ep.Description = EpDatas[i]["Description"].ToString();
+                Ep.Description = new JsonData(WWW.UnEscapeURL(Ep.Description)).ToJson();
 
                 string Fix2 = "{\n                \"Description\"  : " + Ep.Description + "\n              }";
                 JsonData SortedData2 = JsonMapper.ToObject(Fix2);

@@ -114,6 +114,25 @@ public class ReaderHomeTests
 	}
 
 	[Fact]
+	public void AnEpisodeTextWithAnEscapedQuoteOrBackslashIsShownAtHomeAndOnTheSeriesPage()
+	{
+		using (var h = new Harness("reader"))
+		{
+			JObject me = h.Ask(new { Command = "SignIn", Username = Backend.SeedUser, Password = Backend.SeedPassword });
+			string uid = (string)me["UID"], key = (string)me["Key"], iv = (string)me["IV"];
+			Assert.Equal("Success", (string)h.Ask(new { Command = "SetEpisodeInfo", UID = uid, EID = "1", Description = "Episode %221%22", AuthorNote = "Thanks 100%5C" }, key, iv, uid)["Status"]);
+			GetAnnouceInfoPage home = h.TrialAccount();
+			h.Until(() => home.NewEpisodeInfos[0].text_Description.text == "Episode \"1\"", "the new episode's title");
+			Assert.Equal("Thanks 100\\", home.NewEpisodeInfos[0].AuthorNote);
+			h.Do("call GetAnnouceInfoPage.GoToACG_QuickReport");
+			StoryInfoPage story = SeriesPage(h, "the series page");
+			Assert.Equal("Episode \"1\"", story.Episodes[0].text_Description.text);
+			Assert.Equal("Thanks 100\\", story.Episodes[0].AuthorNote);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void QuickReportOpensItsSeries()
 	{
 		using (var h = new Harness("reader"))
