@@ -489,10 +489,10 @@ public class AuthorInfo : MonoBehaviour {
 		public void GoToAuthorInfo()
 		{
 			SingletonMonoBehaviour<LoadingObj_Client>.Instance.StartLoading();
-			// With no author ID nothing opens, and the client loading indicator started above is
-			// left running.
+			// With no author ID nothing opens, and the loading indicator started above is ended.
 			if(string.IsNullOrEmpty(InfoData.AID))
 			{
+				SingletonMonoBehaviour<LoadingObj_Client>.Instance.EndLoading();
 				return;
 			}
 			PanelManager.Instance.ShowPanel(PanelManager.Instance.AuthorInfoPanel.gameObject, true);

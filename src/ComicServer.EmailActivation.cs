@@ -127,7 +127,7 @@ public partial class ComicServer : MonoBehaviour
 			"\t\t\t\"UID\"   : \"" + s_UID + "\",\n" +
 			"\t\t\t\"Type\"   : \"Android\",\n" +
 			"\t\t\t\n" +
-			"\t\t\t\"UUID\"   :\"" + SystemInfo.deviceUniqueIdentifier + "\",\n" +
+			"\t\t\t\"UUID\"   :\"" + SystemInfo.deviceUniqueIdentifier + "\"\n" +
 			"\t\t\t}";
 		WWWForm form = new WWWForm ();
 		int P = CC.GetNextP();

@@ -38,7 +38,7 @@ public partial class ComicServer : MonoBehaviour
 			MailFlagsQuery<string,
 		string,
 		List<int>,
-		int>("ListMail",s_UID,MailIDs,0);
+		int>("SetMailFlags",s_UID,MailIDs,0);
 					
 		WWWForm form_data = new WWWForm();
 		// Each request takes its own p, which is sent in the clear so the reply can be decrypted

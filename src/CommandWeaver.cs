@@ -208,10 +208,9 @@ public class CommandWeaver:MonoBehaviour{
 
         for (int i = 0; i < Parameters.Count; i++)
         {
-            // XmlNodeList is live, so appending nodes that belong to another document throws
-            // ArgumentException. Nodes that are still attached elsewhere are moved, not copied,
-            // which can also change what the list holds while this loop is running.
-            commandNode.DocumentElement.AppendChild(Parameters[i]);
+            // Each node is imported (copied) into this document, so nodes from another document
+            // can be added and the live list keeps its nodes while this loop runs.
+            commandNode.DocumentElement.AppendChild(commandNode.ImportNode(Parameters[i], true));
         }
 
         commandNode.CreateParamStruct();                          //產生參數結構；
@@ -315,9 +314,8 @@ public class CommandWeaver:MonoBehaviour{
 
         for (int i = 0; i < Parameters.Count; i++)
         {
-            // The same node-ownership rules as the camera overload apply: the nodes must come from
-            // this document or be imported first, and attached nodes are moved.
-            commandNode.DocumentElement.AppendChild(Parameters[i]);
+            // As in the camera overload, each node is imported (copied) into this document.
+            commandNode.DocumentElement.AppendChild(commandNode.ImportNode(Parameters[i], true));
         }
 
         commandNode.CreateParamStruct();                          //產生參數結構；

@@ -459,6 +459,7 @@ public class EditorFrame : MonoBehaviour
         string Ani_CommandString = string.Empty;
         for (int i = 0; i < Mats.Count; i++)
         {
+            AdditionalCommand = 0;
             Debug.Log(Mats[i].FilePath);
             //素材的路徑
             string tempString = "<MaterialPath>" + SecurityElement.Escape(Mats[i].FilePath) + "</MaterialPath>";

@@ -86,6 +86,10 @@ public class StoryStatistics : MonoBehaviour
                     SetEmptyData();
                 }
             }
+            else
+            {
+                SetEmptyData();
+            }
         }
         else
         {
